@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class DebugTools : MonoBehaviour {
+
+	void OnGUI()
+	{
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class FacebookInvitData : MonoBehaviour {
+
+
+	public FacebookActions.INVITATION_TYPE invitationType;
+	public string title ;
+	public string message;
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class FuelDisplay : MonoBehaviour {
+	UILabel label;
+	public FuelDisplay(){
+	}
+	void OnEnable () {
+		label = GetComponent<UILabel>();
+	}
+	void Update () {
+		// This is rebuilt every frame, so any change to GameStatus.fuel shows at once.
+		label.text = GameStatus.fuel+"L";
+	}
+}

@@ -1,0 +1,22 @@
+using System.Runtime.CompilerServices;
+using UnityEngine;
+
+public class GridHD : MonoBehaviour
+{
+	private UIGrid grid;
+
+	public GridHD()
+	{
+	}
+
+	private void Awake()
+	{
+		if (AMTools.isHD)
+		{
+			this.grid = base.GetComponent<UIGrid>();
+			// Doubled cell spacing keeps doubled children from overlapping.
+			this.grid.cellWidth = this.grid.cellWidth * 2f;
+			this.grid.cellHeight = this.grid.cellHeight * 2f;
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/**
+* Script handling the game loading at the beginning
+**/
+public class LoadingTimer : MonoBehaviour {
+    // Use this for initialization
+    void Awake()
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class MaskFix : MonoBehaviour {
+
+    void Awake()
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class MenuNavigation : MonoBehaviour
+{
+
+	public MenuNavigation()
+	{
+	}
+}

@@ -1,0 +1,71 @@
+using System.Runtime.CompilerServices;
+using UnityEngine;
+
+public class RootResizer : MonoBehaviour
+{
+	public int squareScreenHeight;
+
+	public bool calculateSquareScreenEffect;
+
+	public bool recalculateNow;
+
+	public int baseHeight = 665;
+
+	public bool activated = true;
+
+	public RootResizer()
+	{
+	}
+
+	private void Awake()
+	{
+		this.Recalculate();
+	}
+
+	private void Update()
+	{
+		if (this.recalculateNow)
+		{
+			this.Recalculate();
+		}
+	}
+
+	/// <summary>
+	/// Clears the flag first, so the inspector tick box runs once per press.
+	/// </summary>
+	private void Recalculate()
+	{
+		this.recalculateNow = false;
+		UIRoot component = base.GetComponent<UIRoot>();
+		if (this.activated)
+		{
+			component.scalingStyle = UIRoot.Scaling.Constrained;
+			if (!AMTools.isHD)
+			{
+				// Constrained scaling to 665, or 1330 on HD.
+				component.manualHeight = this.baseHeight;
+			}
+			else
+			{
+				component.manualHeight = this.baseHeight * 2;
+			}
+			// On aspect 1.5 or less the square-screen height replaces the base height. When not
+			// activated, only this SD height is set, even on HD.
+			if (this.calculateSquareScreenEffect && base.GetComponentInChildren<Camera>().aspect <= 1.5f)
+			{
+				if (!AMTools.isHD)
+				{
+					component.manualHeight = this.squareScreenHeight;
+				}
+				else
+				{
+					component.manualHeight = this.squareScreenHeight * 2;
+				}
+			}
+		}
+		else if (this.calculateSquareScreenEffect && base.GetComponentInChildren<Camera>().aspect <= 1.5f)
+		{
+			component.manualHeight = this.squareScreenHeight;
+		}
+	}
+}

@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+
+public class SDTexturePool : MonoBehaviour
+{
+	public List<Texture2D> pool;
+
+	public SDTexturePool()
+	{
+	}
+
+	/// <summary>
+	/// Unlike the HD pool there is no null check, so a null entry throws on name.
+	/// </summary>
+	public Texture2D GetTexture(string name)
+	{
+		for (int i = 0; i < this.pool.Count; i++)
+		{
+			if ((this.pool[i]).name == name)
+			{
+				return this.pool[i];
+			}
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// Removal moves forward, so after each removed match the next entry is not checked.
+	/// </summary>
+	public void RemoveTexture(string name)
+	{
+		for (int i = 0; i < this.pool.Count; i++)
+		{
+			if (this.pool[i] != null && (this.pool[i]).name == name)
+			{
+				this.pool.Remove(this.pool[i]);
+			}
+		}
+	}
+
+	/// <summary>
+	/// SD textures are given to TextureHD components too; ForceUpdate takes only the first texture
+	/// it gets.
+	/// </summary>
+	private void OnEnable()
+	{
+		TextureHD[] textureHDArray = UnityEngine.Object.FindObjectsOfType<TextureHD>();
+		for (int i = 0; i < (int)textureHDArray.Length; i++)
+		{
+			for (int j = 0; j < this.pool.Count; j++)
+			{
+				if ((this.pool[j]).name == textureHDArray[i].GetTextureName())
+				{
+					textureHDArray[i].ForceUpdate(this.pool[j]);
+				}
+			}
+		}
+	}
+}
