@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using SQ.API;
+using static SQ.API;
 
 public class BarrageReward : MonoBehaviour
 {	

@@ -1,11 +1,10 @@
 using UnityEngine;
 using System.Collections;
 using AssetBundles;
-using SQ.API;
+using static SQ.API;
 using SimpleJSON;
 using System.Collections.Generic;
 using OnePF;
-using Network = SQ.API.Network;
 
 public class DLCManager : MonoBehaviour
 {

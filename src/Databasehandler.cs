@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using SimpleJSON;
-using SQ.API;
+using static SQ.API;
 
 public static class DatabaseHandler
 {
@@ -165,7 +165,7 @@ public static class DatabaseHandler
 		{
 			JSONNode node = version["datas"]["questions"][i];
 			int id = node["id"].AsInt;
-			string text = Utils.EscapeCharacters(node["text"].Value);
+			string text = AMTools.EscapeCharacters(node["text"].Value);
 			int reponse = node["reponse"].AsInt;
 			int theme = node["theme"].AsInt;
 			double v = node["version"].AsDouble;

@@ -8,10 +8,10 @@ public class EventBinder : MonoBehaviour {
 
 		eventTrigger = GetComponent<UIEventTrigger>();
 
-		// Order matters: the close handler has to be slot 0 and the category handler slot 1 for
+		// Order matters: the category handler has to be slot 0 and the close handler slot 1 for
 		// the indices used below.
-		BindClosePopup();
 		BindOpenCategory();
+		BindClosePopup();
 	}
 
 	private void BindOpenCategory()

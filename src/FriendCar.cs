@@ -2,7 +2,6 @@ using UnityEngine;
 using SQ;
 using SimpleJSON;
 using UI;
-using SQ.MG;
 public class FriendCar : MonoBehaviour {
 
     public GameObject _picture;

@@ -391,7 +391,7 @@ public class GameNavigation : MonoBehaviour {
 		HUD.GetComponentInChildren<UICamera>().enabled = true;
 
 		if (GameStatus.level.finished) {
-			StartCoroutine(GameStatus.carHandler.UpdateCarState(1f));
+			StartCoroutine(GameStatus.carHandler.UpdateCarState(1f, false));
 		}
 	}
 
@@ -888,21 +888,21 @@ public class GameNavigation : MonoBehaviour {
 				Debug.LogWarning("Go Game Next => 2");
 				panelTuto.PopChoosenPopup(panelTutoLvl2, true, 0f);
 				TutoHandler.ClearStep("firstLevel");
-				StartCoroutine(GameStatus.carHandler.UpdateCarState(1f));
+				StartCoroutine(GameStatus.carHandler.UpdateCarState(1f, false));
 			} else if (GameStatus.level.numLvl == 8 && !TutoHandler.TutoStepIsCleared("fuel") && GameStatus.isOnBaseDecor) {
 				TutoHandler.ClearStep("fuel");
 				alertPopup.PopChoosenPopup(panelTutoFuelLoose, true, 0f);
 				panelTutoFuelLoose.GetComponent<TutoFuelLoose>().DisplayTuto();
-				StartCoroutine(GameStatus.carHandler.UpdateCarState(1f));
+				StartCoroutine(GameStatus.carHandler.UpdateCarState(1f, false));
 			} else if (GameStatus.level.numLvl % 21 == 0 && !TutoHandler.TutoStepIsCleared("review") && GameStatus.isOnBaseDecor) {
 				TutoHandler.ClearStep("review");
 				ReviewAsker.AskSTATIC();
-				StartCoroutine(GameStatus.carHandler.UpdateCarState(1f));
+				StartCoroutine(GameStatus.carHandler.UpdateCarState(1f, false));
 			} else if (StarsHandler.currentUniverseStars >= StarsHandler.nbStarsUniverseTarget) {
 				rewardNbStarReached.StartRewardAnimation(GameStatus.lastStepReached);
 				StartCoroutine(GameStatus.carHandler.UpdateCarState(1f, false, true));
 			} else if (!autoLaunch) {
-				StartCoroutine(GameStatus.carHandler.UpdateCarState(1f));
+				StartCoroutine(GameStatus.carHandler.UpdateCarState(1f, false));
 			} else {
 				StartCoroutine(GameStatus.carHandler.UpdateCarState(1f, false, true));
 			}

@@ -477,7 +477,7 @@ public class GamePlay : MonoBehaviour
             // A combo reward plays on every fourth correct answer in a row.
             if (successiveWin % 4 == 0)
             {
-                comboReward.StartRewardAnimation();
+                comboReward.StartRewardAnimation(0f);
             }
 
             AudioController.PlayEffect(goodAnswerSound);
@@ -820,8 +820,8 @@ public class GamePlay : MonoBehaviour
 
     private void UpdateAnswerText()
     {
-        choix[0].text = Utils.UnEscapeCharacters(chosenTheme.choix[0]).ToUpper();
-        choix[1].text = Utils.UnEscapeCharacters(chosenTheme.choix[1]).ToUpper();
+        choix[0].text = AMTools.UnEscapeCharacters(chosenTheme.choix[0]).ToUpper();
+        choix[1].text = AMTools.UnEscapeCharacters(chosenTheme.choix[1]).ToUpper();
 
         // Sizes are restored first so the width test measures the text at its normal size.
         choix[0].GetComponent<HDFont>().RestoreLabelSize();

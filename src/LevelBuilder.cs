@@ -1,5 +1,4 @@
 using FullInspector;
-using SQ.API.VirtualGoods;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -19,7 +19,7 @@ public class LowFuelAd : MonoBehaviour {
 				cs[i].GetComponent<UICamera>().enabled = false;
 			}
 			AudioListener.volume = 0;
-			if(!Lorrito.IsTablet()){
+			if(!Xitti.IsTablet()){
 				AD2Play.Configure("www.phone-portal.example/home", SQ.API.Infos.myAppHash, "SpeedQuizz");
 			}else{
 				AD2Play.Configure("www.tablet-portal.example/home", SQ.API.Infos.myAppHash, "SpeedQuizz");

@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
-using SQ.API;
+using static SQ.API;
 
 
 
@@ -292,8 +292,8 @@ public class PartialLevelBuilder : MonoBehaviour
 
 	void SetBasicBackground()
 	{
-		Texture t = Resources.Load<Texture>(basicTextureBackgroundPath + (BraveRel.isHD ? "HD" : "SD") + "/GAMEPLAY_BACKGROUND");
-		Debug.LogError(basicTextureBackgroundPath + (BraveRel.isHD ? "HD" : "SD") + "/GAMEPLAY_BACKGROUND");
+		Texture t = Resources.Load<Texture>(basicTextureBackgroundPath + (AMTools.isHD ? "HD" : "SD") + "/GAMEPLAY_BACKGROUND");
+		Debug.LogError(basicTextureBackgroundPath + (AMTools.isHD ? "HD" : "SD") + "/GAMEPLAY_BACKGROUND");
         gamePlayBackground.mainTexture = t;
         cameraBackground.sharedMaterial.mainTexture = t;
 		Debug.LogError(gamePlayBackground.mainTexture);
@@ -303,7 +303,7 @@ public class PartialLevelBuilder : MonoBehaviour
     {
 		FindObjectOfType<DecorMusicHandler>().FadeOut(0.0f);
 		string textureBackgroundName = string.Empty;
-		if(BraveRel.isHD)
+		if(AMTools.isHD)
 		{
 			textureBackgroundName = "HD-" + DLCManager.backgroundRootNameInBundle;
 		}else{
@@ -627,9 +627,9 @@ public class PartialLevelBuilder : MonoBehaviour
                 {
                     questions.Add(new Question(build2.row["questionID"].AsInt,
                                                build2.row["questionTheme"].AsInt,
-                                               BraveRel.UnEscapeCharacters(build2.row["questionText"].AsString),
+                                               AMTools.UnEscapeCharacters(build2.row["questionText"].AsString),
                                                build2.row["reponseQuestion"].AsInt,
-                                               BraveRel.UnEscapeCharacters(build2.row["version"].AsString)));
+                                               AMTools.UnEscapeCharacters(build2.row["version"].AsString)));
 
                 }
 
@@ -645,10 +645,10 @@ public class PartialLevelBuilder : MonoBehaviour
                     {
                         SQLiteAPIRow themeData = build2.row;
                         Theme th = new Theme(nbOfTheme,
-                                             BraveRel.UnEscapeCharacters(themeData["themeName"].AsString),
-											 BraveRel.UnEscapeCharacters(themeData["themeChoix1"].AsString),
-											 BraveRel.UnEscapeCharacters(themeData["themeChoix2"].AsString),
-											 BraveRel.UnEscapeCharacters(themeData["version"].AsString));
+                                             AMTools.UnEscapeCharacters(themeData["themeName"].AsString),
+											 AMTools.UnEscapeCharacters(themeData["themeChoix1"].AsString),
+											 AMTools.UnEscapeCharacters(themeData["themeChoix2"].AsString),
+											 AMTools.UnEscapeCharacters(themeData["version"].AsString));
 
                         // A level whose theme has no perturbator row gets the "empty" placeholder.
                         // Only the first matching perturbator row is used, because of the break

@@ -1,5 +1,5 @@
 using UnityEngine;
-using SQ.API;
+using static SQ.API;
 using System.Collections.Generic;
 
 public class PopupInAppPurchase : MonoBehaviour{

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using SQ.API;
+using static SQ.API;
 
 public class PopupPreGameHandler : MonoBehaviour{
 

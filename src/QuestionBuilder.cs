@@ -20,7 +20,7 @@ public static class QuestionBuilder
 			SQLiteAPIRow item = mQLiteAPIRows[num];
 			int dataValue = (int)item.FindData("questionID").dataValue;
 			int num1 = (int)item.FindData("questionTheme").dataValue;
-			string str = Utils.UnEscapeCharacters((string)item.FindData("questionText").dataValue);
+			string str = AMTools.UnEscapeCharacters((string)item.FindData("questionText").dataValue);
 			int num2 = (int)item.FindData("reponseQuestion").dataValue;
 			double dataValue1 = (double)item.FindData("version").dataValue;
 			Question question = new Question(dataValue, num1, str, num2, "version");

@@ -4,8 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using LitJson;
 using SimpleJSON;
-using SQ.API;
-using Network = SQ.API.Network;
+using static SQ.API;
 
 public class SQ_API_GAME : MonoBehaviour
 {

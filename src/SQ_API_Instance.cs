@@ -16,9 +16,9 @@ public class SQ_API_Instance : MonoBehaviour
 	
 		void Awake ()
 		{
-				if (SQ.API == null) {
+				if (JALRERA.API == null) {
 						
-						SQ.API = this;
+						JALRERA.API = this;
 						DontDestroyOnLoad (gameObject);
 				} else {
 						Destroy (gameObject);

@@ -5,7 +5,7 @@ using System.Linq;
 using ChartboostSDK;
 using SimpleJSON;
 using SQ;
-using SQ.API;
+using static SQ.API;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

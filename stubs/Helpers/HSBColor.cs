@@ -1,0 +1,43 @@
+// Stand-in for the HSBColor helper (colour as hue, saturation, brightness), for running the game outside Unity.
+using UnityEngine;
+
+public struct HSBColor
+{
+	public float h, s, b, a;
+
+	public HSBColor(float h, float s, float b, float a) { this.h = h; this.s = s; this.b = b; this.a = a; }
+
+	public static HSBColor FromColor(Color color)
+	{
+		float max = Mathf.Max(color.r, Mathf.Max(color.g, color.b));
+		float min = Mathf.Min(color.r, Mathf.Min(color.g, color.b));
+		float d = max - min, h = 0f;
+		if (d > 0f)
+		{
+			if (max == color.r) h = (color.g - color.b) / d;
+			else if (max == color.g) h = 2f + (color.b - color.r) / d;
+			else h = 4f + (color.r - color.g) / d;
+			h /= 6f;
+			if (h < 0f) h += 1f;
+		}
+		return new HSBColor(h, max > 0f ? d / max : 0f, max, color.a);
+	}
+
+	public static Color ToColor(HSBColor hsb)
+	{
+		float v = Mathf.Clamp01(hsb.b), s = Mathf.Clamp01(hsb.s);
+		if (s <= 0f) return new Color(v, v, v, hsb.a);
+		float h = (hsb.h - Mathf.Floor(hsb.h)) * 6f;
+		int i = (int)h;
+		float f = h - i, p = v * (1f - s), q = v * (1f - s * f), t = v * (1f - s * (1f - f));
+		switch (i)
+		{
+			case 0: return new Color(v, t, p, hsb.a);
+			case 1: return new Color(q, v, p, hsb.a);
+			case 2: return new Color(p, v, t, hsb.a);
+			case 3: return new Color(p, q, v, hsb.a);
+			case 4: return new Color(t, p, v, hsb.a);
+			default: return new Color(v, p, q, hsb.a);
+		}
+	}
+}

@@ -1,0 +1,101 @@
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class DatabaseTests : GameTest
+{
+	static MainDatabase StartDatabase()
+	{
+		MainDatabase md = new GameObject("MainDatabase").AddComponent<MainDatabase>();
+		md.databaseName = "quiz.db";
+		md.UpdateDB();
+		return md;
+	}
+
+	static SQ_API_Instance StartApi()
+	{
+		GameObject go = new GameObject("SQ_API");
+		SQ_API_Instance api = go.AddComponent<SQ_API_Instance>();
+		api.APP = go.AddComponent<SQ_API_APP>();
+		api.Infos = go.AddComponent<SQ_API_Infos>();
+		return api;
+	}
+
+	static List<SQLiteAPIData> Row(params object[] pairs)
+	{
+		List<SQLiteAPIData> row = new List<SQLiteAPIData>();
+		for (int i = 0; i < pairs.Length; i += 2) row.Add(new SQLiteAPIData((string)pairs[i], pairs[i + 1]));
+		return row;
+	}
+
+	[Fact]
+	public void NewInstallKeepsFuelAndGoldAcrossRestart()
+	{
+		StartApi();
+		StartDatabase();
+		Assert.True(SQLiteAPI.databaseCreated);
+		Assert.True(File.Exists(Path.Combine(DataDir, "quiz.db")));
+		Assert.False(DatabaseHandler.LoadUserInfos());
+
+		// The player that GeneralLoading registers.
+		DatabaseHandler.database.InsertValues("Players", Row("playerName", "anonymous", "playerPassword", "pw", "playerEmail", "", "playerHash", "h1", "facebookID", 0, "fuel", 10, "gold", 100));
+		GoldHandler.SetGold(250);
+		GoldHandler.SpendGold(50);
+		FuelHandler.SetFuelCapacity(40);
+		FuelHandler.SetFuel(30, true);
+
+		GameStatus.gold = GameStatus.fuel = GameStatus.maxFuel = 0;
+		StartDatabase();
+		Assert.True(DatabaseHandler.LoadUserInfos());
+		Assert.Equal(200, GameStatus.gold);
+		Assert.Equal(30, GameStatus.fuel);
+		Assert.Equal(40, GameStatus.maxFuel);
+		Assert.Equal("anonymous", SQ.API.Infos.userName);
+	}
+
+	[Fact]
+	public void SqApiReachesTheInstanceThatAwoke()
+	{
+		SQ_API_Instance api = StartApi();
+		StartApi();
+		Assert.Same(api, JALRERA.API);
+		Assert.Same(api.APP, SQ.API.APP);
+		Assert.Same(api.Infos, SQ.API.Infos);
+		StartDatabase();
+		// Offline, the app hash is the local data version, "0" on a new install.
+		Assert.Equal("0", SQ.API.Infos.App_hash);
+	}
+
+	[Fact]
+	public void GameStatusReadsLevelsWrittenInBatches()
+	{
+		StartDatabase();
+		List<List<SQLiteAPIData>> levels = new List<List<SQLiteAPIData>>();
+		List<List<SQLiteAPIData>> unlocks = new List<List<SQLiteAPIData>>();
+		for (int n = 1; n <= 5; n++) {
+			levels.Add(Row("numLevel", n, "universeID", (n + 1) / 2, "decorID", n / 2, "version", "h" + n, "DLCHash", "0"));
+			if (n <= 3) unlocks.Add(Row("unlocked", "true", "version", "h" + n));
+		}
+		DatabaseHandler.database.InsertValues("Levels", levels, 2);
+		DatabaseHandler.database.MutlipleUpdateTable("Levels", unlocks, "version", 2);
+
+		GameStatus.currentDLCHash = "0";
+		GameStatus.FetchBiggestLevel();
+		Assert.Equal(3, GameStatus.biggestLevel);
+		Assert.Equal(2, GameStatus.lastStepReached);
+		GameStatus.currentDecorLoadedID = 2;
+		Assert.True(GameStatus.isDecorLoadedLastOfLD);
+		GameStatus.currentDecorLoadedID = -1;
+		Assert.Equal(5, DatabaseHandler.database.SelectAllFromTable("Levels", string.Empty, -1).Count);
+		Assert.Equal(4, DatabaseHandler.database.SelectItemFromTable("Levels", "numLevel", "1 ORDER BY numLevel DESC", 2)[1]["numLevel"].dataValue);
+	}
+
+	[Fact]
+	public void FailingStatementReadsAsNoRows()
+	{
+		SQLiteAPI db = new SQLiteAPI("empty.db");
+		Assert.Empty(db.SelectItemFromTable("Parametres", "value", "key = 'localversion'"));
+		Assert.Equal(0, db.CountLinesFromTable("Players", "playerID", string.Empty));
+	}
+}

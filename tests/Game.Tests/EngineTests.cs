@@ -1,0 +1,105 @@
+using System;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class EngineTests : GameTest
+{
+	[Fact]
+	public void AMetDisruptorIsRememberedAcrossARestartInItsDataFolder()
+	{
+		Assert.False(PerturbateurHandler.HasAlreadyEnconterThisPerturbateur("reverse"));
+		PerturbateurHandler.SetThisPerturbateurToAlreadyEncounter("reverse");
+		Host.Reset();
+		Assert.True(PerturbateurHandler.HasAlreadyEnconterThisPerturbateur("reverse"));
+		Assert.False(PerturbateurHandler.HasAlreadyEnconterThisPerturbateur("light"));
+
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir + "-other");
+		try { Assert.False(PerturbateurHandler.HasAlreadyEnconterThisPerturbateur("reverse")); }
+		finally { Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir); System.IO.Directory.Delete(DataDir + "-other", true); }
+	}
+
+	[Fact]
+	public void TheSlowBonusLastsItsTimeInRealSecondsThenRestoresTheGameSpeed()
+	{
+		GameObject go = new GameObject("Cooler");
+		Cooler cooler = go.AddComponent<Cooler>();
+		cooler.gameplaySourceAudio = go.AddComponent<AudioSource>();
+		cooler.gameplaySecondSource = new GameObject("Music").AddComponent<AudioSource>();
+
+		cooler.CoolGame(0.5f, 4f);
+		Host.Run(3.8f);
+		Assert.Equal(0.5f, Time.timeScale);
+		Assert.True(cooler.isCoolen);
+		Assert.Equal(0.5f, cooler.gameplaySecondSource.pitch);
+		Host.Run(0.4f);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.False(cooler.isCoolen);
+		Assert.Equal(1f, cooler.gameplaySecondSource.pitch);
+	}
+
+	[Fact]
+	public void ADestroyedLoadingScreenGoesAtTheEndOfTheFrameAndThenEqualsNull()
+	{
+		GameObject screen = new GameObject("LoadingQuestion");
+		new GameObject("Label").transform.parent = screen.transform;
+		screen.AddComponent<LoadingQuestionHandler>().ActiveMenu();
+
+		Assert.True(screen != null);
+		Assert.NotNull(GameObject.Find("LoadingQuestion/Label"));
+		Host.Frame();
+		Assert.True(screen == null);
+		Assert.False(screen);
+		Assert.Null(GameObject.Find("LoadingQuestion"));
+		Assert.Null(GameObject.Find("Label"));
+	}
+
+	[Fact]
+	public void TheBackgroundFollowsTheZoomFromItsFirstFrame()
+	{
+		GameObject cam = new GameObject("Camera");
+		Camera camera = cam.AddComponent<Camera>();
+		camera.orthographicSize = 2f;
+		BackgroundZoomFix fix = new GameObject("Background").AddComponent<BackgroundZoomFix>();
+		fix.camera = camera;
+		fix.transform.localScale = new Vector3(3f, 3f, 1f);
+
+		Host.Frame();
+		Assert.Equal(new Vector3(3f, 3f, 1f), fix.transform.localScale);
+		camera.orthographicSize = 4f;
+		Host.Frame();
+		Assert.Equal(new Vector3(6f, 6f, 2f), fix.transform.localScale);
+	}
+
+	[Fact]
+	public void AnInstantiatedPrefabWorksOnItsOwnCopiesOfTheObjectsItPointsAt()
+	{
+		Host.RegisterPrefab("Prefabs/ZoomedBackground", () =>
+		{
+			GameObject root = new GameObject("ZoomedBackground");
+			GameObject cam = new GameObject("Camera");
+			cam.transform.parent = root.transform;
+			cam.AddComponent<Camera>().orthographicSize = 2f;
+			GameObject bg = new GameObject("Background");
+			bg.transform.parent = root.transform;
+			bg.AddComponent<BackgroundZoomFix>().camera = cam.GetComponent<Camera>();
+			DisableClickTuto tuto = root.AddComponent<DisableClickTuto>();
+			tuto.collider = new Collider[] { cam.AddComponent<BoxCollider>(), bg.AddComponent<BoxCollider>() };
+			return root;
+		});
+		GameObject prefab = Resources.Load<GameObject>("Prefabs/ZoomedBackground");
+		GameObject copy = (GameObject)Object.Instantiate(prefab);
+
+		Host.Frame();
+		copy.transform.Find("Camera").GetComponent<Camera>().orthographicSize = 3f;
+		copy.GetComponent<DisableClickTuto>().DisableClick();
+		Host.Frame();
+
+		Assert.Equal(1.5f, copy.transform.Find("Background").localScale.x, 3);
+		Assert.False(copy.transform.Find("Background").GetComponent<BoxCollider>().enabled);
+		Assert.False(copy.transform.Find("Camera").GetComponent<BoxCollider>().enabled);
+		Assert.Equal(2f, prefab.transform.Find("Camera").GetComponent<Camera>().orthographicSize);
+		Assert.True(prefab.transform.Find("Background").GetComponent<BoxCollider>().enabled);
+		Assert.Null(GameObject.Find("ZoomedBackground"));
+	}
+}

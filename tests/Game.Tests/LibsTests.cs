@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using ChartboostSDK;
+using OnePF;
+using SimpleJSON;
+using UnityEngine;
+using Xunit;
+
+public class LibsTests : GameTest
+{
+	static void StartGame(int fuel, int gold)
+	{
+		GameObject go = new GameObject("SQ_API");
+		SQ_API_Instance api = go.AddComponent<SQ_API_Instance>();
+		api.Infos = go.AddComponent<SQ_API_Infos>();
+		api.Network = go.AddComponent<SQ_API_Network>();
+		api.SHOP = go.AddComponent<SQ_API_SHOP>();
+		api.USER = go.AddComponent<SQ_API_USER>();
+		MainDatabase md = new GameObject("MainDatabase").AddComponent<MainDatabase>();
+		md.databaseName = "quiz.db";
+		md.UpdateDB();
+		DatabaseHandler.database.InsertValues("Players", new List<SQLiteAPIData> {
+			new SQLiteAPIData("playerName", "anonymous"), new SQLiteAPIData("facebookID", 0),
+			new SQLiteAPIData("fuel", fuel), new SQLiteAPIData("gold", gold) });
+		GameStatus.fuel = fuel;
+		GameStatus.gold = gold;
+		GameStatus.maxFuel = 75;
+	}
+
+	static string Offer(string hash, string sku, string price, string promo)
+	{
+		return "{\"hash\":\"" + hash + "\",\"label\":\"Sac d'or\",\"description\":\"\",\"gold\":500,\"sku\":\"" + sku
+			+ "\",\"offer\":{\"hash\":\"o-" + hash + "\",\"price\":" + price + (promo == null ? "" : ",\"promo\":" + promo) + "}}";
+	}
+
+	static string Promo(double fromDays, double toDays, string price)
+	{
+		Func<double, string> date = d => "{\"date\":\"" + DateTime.UtcNow.AddDays(d).ToString("yyyy-MM-dd HH:mm:ss") + ".000000\",\"timezone\":\"UTC\"}";
+		return "{\"price\":" + price + ",\"startDate\":" + date(fromDays) + ",\"endDate\":" + date(toDays) + "}";
+	}
+
+	[Fact]
+	public void FuelNeedleSweepsUpAndSettlesOnTheNewFuelLevel()
+	{
+		StartGame(30, 0);
+		FuelHandler needle = new GameObject("Aiguille").AddComponent<FuelHandler>();
+		// 30 of 75 litres is 72 degrees: 360 - 72 + 90.
+		Assert.Equal(18f, needle.transform.localEulerAngles.z, 2);
+
+		GameStatus.fuel = 60;
+		needle.UpdatePointer();
+		// Up to the stop (360 + 90) in 0.2 s, then back down in 0.2 s.
+		Assert.True(Host.RunUntil(() => Mathf.Abs(needle.transform.localEulerAngles.z - 90f) < 0.01f, 0.3f));
+		Host.Run(0.3f);
+		// 60 litres is 144 degrees: 360 - 144 + 90 = 306; both tweens are gone.
+		Assert.Equal(306f, needle.transform.localEulerAngles.z, 2);
+		Assert.Null(needle.GetComponent<iTween>());
+	}
+
+	[Fact]
+	public void GoldOfferTakesThePromoPriceOnlyWhileItRuns()
+	{
+		StartGame(10, 0);
+		SQ_API_ITEM_Gold running = new SQ_API_ITEM_Gold(JSON.Parse(Offer("g1", "gold.small", "4.99", Promo(-1, 1, "2.99"))));
+		SQ_API_ITEM_Gold over = new SQ_API_ITEM_Gold(JSON.Parse(Offer("g2", "gold.big", "9.99", Promo(-3, -1, "1.99"))));
+		SQ_API_ITEM_Gold none = new SQ_API_ITEM_Gold(JSON.Parse(Offer("g3", "gold.huge", "19.99", null)));
+
+		Assert.Equal(2.99f, running.price);
+		Assert.Equal(9.99f, over.price);
+		Assert.Equal(19.99f, none.price);
+		Assert.Equal(500, none.gold);
+		Assert.Equal("o-g3", none.hashOffer);
+		Assert.Equal(3, DatabaseHandler.database.CountLinesFromTable("GoldOffers", "hash", ""));
+	}
+
+	[Fact]
+	public void GoldPurchaseFailsUnpaidAndOnlyATestGrantCreditsIt()
+	{
+		StartGame(10, 100);
+		SQ_API_ITEM_Gold item = new SQ_API_ITEM_Gold(JSON.Parse(Offer("g1", "gold.small", "4.99", null)));
+		InAppPurchaseHandler.skuHash[item.sku] = item;
+		InAppPurchaseHandler handler = new GameObject("InApp").AddComponent<InAppPurchaseHandler>();
+		handler.SubscrivePurchaseEvent();
+		int failures = 0;
+		InAppPurchaseHandler.PurchaseFailedHandler counter = () => failures++;
+		InAppPurchaseHandler.PurchaseFailed += counter;
+		try
+		{
+			InAppPurchaseHandler.PurchaseGold(item);
+			Assert.Equal(1, failures);
+			Assert.Equal(100, GameStatus.gold);
+			Assert.Equal(100, DatabaseHandler.database.SelectItemFromTable("Players", "gold", "1")[0]["gold"].AsInt);
+			Assert.Equal("achat::selection-pack", Xitti.pages[Xitti.pages.Count - 1][0]);
+
+			OpenIAB.TestGrantPurchase(item.sku);
+			InAppPurchaseHandler.PurchaseGold(item);
+			Assert.Equal(1, failures);
+			Assert.Equal(600, GameStatus.gold);
+			Assert.Equal(600, DatabaseHandler.database.SelectItemFromTable("Players", "gold", "1")[0]["gold"].AsInt);
+		}
+		finally
+		{
+			InAppPurchaseHandler.PurchaseFailed -= counter;
+			handler.UnsubscribeEvent();
+			OpenIAB.Reset();
+		}
+	}
+
+	[Fact]
+	public void FacebookLoginFromColdSignsInAndFetchesTheFriends()
+	{
+		StartGame(10, 0);
+		SQ.API.Infos.internetReachable = true;
+		FacebookHandler.facebookFriends = null;
+		try
+		{
+			// Not initialised yet: Login initialises first and logs in once the SDK answers.
+			FacebookHandler.Login();
+			Assert.False(FB.IsLoggedIn);
+			Assert.True(Host.RunUntil(() => FacebookHandler.facebookFriends != null && FacebookHandler.fullrequestDone, 1f));
+			Assert.True(FB.IsLoggedIn);
+			Assert.Equal("Camille Martin", SQ.API.Infos.userName);
+			Assert.Equal("camille.martin@mail.example", SQ.API.Infos.userEmail);
+			Assert.Equal(3, FacebookHandler.facebookFriends.Count);
+		}
+		finally
+		{
+			FB.Reset();
+		}
+	}
+
+	[Fact]
+	public void VideoButtonShowsOnlyWhileAnAdIsReady()
+	{
+		StartGame(0, 0);
+		SQ.API.Infos.internetReachable = true;
+		FuelFillByVideo fill = new GameObject("FuelFillByVideo").AddComponent<FuelFillByVideo>();
+		fill.buttonVideo = new GameObject("Video");
+		fill.buttonFB = new GameObject("FB");
+		fill.CheckVideoAvailable();
+		Assert.True(fill.buttonVideo.activeSelf);
+		Assert.False(fill.buttonFB.activeSelf);
+		Chartboost.adsAvailable = false;
+		try
+		{
+			fill.CheckVideoAvailable();
+			Assert.False(fill.buttonVideo.activeSelf);
+			Assert.True(fill.buttonFB.activeSelf);
+		}
+		finally
+		{
+			Chartboost.adsAvailable = true;
+		}
+	}
+}

@@ -1,0 +1,144 @@
+using System;
+using Server;
+using SimpleJSON;
+using UnityEngine;
+using Xunit;
+
+// The game's own API classes against the server stand-in on loopback.
+public class ServerTests : GameTest, IDisposable
+{
+	readonly GameServer server = new GameServer();
+
+	public ServerTests()
+	{
+		server.Start();
+		foreach (string host in GameServer.Hosts) Host.MapHost(host, server.Url);
+		GameObject go = new GameObject("SQ_API");
+		SQ_API_Instance api = go.AddComponent<SQ_API_Instance>();
+		api.EventManager = go.AddComponent<SQ_API_EventManager>();
+		api.Infos = go.AddComponent<SQ_API_Infos>();
+		api.Network = go.AddComponent<SQ_API_Network>();
+		api.APP = go.AddComponent<SQ_API_APP>();
+		api.USER = go.AddComponent<SQ_API_USER>();
+		api.GAME = go.AddComponent<SQ_API_GAME>();
+		api.SHOP = go.AddComponent<SQ_API_SHOP>();
+		MainDatabase md = new GameObject("MainDatabase").AddComponent<MainDatabase>();
+		md.databaseName = "quiz.db";
+		md.UpdateDB();
+		SQ.API.Network.CheckInternet();
+		Wait(() => SQ.API.Infos.connectionHasBeenChecked);
+		Assert.True(SQ.API.Infos.internetReachable);
+	}
+
+	public new void Dispose()
+	{
+		server.Stop();
+		base.Dispose();
+	}
+
+	static void Wait(Func<bool> done) { Assert.True(Host.RunUntil(done, 30)); }
+
+	static string Register()
+	{
+		SQ.API.USER.Register("anonymous", "pw");
+		Wait(() => !string.IsNullOrEmpty(SQ.API.Infos.User_hash));
+		return SQ.API.Infos.User_hash;
+	}
+
+	static void UserDatas(string key)
+	{
+		bool got = false;
+		SQ_API_USER.OnGetUserDatasDelegate done = n => got = true;
+		SQ.API.USER.OnGetUserDatasFinished += done;
+		SQ.API.USER.GetUserDatas(key);
+		Wait(() => got);
+		SQ.API.USER.OnGetUserDatasFinished -= done;
+	}
+
+	static int Count(string table, string where) { return DatabaseHandler.database.CountLinesFromTable(table, "rowid", where); }
+
+	static string Cell(string table, string column, string where) { return DatabaseHandler.database.SelectItemFromTable(table, column, where)[0][column].AsString; }
+
+	[Fact]
+	public void RegisterLoginAndUserDatasGiveTheAccountAndLevelsUpdateFillsTheTables()
+	{
+		GameStatus.gold = GameStatus.fuel = GameStatus.maxFuel = -1;
+		string hash = Register();
+		SQ.API.USER.Login(hash, "pw", false);
+		Wait(() => SQ.API.Infos.Login_cookie != "");
+		Assert.False(SQ.API.Infos.failLogin);
+		Assert.StartsWith("SESSION=", SQ.API.Infos.Login_cookie);
+		UserDatas("all");
+		Assert.Equal(100, GameStatus.gold);
+		Assert.Equal(10, GameStatus.fuel);
+		Assert.Equal(10, GameStatus.maxFuel);
+		Assert.Equal("VOITURE BASQUETTE", CarGarageHandler.currentCar.carName);
+
+		// As GeneralLoading does: the version first, then the update that it listens to.
+		bool version = false;
+		SQ.API.APP.OnGetVersionFinished += n => version = true;
+		SQ.API.APP.GetVersion();
+		Wait(() => version);
+		Assert.False(SQ.API.Infos.UpToDate);
+		GeneralLoading loading = new GameObject("GeneralLoading").AddComponent<GeneralLoading>();
+		loading.levelLoaded = true;
+		Host.Frame();
+		GeneralLoading.LDUpdated = false;
+		SQ.API.GAME.GetLevelsUpdate("0");
+		Wait(() => GeneralLoading.LDUpdated);
+
+		Assert.Equal(8, Count("Levels", "DLCHash = '0'"));
+		Assert.Equal(8, Count("Themes", "DLCHash = '0'"));
+		Assert.Equal(24, Count("Questions", "DLCHash = '0'"));
+		Assert.Equal(5, Count("Perturbateurs", "1"));
+		Assert.Equal(3, Count("Wall", "DLCHash = '0'"));
+		Assert.Equal("true", Cell("Levels", "unlocked", "numLevel = 1 AND DLCHash = '0'"));
+		// The wall with endStep 1 (before level 5) starts the second world.
+		Assert.Equal("0", Cell("Levels", "decorID", "numLevel = 4"));
+		Assert.Equal("1", Cell("Levels", "decorID", "numLevel = 5"));
+		Assert.Equal("car", Cell("Wall", "rewardType", "nextLevel = 5"));
+		// The local data now has the server's version.
+		Assert.Equal("12", Cell("Parametres", "value", "key = 'distantID'"));
+	}
+
+	[Fact]
+	public void WithoutTheLoginCookieTheServerAsksForALoginAndTheGameGoesOffline()
+	{
+		GameStatus.gold = -1;
+		Register();
+		SQ.API.USER.GetUserDatas("all");
+		Wait(() => !SQ.API.Infos.internetReachable);
+		Assert.Equal(-1, GameStatus.gold);
+	}
+
+	[Fact]
+	public void AWrongPasswordFailsTheLoginAndGivesNoCookie()
+	{
+		string hash = Register();
+		SQ.API.USER.Login(hash, "other", false);
+		Wait(() => SQ.API.Infos.failLogin);
+		Assert.Equal("", SQ.API.Infos.Login_cookie);
+		Assert.False(SQ.API.Infos.internetReachable);
+	}
+
+	[Fact]
+	public void AThreeStarSaveEarnsTheLevelRewardOnce()
+	{
+		SQ.API.USER.Login(Register(), "pw", false);
+		Wait(() => SQ.API.Infos.Login_cookie != "");
+		JSONNode reply = null;
+		SQ.API.GAME.OnSaveFinishedNode += (n, level) => reply = n;
+		string result = "{levelHash: lv-1, playDate: \"2024-1-2 10:00:00\", success: 1, finished: 1, totalRealTime: 20000, answers: []}";
+		SQ.API.GAME.Save(JSON.Parse(result));
+		Wait(() => reply != null);
+		Assert.Equal("game.save.success", reply["message"].Value);
+		Assert.Equal("game.level.reward.obtained", reply["rewards"]["status"].Value);
+		Assert.Equal(10, reply["rewards"]["amount"].AsInt);
+		reply = null;
+		SQ.API.GAME.Save(JSON.Parse(result));
+		Wait(() => reply != null);
+		Assert.Equal("game.level.reward.already.obtained", reply["rewards"]["status"].Value);
+		UserDatas("gold");
+		Assert.Equal(110, GameStatus.gold);
+	}
+}
