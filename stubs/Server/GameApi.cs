@@ -8,7 +8,7 @@ namespace Server
 {
 	public sealed partial class GameServer
 	{
-		JsonNode GameApi(Req q, string b, bool post)
+		JsonNode GameApi(Req q, string b)
 		{
 			Account a = q.User;
 			string c = At(q.Path, 2), d = At(q.Path, 3);

@@ -102,7 +102,7 @@ namespace Server
 				case "loginCheck": return Login(q);
 				case "internet": return new JsonObject { ["status"] = true, ["url"] = "http://" + Hosts[0] + "/" };
 				case "packages": return Bundle(At(p, 1));
-				case "app": return App(q, b);
+				case "app": return App(b);
 				case "log": return Ok();
 			}
 			if (!Areas.Contains(a)) return null;
@@ -114,7 +114,7 @@ namespace Server
 			switch (a)
 			{
 				case "user": return UserApi(q, b, post);
-				case "game": return GameApi(q, b, post);
+				case "game": return GameApi(q, b);
 				case "shop": return Buy(q);
 				case "dlc": return Dlc(q, b);
 			}

@@ -10,7 +10,7 @@ namespace Server
 {
 	public sealed partial class GameServer
 	{
-		JsonNode App(Req q, string b)
+		JsonNode App(string b)
 		{
 			JsonNode app = state.Content["app"], alert = state.Content["alert"];
 			switch (b)

@@ -58,6 +58,22 @@ public class LibsTests : GameTest
 	}
 
 	[Fact]
+	public void GoldLabelCountsInWholeCoinsUpToTheGold()
+	{
+		GameObject go = new GameObject("Gold");
+		UILabel label = go.AddComponent<UILabel>();
+		HUDMajValue hud = go.AddComponent<HUDMajValue>();
+		hud.part = HUDMajValue.HUDPART.animatedGold;
+		label.text = "100";
+		GameStatus.gold = 600;
+		hud.UpdateTxt();
+		Host.Run(1f);
+		Assert.InRange(int.Parse(label.text), 101, 599);
+		Host.Run(1.6f);
+		Assert.Equal("600", label.text);
+	}
+
+	[Fact]
 	public void GoldOfferTakesThePromoPriceOnlyWhileItRuns()
 	{
 		StartGame(10, 0);
@@ -150,6 +166,32 @@ public class LibsTests : GameTest
 		finally
 		{
 			Chartboost.adsAvailable = true;
+		}
+	}
+
+	[Fact]
+	public void FuelInviteNamesTheInvitedFriendOnlyWhenLoggedIn()
+	{
+		FacebookActions actions = new GameObject("FacebookActions").AddComponent<FacebookActions>();
+		List<bool> outcomes = new List<bool>();
+		string text = null;
+		FacebookActions.OnInvitDelegate seen = (ok, type, result) => { outcomes.Add(ok); text = result.Text; };
+		FacebookActions.OnInvit += seen;
+		try
+		{
+			actions.FBInvit(FacebookActions.INVITATION_TYPE.FUEL_GAIN);
+			Host.Frame();
+			FB.Login("email,public_profile,user_friends");
+			Host.Frame();
+			actions.FBInvit(FacebookActions.INVITATION_TYPE.FUEL_GAIN);
+			Host.Frame();
+			Assert.Equal(new[] { false, true }, outcomes);
+			Assert.Equal("[\"100000000000001\"]", JSON.Parse(text)["to"].ToString());
+		}
+		finally
+		{
+			FacebookActions.OnInvit -= seen;
+			FB.Reset();
 		}
 	}
 }
