@@ -90,7 +90,7 @@ namespace OnePF
 		// For tests only: the next purchase of this sku is paid.
 		internal static void TestGrantPurchase(string sku) { granted.Add(sku); }
 
-		internal static void Reset() { granted.Clear(); owned.Clear(); orders = 0; }
+		internal static void Reset() { granted.Clear(); owned.Clear(); orders = 0; OpenIABEventManager.Clear(); }
 	}
 }
 
@@ -102,6 +102,14 @@ public class OpenIABEventManager
 	public static event Action<Purchase> purchaseSucceededEvent, consumePurchaseSucceededEvent;
 	public static event Action<int, string> purchaseFailedEvent;
 
+	internal static void Clear()
+	{
+		billingSupportedEvent = restoreSucceededEvent = null;
+		billingNotSupportedEvent = queryInventoryFailedEvent = consumePurchaseFailedEvent = restoreFailedEvent = null;
+		queryInventorySucceededEvent = null;
+		purchaseSucceededEvent = consumePurchaseSucceededEvent = null;
+		purchaseFailedEvent = null;
+	}
 	internal static void BillingSupported() { if (billingSupportedEvent != null) billingSupportedEvent(); }
 	internal static void QueryInventorySucceeded(Inventory i) { if (queryInventorySucceededEvent != null) queryInventorySucceededEvent(i); }
 	internal static void PurchaseSucceeded(Purchase p) { if (purchaseSucceededEvent != null) purchaseSucceededEvent(p); }

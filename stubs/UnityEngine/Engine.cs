@@ -264,7 +264,7 @@ namespace UnityEngine
 			if (co.wait is WaitForEndOfFrame) return endOfFrame;
 			if (endOfFrame || co.frame >= frameCount) return false;
 			if (co.wait is WaitForSeconds) return time >= co.until - 1e-6;
-			if (co.wait is Coroutine c) return c.done;
+			if (co.wait is Coroutine c) return c.done || c.stopped;
 			if (co.wait is IHostWait h) return !h.keepWaiting;
 			return true;
 		}

@@ -26,6 +26,6 @@ namespace UnityEngine
 		}
 
 		// Host.Reset: the services' own state (the host map stays, as registered builders do).
-		static partial void ResetServices() { Input.Reset(); Screen.Reset(); AudioListener.Reset(); }
+		static partial void ResetServices() { Input.Reset(); Screen.Reset(); AudioListener.Reset(); OnePF.OpenIAB.Reset(); FB.Reset(); }
 	}
 }

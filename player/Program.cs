@@ -1,0 +1,125 @@
+// Does Unity's part for the game: starts the server stand-in (unless GAME_SERVER names one), maps
+// the game's hosts to it, loads the first scene, runs the loop paced to the wall clock and reads
+// commands on standard input: screen, tap <path>, wait <seconds>, quit.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+public static class Program
+{
+	public static int Main(string[] args)
+	{
+		Server.GameServer server = null;
+		string url = Environment.GetEnvironmentVariable("GAME_SERVER");
+		if (string.IsNullOrEmpty(url))
+		{
+			server = new Server.GameServer();
+			server.Start();
+			url = server.Url;
+			Debug.Log("Server stand-in at " + url);
+		}
+		foreach (string host in Server.GameServer.Hosts) Host.MapHost(host, url);
+		Scenes.Register();
+		Host.RealTime = true;
+		Application.LoadLevel(Scenes.Start);
+
+		BlockingCollection<string> commands = new BlockingCollection<string>();
+		Thread reader = new Thread(() =>
+		{
+			string line;
+			while ((line = Console.ReadLine()) != null) commands.Add(line);
+			commands.CompleteAdding();
+		}) { IsBackground = true };
+		reader.Start();
+
+		while (!commands.IsCompleted)
+		{
+			Host.Frame();
+			string command;
+			while (commands.TryTake(out command))
+				if (!Command(command.Trim())) { commands.CompleteAdding(); break; }
+		}
+		if (server != null) server.Stop();
+		return 0;
+	}
+
+	// Runs one command; false on quit.
+	static bool Command(string line)
+	{
+		int space = line.IndexOf(' ');
+		string verb = space < 0 ? line : line.Substring(0, space);
+		string arg = space < 0 ? "" : line.Substring(space + 1).Trim();
+		switch (verb)
+		{
+			case "": break;
+			case "quit": return false;
+			case "screen":
+				foreach (string l in Screen()) Console.Out.WriteLine(l);
+				break;
+			case "wait":
+				float seconds;
+				if (float.TryParse(arg, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds)) Host.Run(seconds);
+				else Console.Out.WriteLine("wait: seconds expected");
+				break;
+			case "tap":
+				GameObject go = Find(arg);
+				if (go == null) Console.Out.WriteLine("tap: no active object at " + arg);
+				else Tap(go);
+				break;
+			default:
+				Console.Out.WriteLine("unknown command: " + verb + " (screen, tap <path>, wait <seconds>, quit)");
+				break;
+		}
+		Console.Out.Flush();
+		return true;
+	}
+
+	// A tap as NGUI delivers one: press, release, click.
+	public static void Tap(GameObject go)
+	{
+		UICamera.Notify(go, "OnPress", true);
+		UICamera.Notify(go, "OnPress", false);
+		UICamera.Notify(go, "OnClick", null);
+	}
+
+	// Every active (and enabled) label with its text and every object a tap reaches, in the order
+	// they were made; a popup that its MicroPopupHandler has closed (slid off screen) shows nothing.
+	public static List<string> Screen()
+	{
+		List<string> lines = new List<string>();
+		foreach (Transform t in Object.FindObjectsOfType<Transform>())
+		{
+			MicroPopupHandler popup = t.GetComponentInParent<MicroPopupHandler>();
+			if (popup != null && !popup.opened) continue;
+			UILabel label = t.GetComponent<UILabel>();
+			if (label != null && label.enabled) lines.Add("label " + Path(t) + " = " + label.text.Replace("\n", "\\n"));
+			if (Tappable(t.gameObject)) lines.Add("tap   " + Path(t));
+		}
+		return lines;
+	}
+
+	public static GameObject Find(string path)
+	{
+		GameObject found = null;
+		foreach (Transform t in Object.FindObjectsOfType<Transform>())
+			if (Path(t) == path && (found == null || Tappable(t.gameObject) && !Tappable(found))) found = t.gameObject;
+		return found;
+	}
+
+	public static string Path(Transform t) { return t.parent == null ? t.name : Path(t.parent) + "/" + t.name; }
+
+	// An object with an enabled collider or, without a collider, a script that takes OnClick
+	// (UIButton, UIEventTrigger...).
+	static bool Tappable(GameObject go)
+	{
+		Collider collider = go.GetComponent<Collider>();
+		if (collider != null) return collider.enabled;
+		foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
+			if (mb.GetType().GetMethod("OnClick", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null) return true;
+		return false;
+	}
+}
