@@ -6,16 +6,12 @@ using UnityEngine;
 using Xunit;
 
 // The player's startup: scenes built in code, run against the in-process server.
-public class PlayerTests : GameTest
+public class PlayerTests : PlayerTest
 {
 	[Fact]
 	public void StartupBuildsTheMapOfTheServersFirstWorld()
 	{
-		using (Server.GameServer server = new Server.GameServer())
 		{
-			server.Start();
-			foreach (string host in Server.GameServer.Hosts) Host.MapHost(host, server.Url);
-			Scenes.Register();
 			Application.LoadLevel(Scenes.Start);
 
 			// The startup ends by wiring the map's button to the next world.
