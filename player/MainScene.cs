@@ -34,9 +34,20 @@ public static partial class Scenes
 
 		GameObject hud = Root("HUD");
 		HideHUDHandler hider = BuildHud(hud);
+		// The Facebook connection on the map, showing its state.
+		GameObject fb = hud.transform.Find("Camera/Anchor/Top").gameObject.Button("Facebook", Call(popups.GetComponent<LoginHandler>(), "FacebookLogin"));
+		MajOnFBConnect fbState = fb.Add<MajOnFBConnect>();
+		fbState.label = fb.Label("Label");
+		fbState.offline = "CONNEXION FACEBOOK";
+		fbState.onlineF = "CONNECTÉE À FACEBOOK";
+		fbState.onlineM = "CONNECTÉ À FACEBOOK";
 
 		GameObject shopRoot = Root("Shop");
 		ShopHandler shop = BuildShop(shopRoot, hider, p);
+		// The fuel alert's direct buy: the smallest tank at once, from the origin PopupHandler sets.
+		GameObject buy = popups.GetComponent<PopupHandler>().fuelBuyValidation.Button("Yes", Call(p.alert, "ClosePopup"));
+		buy.GetComponent<UIButton>().onClick.Add(Call(shop, "ValidateFuelBuy", Arg(buy.Add<ShopCategory>(), "originShop")));
+		buy.Label("Label", "FAIRE LE PLEIN");
 		GameObject buttons = hud.transform.Find("Camera/Anchor/ShopButtons").gameObject;
 		ShopButton(buttons, "Bank", shop, ShopCategory.Category.Banque, "BANQUE");
 		GameObject boost = ShopButton(buttons, "Boost", shop, ShopCategory.Category.Boost, "BONUS");
@@ -63,6 +74,8 @@ public static partial class Scenes
 		nav.pregameSequence = pregame;
 		nav.scoreSequence = score;
 		nav.gameplaySequences = new List<AudioSequence> { gameplay };
+		// The results' music starts once they have slid in.
+		foreach (UITweener t in nav.statItem.GetComponents<UITweener>()) if (t.tweenGroup == 0) t.onFinished.Add(Call(score, "LaunchSequence"));
 		nav.decorMusicHandler = decorMusic;
 
 		gameInit.root = root2D;
@@ -128,6 +141,7 @@ public static partial class Scenes
 		paf.values = new HUDMajValue[0];
 		paf.inviteButton = fuel.Button("Invite", Call(paf, "ClickInvit"));
 		paf.inviteButton.Label("Label", "INVITER DES AMIS");
+		paf.inviteButton.Add<FacebookInvitationController>();
 		paf.purchaseButton = fuel.Button("Purchase", Call(ph, "HandleDirectBuyClick"));
 		paf.purchaseButton.Label("Label", "FAIRE LE PLEIN");
 		paf.stationButton = ShopLink(fuel, "Station", ShopCategory.Category.Essence, "STATION ESSENCE");
@@ -135,6 +149,7 @@ public static partial class Scenes
 		GameObject x = ph.XFuelRoot = fuel.Button("XFuel");
 		ph.XFuelText = x.Label("Text", "JOUER QUAND MEME").gameObject;
 		ph.XFuelCross = x.Go("Cross");
+		x.Add<UIEventTrigger>().onClick.Add(Call(x.Add<LowFuelAd>(), "ShowAd")); // playing anyway shows an ad
 		FuelFillByVideo video = ph.videoFuelFiller = fuel.Add<FuelFillByVideo>();
 		video.popupHandler = size1;
 		video.buttonVideo = fuel.Button("Video", Call(video, "AskVideo"));
@@ -145,11 +160,10 @@ public static partial class Scenes
 		MicroPopupHandler alert = p.alert = ph.alertPopup = anchor.Popup("PopupAlert");
 		ph.fuelBuyValidation = alert.Panel("FuelBuyValidation");
 		ph.fuelBuyValidation.Label("Text", "ACHETER DU CARBURANT ?");
-		ShopLink(ph.fuelBuyValidation, "Yes", ShopCategory.Category.Essence, "STATION ESSENCE");
 		ph.fuelBuyValidation.Close(alert);
 		ph.goToBank = alert.Panel("GoToBank");
 		ph.goToBank.Label("Text", "PAS ASSEZ D'OR");
-		ShopLink(ph.goToBank, "Bank", ShopCategory.Category.Banque, "BANQUE");
+		ShopLink(ph.goToBank, "Bank", ShopCategory.Category.Banque, "BANQUE").Tap(Call(alert, "ClosePopup"));
 		ph.goToBank.Close(alert);
 		p.noMoreCoin = alert.Panel("NoMoreCoin");
 		p.noMoreCoin.Label("Text", "PAS ASSEZ D'OR");
@@ -372,12 +386,12 @@ public static partial class Scenes
 		}
 		ShopCategory origin = shop.panelFuelConfirmation.Add<ShopCategory>();
 		origin.originShop = ShopHandler.OriginShop.Shop;
-		shop.panelFuelConfirmation.Button("Yes", Call(shop, "ValidateFuelBuy", Arg(origin, "originShop"))).Label("Label", "ACHETER");
-		shop.panelBonusConfirmation.Button("Yes", Call(shop, "ValidateBonusBuy")).Label("Label", "ACHETER");
+		shop.panelFuelConfirmation.Button("Yes", Call(shop, "ValidateFuelBuy", Arg(origin, "originShop")), Call(alert, "ClosePopup")).Label("Label", "ACHETER");
+		shop.panelBonusConfirmation.Button("Yes", Call(shop, "ValidateBonusBuy"), Call(alert, "ClosePopup")).Label("Label", "ACHETER");
 		shop.syntheAchat = anchor.Popup("PopupSyntheAchat");
 		shop.achatProcessing = shop.syntheAchat.Panel("Processing");
 		shop.achatProcessing.Label("Text", "TRAITEMENT EN COURS");
-		shop.achatProcessing.Fade(0, 0f, 1f);
+		shop.syntheAchat.transform.Find("PanelFond").gameObject.Fade(0, 0f, 1f); // found by GetComponentInChildren while the panel is hidden
 		TutoPallier tuto = shop.tutoPallier = shopGo.Add<TutoPallier>();
 		tuto.popup = alert;
 		tuto.panel = alert.Panel("TutoPallier");
@@ -578,6 +592,7 @@ public static partial class Scenes
 		for (int i = 0; i < 4; i++) (nav.chiffres[i] = anchor.Go("Chiffre" + i)).Add<UITexture>().alpha = 0f;
 		GameObject chronoGo = anchor.Go("Chrono");
 		ChronoScript chrono = nav.chrono = chronoGo.Add<ChronoScript>();
+		chrono.scaleTime = 1f;
 		chrono.chronoLabel = chronoGo.Label("Label", "00:00");
 		chrono.chronoStrong = chronoGo.Label("Strong", "00:00").gameObject;
 		GameObject coin = nav.flipCoinGO = anchor.Go("FlipCoin");
@@ -707,7 +722,10 @@ public static partial class Scenes
 		game.Add<AnswerHandler>();
 		Freezer freezer = game.Add<Freezer>();
 		Cooler cooler = game.Add<Cooler>();
-		game.Add<BonusHandler>();
+		BonusHandler bonus = game.Add<BonusHandler>();
+		// The boosters, each with the stock left.
+		Value(game.Button("Freeze", Call(bonus, "Freeze_NonStatic")), "Count", HUDMajValue.HUDPART.freeze, "", "", true);
+		Value(game.Button("Slow", Call(bonus, "Cool_NonStatic")), "Count", HUDMajValue.HUDPART.slow, "", "", true);
 		freezer.chrono = cooler.chrono = nav.chrono;
 		freezer.sourceFreeze = game.Go("FreezeSound").Add<AudioSource>();
 		gp.inGameMusicLoop = freezer.sourceMusic = cooler.gameplaySourceAudio = game.Go("Music").Add<AudioSource>();
@@ -736,7 +754,7 @@ public static partial class Scenes
 			button.Tween<TweenScale>(0, 0.2f).to = new Vector3(0.9f, 0.9f, 1f);
 			UILabel label = dp.choix[i] = button.Label("Label");
 			label.gameObject.Add<HDFont>();
-			label.gameObject.Add<AnswerButtonProperty>().answerID = i;
+			label.gameObject.Add<AnswerButtonProperty>().answerID = 1 - i; // the first choice answers 1, as GamePlay restores them
 			label.gameObject.Tap(Call(game.GetComponent<AnswerHandler>(), "Answer", Arg(label.gameObject)));
 			label.GetComponent<Collider>().enabled = false;
 		}
@@ -754,11 +772,18 @@ public static partial class Scenes
 		gp.perturbateurFreezeObjectRight = game.Go("FreezeRight");
 		gp.perturbateurFreezeObjectRight.Move(0, new Vector3(600f, 0f, 0f), new Vector3(150f, 0f, 0f));
 		gp.decorTweenScale = game.Go("Decor").Tween<TweenScale>(0);
+		gp.decorTweenScale.to = new Vector3(0.6f, 0.6f, 1f); // "small" shrinks the play area
 		gp.chronoTweenScale = nav.chrono.gameObject.Tween<TweenScale>(0);
 		gp.perturbateurMiniGameTweenScale = new List<TweenScale> { gp.decorTweenScale };
 		gp.perturbateurMiniGameTweenPosition = new List<TweenPosition>();
 		gp.perturbateurMiniLabelGameObjectScalable = new List<GameObject> { dp.choix[0].gameObject, dp.choix[1].gameObject };
-		gp.perturbateurMiniLabelGameObjectScalable.ForEach(g => g.Tween<TweenScale>(99, 0.3f));
+		// The answers squash while the switch swaps them (group 0) and shrink for "shrink" (group 99).
+		foreach (GameObject g in gp.perturbateurMiniLabelGameObjectScalable)
+		{
+			TweenScale squash = g.Tween<TweenScale>(0, 0.3f);
+			squash.onFinished.Add(Call(squash, "ResetToBeginning")); // back to full size once swapped
+			g.Tween<TweenScale>(99, 0.3f).to = new Vector3(0.5f, 0.5f, 1f);
+		}
 		gp.flipCoin = nav.flipCoinGO.GetComponent<DoubleSideText>();
 		GameObject sticker = game.Go("Sticker3D");
 		sticker.Tween<TweenRotation>(0, 0.15f);
@@ -786,7 +811,7 @@ public static partial class Scenes
 		q.Add<QuestionProperty>();
 		q.Tween<TweenPosition>(0, 0.4f);
 		q.Tween<TweenRotation>(1, 0.4f);
-		q.Tween<TweenScale>(1, 0.4f);
+		q.Tween<TweenScale>(1, 0.4f).to = new Vector3(-1f, 1f, 1f); // a reversed question shows mirrored
 		return q;
 	}
 

@@ -28,6 +28,8 @@ public static partial class Scenes
 			string name = car;
 			Host.RegisterPrefab("Cars/" + name, () => Car(name));
 		}
+		// The world that a quiz pack's bundle holds (AssetBundle.Load finds it by this name).
+		Host.RegisterPrefab(DLCManager.decorPrefabNameInBundle, () => Decor(DLCManager.decorPrefabNameInBundle));
 	}
 
 	static Sprite Blank(int width, int height) { return new Sprite { texture = new Texture2D(width, height) }; }
@@ -40,7 +42,7 @@ public static partial class Scenes
 	}
 
 	// A world of the map: where PartialLevelBuilder puts the levels, walls and grids, and the
-	// bands leading to the previous and next worlds.
+	// bands leading to the previous and next worlds (none from a pack's world).
 	static GameObject Decor(string name)
 	{
 		GameObject d = Root(name);
@@ -48,8 +50,9 @@ public static partial class Scenes
 		d.Go("Levels").Add<UIPanel>();
 		UI2DSprite grid = d.Go("Grids").Go("Grid").Add<UI2DSprite>();
 		grid.sprite2D = Blank(258, 90);
-		int id = (int)System.Enum.Parse(typeof(GameStatus.DECORS), name);
-		DecorButton(d.Go("BandesNext"), "Next", id + 1);
+		int id = System.Enum.IsDefined(typeof(GameStatus.DECORS), name) ? (int)System.Enum.Parse(typeof(GameStatus.DECORS), name) : -1;
+		GameObject next = d.Go("BandesNext");
+		if (id >= 0) DecorButton(next, "Next", id + 1);
 		GameObject prev = d.Go("BandesPrev");
 		if (id > 0) DecorButton(prev, "Prev", id - 1);
 		d.Go("Layers").Go("Item1");

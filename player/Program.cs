@@ -17,7 +17,7 @@ public static class Program
 		string url = Environment.GetEnvironmentVariable("GAME_SERVER");
 		if (string.IsNullOrEmpty(url))
 		{
-			server = new Server.GameServer();
+			server = new Server.GameServer(null, System.IO.Path.Combine(Application.persistentDataPath, "server-state.json"));
 			server.Start();
 			url = server.Url;
 			Debug.Log("Server stand-in at " + url);

@@ -28,7 +28,7 @@ public class DailyRewardHandler : MonoBehaviour {
         if (node["status"].AsBool == true)
         {
             GameStatus.dailyReward = node["reward"]["amount"].AsInt;
-            GameStatus.gold = node["reward"]["gold"].AsInt;
+            GoldHandler.SetGold(node["reward"]["gold"].AsInt);
             Debug.LogWarning("DailyReward : " + GameStatus.dailyReward);
             // Values are set before the HUD refresh so it shows the new amounts.
             HUDMajValue.UpdateTxtAll(null);

@@ -861,6 +861,8 @@ public class GameNavigation : MonoBehaviour {
 	/// Moves to the level numbered one higher, if it exists, and returns to the board.
 	/// </summary>
 	public void GoGameNext(bool autoLaunch = true){
+		// Going on from a level's results ends the first launch, as a replay does (GoGameReplayCR).
+		PlayerPrefs.SetInt("firstLaunch", 1);
 		scoreSequence.StopSequence();
 		AudioController.PlayEffect(descenteCapotScore);
 		Debug.LogWarning("GO GAME NEXT");

@@ -46,6 +46,8 @@ public static class FB
 		FacebookAnswers.Later(() =>
 		{
 			IsInitialized = true;
+			// The SDK keeps on the device the session of a user who logged in before.
+			IsLoggedIn = System.IO.File.Exists(Session);
 			if (onInitComplete != null) onInitComplete();
 		});
 	}
@@ -59,6 +61,7 @@ public static class FB
 		FacebookAnswers.Later(() =>
 		{
 			IsLoggedIn = true;
+			System.IO.File.WriteAllText(Session, me.id);
 			if (callback != null) callback(new FBResult("{\"is_logged_in\":true,\"user_id\":\"" + me.id + "\",\"access_token\":\"stand-in-token\"}"));
 		});
 	}
@@ -66,7 +69,10 @@ public static class FB
 	public static void Logout()
 	{
 		IsLoggedIn = false;
+		System.IO.File.Delete(Session);
 	}
+
+	static string Session { get { return System.IO.Path.Combine(UnityEngine.Application.persistentDataPath, "facebook-session"); } }
 
 	// Answers /v2.1/<me|id>?fields=... (id, name, gender, email, picture..., friends) and /v2.1/fql?q=...limit+N.
 	public static void API(string query, HttpMethod method, FacebookDelegate callback = null, Dictionary<string, string> formData = null)

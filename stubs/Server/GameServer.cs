@@ -22,15 +22,20 @@ namespace Server
 
 		static readonly JsonSerializerOptions Json = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 		readonly State state;
+		readonly string statePath;
 		HttpListener listener;
 		Thread loop;
 
 		public int Port { get; private set; }
 		public string Url { get { return "http://127.0.0.1:" + Port; } }
 
-		public GameServer(string contentPath = null)
+		// With a state file, the accounts are read from it and written back after each request.
+		public GameServer(string contentPath = null, string statePath = null)
 		{
 			state = new State(contentPath ?? Path.Combine(AppContext.BaseDirectory, "content.json"));
+			this.statePath = statePath;
+			if (statePath != null) state.Load(statePath);
+			state.AddPlayers();
 		}
 
 		public void Start(int port = 0)
@@ -76,6 +81,7 @@ namespace Server
 		{
 			Req q = new Req(ctx.Request);
 			object reply = Route(q);
+			if (statePath != null) state.Save(statePath);
 			HttpListenerResponse r = ctx.Response;
 			byte[] body;
 			if (reply is byte[] b) { body = b; r.ContentType = "application/octet-stream"; }

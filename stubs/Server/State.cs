@@ -1,9 +1,10 @@
-// Stand-in for the game's REST server: its accounts and sessions in memory, and the content file it serves.
+// Stand-in for the game's REST server: its accounts and sessions (the accounts kept in a file when given one), and the content file it serves.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 
 namespace Server
@@ -50,6 +51,12 @@ namespace Server
 			}
 		}
 
+		static readonly JsonSerializerOptions Saved = new JsonSerializerOptions { IncludeFields = true };
+
+		public void Load(string file) { if (File.Exists(file)) Accounts.AddRange(JsonSerializer.Deserialize<List<Account>>(File.ReadAllText(file), Saved)); }
+
+		public void Save(string file) { File.WriteAllText(file, JsonSerializer.Serialize(Accounts, Saved)); }
+
 		public Account NewAccount(string username, string password, string email)
 		{
 			JsonNode d = Content["newAccount"];
@@ -58,6 +65,19 @@ namespace Server
 			foreach (JsonNode c in Content["cars"].AsArray()) if ((bool)c["unlocked"]) a.Cars.Add((string)c["hash"]);
 			Accounts.Add(a);
 			return a;
+		}
+
+		// The content's other players (the Facebook stand-in's friends who play), unless already there.
+		public void AddPlayers()
+		{
+			foreach (JsonNode p in Content["players"].AsArray())
+			{
+				if (ByFacebookId((string)p["facebookId"]) != null) continue;
+				Account a = NewAccount((string)p["username"], Guid.NewGuid().ToString("N"), "");
+				a.FacebookId = (string)p["facebookId"];
+				a.Car = (string)p["car"];
+				foreach (var r in p["results"].AsObject()) a.Results[r.Key] = new Result { Stars = (int)r.Value["stars"], BestTime = (int)r.Value["time"] };
+			}
 		}
 
 		public string OpenSession(Account a)

@@ -39,6 +39,7 @@ public abstract class PlayerTest : GameTest
 	// Loads the first scene and runs the startup until the map is built.
 	protected void Startup()
 	{
+		PartialLevelBuilder.LDbuilded = false;
 		Application.LoadLevel(Scenes.Start);
 		Assert.True(Host.RunUntil(() => PartialLevelBuilder.LDbuilded, 120f), "the map was not built");
 	}

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -29,6 +30,59 @@ public class PlayerTests : PlayerTest
 			Assert.Equal(new[] { 1 }, GameStatus.levelHandlers.Where(h => h.isUnlocked).Select(h => h.numLvl));
 		}
 	}
+
+	// Started again on the same data folder as the player starts it (a server of its own each time,
+	// its accounts kept in the data folder), the game logs in with the account it stored and
+	// reaches the same map, gold and fuel.
+	[Fact]
+	public void RestartLogsInWithTheStoredAccount()
+	{
+		string file = Path.Combine(Application.persistentDataPath, "server-state.json");
+		using (Serve(new global::Server.GameServer(null, file))) Start();
+		var (hash, map, hud) = (SQ.API.Infos.User_hash, Map(), Hud());
+
+		using (Serve(new global::Server.GameServer(null, file)))
+		{
+			Start();
+			Assert.True(SQ.API.Infos.internetReachable);
+			Assert.NotEmpty(SQ.API.Infos.Login_cookie);
+			Assert.Equal(hash, SQ.API.Infos.User_hash);
+			Assert.Equal(map, Map());
+			Assert.Equal(hud, Hud());
+		}
+	}
+
+	// With no server to reach, a start on a filled data folder goes offline and builds the same map.
+	[Fact]
+	public void StartsOfflineFromTheLocalData()
+	{
+		Start();
+		var map = Map();
+		Server.Stop();
+		Start();
+		Assert.False(SQ.API.Infos.internetReachable);
+		Assert.Equal(map, Map());
+	}
+
+	global::Server.GameServer Serve(global::Server.GameServer server)
+	{
+		server.Start();
+		foreach (string host in global::Server.GameServer.Hosts) Host.MapHost(host, server.Url);
+		return server;
+	}
+
+	// A start as a new process begins it: the engine and the flag the startup waits on cleared, the data folder kept.
+	void Start()
+	{
+		Host.Reset();
+		PartialLevelBuilder.LDbuilded = false;
+		Startup();
+		Host.Run(5f);
+	}
+
+	static List<(int, string, bool)> Map() { return GameStatus.levelHandlers.Select(h => (h.numLvl, h.GetLevel().hash, h.isUnlocked)).ToList(); }
+
+	static string Hud() { return Program.Find("HUD/Camera/Anchor/Top/Gold").GetComponent<UILabel>().text + " " + Program.Find("HUD/Camera/Anchor/Top/Fuel").GetComponent<UILabel>().text; }
 
 	static UIEventTrigger NextWorld()
 	{

@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+
+// The online and social jobs through the player's scenes and the server stand-in, driven by taps.
+public class SocialTests : PlayerTest
+{
+	const string Menu = "UI Root (2D)/Camera/Anchor/MenuPanel/";
+	const string Facebook = "HUD/Camera/Anchor/Top/Facebook";
+	const string Entry = "DLC/Camera/Anchor/Window/Grid/DLCEntry(Clone)";
+
+	void Start() { PartialLevelBuilder.LDbuilded = false; Startup(); Host.Run(5f); }
+
+	// A new player starts on the first level's menu; back from it is the map.
+	void ToMap() { Start(); Tap(Menu + "Back", 3f); }
+
+	void Restart() { Host.Reset(); Start(); }
+
+	static string Level(int num) { return Program.Path(GameStatus.GetLevelHandler(num).transform); }
+
+	static string Text(string path) { return Program.Find(path).GetComponent<UILabel>().text; }
+
+	// The server's answer to the game's own session.
+	JsonNode Ask(string path, string form = null)
+	{
+		HttpRequestMessage req = new HttpRequestMessage(form == null ? HttpMethod.Get : HttpMethod.Post, Server.Url + "/index.php/60/" + path);
+		if (form != null) req.Content = new StringContent(form, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
+		req.Headers.Add("Cookie", SQ.API.Infos.Login_cookie);
+		using (HttpClient http = new HttpClient()) return JsonNode.Parse(http.Send(req).Content.ReadAsStringAsync().Result);
+	}
+
+	[Fact]
+	public void FacebookLoginOnTheMapLinksThePlayersAccountOnTheServer()
+	{
+		ToMap();
+		string hash = SQ.API.Infos.User_hash;
+		Assert.Equal("CONNEXION FACEBOOK", Text(Facebook + "/Label"));
+		Tap(Facebook, 10f);
+		Assert.True(FB.IsLoggedIn);
+		JsonNode owner = Ask("user/check/facebookId/" + FB.UserId);
+		Assert.Equal("user.facebookId.used", (string)owner["message"]);
+		Assert.Equal(hash, (string)owner["user"]["hash"]);
+		Assert.Equal("Camille Martin", (string)Ask("user/data/all")["datas"]["username"]);
+		Assert.Equal(FB.UserId, DatabaseHandler.database.SelectItemFromTable("Players", "facebookID", "1")[0]["facebookID"].AsString);
+	}
+
+	[Fact]
+	public void FriendsStandOnTheMapAtTheirLevelsAndRaceTheirBestTimes()
+	{
+		ToMap();
+		Tap(Facebook, 10f);
+		PlayerPrefs.SetInt("firstLaunch", 1); // a player who has finished a level: the map at once
+		Restart();
+		Assert.Equal("CONNECTÉE À FACEBOOK", Text(Facebook + "/Label"));
+		var cars = UnityEngine.Object.FindObjectsOfType<FriendCarMap>().OrderBy(c => c.userName);
+		Assert.Equal(new[] { ("EMMA PETIT", 1), ("LUCAS BERNARD", 2) }, cars.Select(c => (c.userName, c.levelReached)));
+		foreach (FriendCarMap car in cars) Assert.InRange(GameStatus.GetLevelHandler(car.levelReached).transform.position.x - car.transform.position.x, 0f, 0.5f);
+
+		Tap(Level(1), 5f);
+		string race = Menu + "PregameCars/Cars/Car";
+		Assert.Equal(new[] { "LUCAS 21:00", "EMMA 52:00" }, new[] { 0, 1 }.Select(i => Program.Find(race + i).GetComponentsInChildren<UILabel>().Last().text + " " + Text(race + i + "/Info/Time")));
+	}
+
+	[Fact]
+	public void InvitingAFriendFillsTheTankOnceAndTheSameFriendIsRefused()
+	{
+		ToMap();
+		Tap(Facebook, 10f);
+		ChartboostSDK.Chartboost.adsAvailable = false; // no video to offer: the fuel alert offers the invitation
+		try
+		{
+			string fuel = "UIPopup/Camera/Anchor/PopupTaille1/PanelAlertFuel/Invite", alert = "UIPopup/Camera/Anchor/PopupAlert/";
+			FuelHandler.SetFuel(2);
+			Tap(Level(1), 3f);
+			Tap(fuel, 3f);
+			Assert.NotNull(Program.Find(alert + "ContinueFacebook"));
+			Assert.Equal(10, GameStatus.fuel);
+			Assert.Equal(10, (int)Ask("user/data/fuel")["data"]["fuel"]);
+
+			Tap(alert + "ContinueFacebook/Play", 3f);
+			Tap(Menu + "Back", 3f);
+			FuelHandler.SetFuel(2);
+			Tap(Level(1), 3f);
+			Tap(fuel, 3f);
+			Assert.NotNull(Program.Find(alert + "TryFBAgain"));
+			Assert.Equal(2, GameStatus.fuel);
+		}
+		finally { ChartboostSDK.Chartboost.adsAvailable = true; }
+	}
+
+	[Fact]
+	public void AResultSavedOfflineIsSentOnceTheGameIsOnlineAgain()
+	{
+		Start();
+		Tap(Menu + "Play", 6f);
+		Server.Stop();
+		Tap("UI Root (2D)/Camera/Anchor/GamePlay/Quit", 3f);
+		Assert.Equal(1, DatabaseHandler.database.CountLinesFromTable("DatasParties", "sended", "sended = 'false'"));
+
+		Server.Start(Server.Port);
+		Restart();
+		Assert.Equal(0, DatabaseHandler.database.CountLinesFromTable("DatasParties", "sended", string.Empty));
+		Assert.Equal("lv-1", (string)Ask("game/progress")["progress"][0]["level"]["hash"]);
+	}
+
+	[Fact]
+	public void TheServersAlertPopsAndTheStartupGoesOnOnceClosed()
+	{
+		JsonNode content = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "content.json")));
+		content["alert"] = new JsonObject { ["title"] = "INFO", ["content"] = "MAINTENANCE CE SOIR", ["link"] = "http://www.racegame.example/info", ["level"] = 0 };
+		Directory.CreateDirectory(DataDir);
+		File.WriteAllText(Path.Combine(DataDir, "content.json"), content.ToJsonString());
+		global::Server.GameServer alerting = new global::Server.GameServer(Path.Combine(DataDir, "content.json"));
+		alerting.Start();
+		try
+		{
+			foreach (string host in global::Server.GameServer.Hosts) Host.MapHost(host, alerting.Url);
+			PartialLevelBuilder.LDbuilded = false;
+			Application.LoadLevel(Scenes.Start);
+			Host.Run(5f);
+			Assert.Equal("MAINTENANCE CE SOIR", Text("UIPopupLoading/Popup/Alert/Text"));
+			Assert.Equal("http://www.racegame.example/info", Program.Find("UIPopupLoading/Popup/Alert/Link").GetComponent<WebRedirector>().myURL);
+			Assert.False(PartialLevelBuilder.LDbuilded);
+			Tap("UIPopupLoading/Popup/Alert/X", 1f);
+			Assert.True(Host.RunUntil(() => PartialLevelBuilder.LDbuilded, 60f));
+		}
+		finally { alerting.Stop(); }
+	}
+
+	[Fact]
+	public void APackIsNeverBoughtUnpaidAndOnceTheServerOwnsItItsWorldIsBuilt()
+	{
+		ToMap();
+		Tap("DLC/Camera/Anchor/WindowButton", 2f);
+		Assert.Equal("PACK DÉCOUVERTE", Text(Entry + "/Title"));
+		Tap(Entry, 5f); // the store answers unpaid
+		Assert.Equal("0.99 €", Text(Entry + "/Button/Label"));
+		Assert.Equal("dlc.notOwned", (string)Ask("dlc/check/pack-decouverte")["code"]);
+
+		Ask("dlc/buy", "dlcHash=pack-decouverte"); // bought before, on another device
+		Tap(Entry, 5f); // the server's check
+		Tap(Entry, 5f); // the bundle's download
+		Assert.Equal("VISITER", Text(Entry + "/Button/Label"));
+		Tap(Entry, 5f);
+		Assert.Equal("pack-decouverte", GameStatus.currentDLCHash);
+		Assert.True(PartialLevelBuilder.LDbuilded);
+		Assert.Equal(new[] { "lv-101", "lv-102" }, GameStatus.levelHandlers.Select(h => h.GetLevel().hash));
+	}
+}
