@@ -331,7 +331,7 @@ public static partial class Scenes
 			GameObject cat = cats.Go(c.ToString(), false);
 			catList.Add(cat);
 			cat.Move(1, new Vector3(0f, -800f, 0f), Vector3.zero);
-			cat.Move(0, Vector3.zero, new Vector3(0f, -800f, 0f));
+			cat.Move(0, Vector3.zero, new Vector3(0f, -800f, 0f)).onFinished.Add(Call(shop.shopTweenHandler, "DisableObject", Arg(cat)));
 			shop.shopTweenHandler.openers.Add(new CategoryTween { category = c, tweenContainers = new List<GameObject> { cat }, tweenGroup = 1 });
 			shop.shopTweenHandler.closers.Add(new CategoryTween { category = c, tweenContainers = new List<GameObject> { cat }, tweenGroup = 0 });
 			cat.Label("Title", c.ToString().ToUpper());

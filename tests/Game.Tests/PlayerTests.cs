@@ -71,11 +71,10 @@ public class PlayerTests : PlayerTest
 		return server;
 	}
 
-	// A start as a new process begins it: the engine and the flag the startup waits on cleared, the data folder kept.
+	// A start as a new process begins it: the engine cleared, the data folder kept.
 	void Start()
 	{
 		Host.Reset();
-		PartialLevelBuilder.LDbuilded = false;
 		Startup();
 		Host.Run(5f);
 	}

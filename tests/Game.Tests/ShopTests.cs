@@ -14,8 +14,8 @@ public class ShopTests : PlayerTest
 	const string Shop = "Shop/Camera/Anchor/", Cat = Shop + "Categories/", Hud = "HUD/Camera/Anchor/";
 	const string Popups = "UIPopup/Camera/Anchor/", Alert = Popups + "PopupTaille1/PanelAlertFuel/";
 
-	// The game's statics outlive a test.
-	public ShopTests() { PartialLevelBuilder.LDbuilded = FuelFillByVideo.JustSawVideo = false; }
+	// The game's statics outlive a test: a video seen in one would spare the next its ad.
+	public ShopTests() { FuelFillByVideo.JustSawVideo = false; }
 
 	// What the server holds for the signed-in player.
 	JsonNode ServerData()
@@ -178,7 +178,6 @@ public class ShopTests : PlayerTest
 		for (int start = 2; start <= 3; start++)
 		{
 			Host.Reset();
-			PartialLevelBuilder.LDbuilded = false;
 			Startup();
 			Host.Run(3f);
 			Assert.Equal((125, 125, 125), (GameStatus.gold, Db("gold"), (int)ServerData()["gold"]));
