@@ -8,14 +8,14 @@ public static class AD2Play
 	public enum ErrorCode { NoAdAvailable }
 
 	internal static bool adsAvailable = true;
-	internal static string portalUrl, appHash, appName;
+	internal static string portalUrl;
 
 	public static event Action OnAdClosed;
 	public static event Action<string, ErrorCode> OnErrorOccured;
 
 	public static void Configure(string url, string hash, string name)
 	{
-		portalUrl = url; appHash = hash; appName = name;
+		portalUrl = url;
 	}
 
 	public static void showAd(Positions position, string zone)

@@ -18,7 +18,6 @@ public class EventDelegate
 		public Object obj;
 		public string field;
 
-		public Parameter() { }
 		public Parameter(Object obj, string field) { this.obj = obj; this.field = field; }
 
 		// Read when the delegate runs: the named field or property of obj, or obj itself.
@@ -46,7 +45,6 @@ public class EventDelegate
 	public bool oneShot = false;
 
 	public MonoBehaviour target { get { return mTarget; } set { mTarget = value; mCallback = null; } }
-	public string methodName { get { return mMethodName; } set { mMethodName = value; mCallback = null; } }
 
 	public EventDelegate() { }
 	public EventDelegate(Callback call) { Set(call); }
@@ -163,7 +161,7 @@ public class UICamera : MonoBehaviour
 
 public class UIButtonColor : MonoBehaviour
 {
-	public enum State { Normal, Hover, Pressed, Disabled }
+	public enum State { Normal, Pressed }
 
 	// The maker's additions: raised when the button becomes pressed and when it stops being pressed.
 	public delegate void myAction();

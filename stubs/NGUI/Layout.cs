@@ -4,10 +4,6 @@ using UnityEngine;
 
 public class UIGrid : MonoBehaviour
 {
-	public enum Arrangement { Horizontal, Vertical }
-
-	public Arrangement arrangement = Arrangement.Horizontal;
-	public int maxPerLine = 0;
 	public float cellWidth = 200f;
 	public float cellHeight = 200f;
 	public bool repositionNow = false;
@@ -19,19 +15,15 @@ public class UIGrid : MonoBehaviour
 		if (repositionNow) { repositionNow = false; Reposition(); }
 	}
 
-	// Lays the (active) children out in cells from the top-left, a line at a time.
+	// Lays the (active) children out in one horizontal line of cells from the left.
 	public void Reposition()
 	{
-		int x = 0, y = 0;
+		int x = 0;
 		for (int i = 0; i < transform.childCount; i++)
 		{
 			Transform t = transform.GetChild(i);
 			if (!t.gameObject.activeSelf) continue;
-			float depth = t.localPosition.z;
-			t.localPosition = arrangement == Arrangement.Horizontal
-				? new Vector3(cellWidth * x, -cellHeight * y, depth)
-				: new Vector3(cellWidth * y, -cellHeight * x, depth);
-			if (++x >= maxPerLine && maxPerLine > 0) { x = 0; ++y; }
+			t.localPosition = new Vector3(cellWidth * x++, 0f, t.localPosition.z);
 		}
 	}
 }
@@ -88,13 +80,13 @@ public class UITable : MonoBehaviour
 
 public class UIScrollView : MonoBehaviour
 {
-	public enum Movement { Horizontal, Vertical, Unrestricted, Custom }
+	public enum Movement { Horizontal, Custom }
 
 	public Movement movement = Movement.Horizontal;
 	public Vector2 customMovement = new Vector2(1f, 0f);
 
-	bool canMoveX { get { return movement == Movement.Horizontal || movement == Movement.Unrestricted || (movement == Movement.Custom && customMovement.x != 0f); } }
-	bool canMoveY { get { return movement == Movement.Vertical || movement == Movement.Unrestricted || (movement == Movement.Custom && customMovement.y != 0f); } }
+	bool canMoveX { get { return movement == Movement.Horizontal || customMovement.x != 0f; } }
+	bool canMoveY { get { return movement == Movement.Custom && customMovement.y != 0f; } }
 
 	// Brings the content's top-left back to the clipped area's top-left.
 	public void ResetPosition()
@@ -125,7 +117,7 @@ public class UICenterOnChild : MonoBehaviour
 
 public class UIDragObject : MonoBehaviour
 {
-	public enum DragEffect { None, Momentum, MomentumAndSpring }
+	public enum DragEffect { Momentum, MomentumAndSpring }
 }
 
 public class UIDraggableCamera : MonoBehaviour
@@ -240,20 +232,17 @@ public class SpringPosition : MonoBehaviour
 
 public class UIAnchor : MonoBehaviour
 {
-	public enum Side { BottomLeft, Left, TopLeft, Top, TopRight, Right, BottomRight, Bottom, Center }
-
-	public Camera uiCamera;
 	public GameObject container;
-	public Side side = Side.Center;
 	public bool runOnlyOnce = true;
 	public Vector2 relativeOffset = Vector2.zero;
 	public Vector2 pixelOffset = Vector2.zero;
 
-	// Places the object on a side of its container widget, or of the screen seen by its camera, plus the offsets.
+	// Places the object on the centre of its container widget, or of the screen seen by its camera, plus the offsets.
 	protected void Update()
 	{
 		UIWidget w = container != null ? container.GetComponent<UIWidget>() : null;
 		Transform space = null;
+		Camera cam = null;
 		Vector3 min, max;
 		if (w != null)
 		{
@@ -264,99 +253,40 @@ public class UIAnchor : MonoBehaviour
 		}
 		else
 		{
-			if (uiCamera == null) uiCamera = GetComponentInParent<Camera>();
-			if (uiCamera == null) uiCamera = Camera.main;
-			if (uiCamera == null) return;
+			cam = GetComponentInParent<Camera>();
+			if (cam == null) cam = Camera.main;
+			if (cam == null) return;
 			min = Vector3.zero;
 			max = new Vector3(Screen.width, Screen.height, 0f);
 		}
-		int s = (int)side;
-		float fx = side == Side.Center || side == Side.Top || side == Side.Bottom ? 0.5f : (s >= 4 && s <= 6 ? 1f : 0f);
-		float fy = side == Side.Center || side == Side.Left || side == Side.Right ? 0.5f : (s >= 2 && s <= 4 ? 1f : 0f);
-		Vector3 v = new Vector3(Mathf.Lerp(min.x, max.x, fx), Mathf.Lerp(min.y, max.y, fy), 0f);
+		Vector3 v = new Vector3(Mathf.Lerp(min.x, max.x, 0.5f), Mathf.Lerp(min.y, max.y, 0.5f), 0f);
 		v.x = Mathf.Round(v.x + pixelOffset.x + relativeOffset.x * (max.x - min.x));
 		v.y = Mathf.Round(v.y + pixelOffset.y + relativeOffset.y * (max.y - min.y));
 		if (w != null) { if (space != null) v = space.TransformPoint(v); }
-		else v = NGUITools.ScreenToWorld(uiCamera, v);
+		else v = NGUITools.ScreenToWorld(cam, v);
 		v.z = transform.position.z;
 		transform.position = v;
 		if (runOnlyOnce) enabled = false;
 	}
 }
 
+// No style is set anywhere, so a stretch leaves the widget's size alone (NGUI's default, None).
 public class UIStretch : MonoBehaviour
 {
-	public enum Style { None, Horizontal, Vertical, Both, BasedOnHeight }
-
-	public Camera uiCamera;
 	public GameObject container;
-	public Style style = Style.None;
-	public bool runOnlyOnce = true;
-	public Vector2 relativeSize = Vector2.one;
 	public Vector2 borderPadding = Vector2.zero;
-
-	// Sizes the widget to its container widget, or to the screen in its root's units, less the border padding.
-	protected void Update()
-	{
-		if (style == Style.None) return;
-		UIWidget self = GetComponent<UIWidget>();
-		UIWidget w = container != null ? container.GetComponent<UIWidget>() : null;
-		float rw, rh;
-		if (w != null) { rw = w.width; rh = w.height; }
-		else
-		{
-			UIRoot root = GetComponentInParent<UIRoot>();
-			float adj = root != null ? root.activeHeight / (float)Mathf.Max(1, Screen.height) : 1f;
-			rw = Screen.width * adj; rh = Screen.height * adj;
-		}
-		Vector2 size = self != null ? new Vector2(self.width, self.height) : (Vector2)transform.localScale;
-		if (style == Style.BasedOnHeight) { size.x = relativeSize.x * rh; size.y = relativeSize.y * rh; }
-		else
-		{
-			if (style != Style.Vertical) size.x = relativeSize.x * rw;
-			if (style != Style.Horizontal) size.y = relativeSize.y * rh;
-		}
-		if (self != null)
-		{
-			self.width = Mathf.RoundToInt(size.x - borderPadding.x);
-			self.height = Mathf.RoundToInt(size.y - borderPadding.y);
-		}
-		else transform.localScale = new Vector3(size.x, size.y, 1f);
-		if (runOnlyOnce) enabled = false;
-	}
 }
 
 public class UIProgressBar : MonoBehaviour
 {
 	public delegate void OnDragFinished();
 
-	public UIWidget foregroundWidget;
-	public UIWidget backgroundWidget;
 	public OnDragFinished onDragFinished;
 	[SerializeField] protected float mValue = 1f;
-	float mAlpha = 1f;
+	// Nothing sets a foreground or background widget, so the alpha is only kept.
+	public float alpha = 1f;
 
-	public float value
-	{
-		get { return mValue; }
-		set
-		{
-			mValue = Mathf.Clamp01(value);
-			UIBasicSprite fg = foregroundWidget as UIBasicSprite;
-			if (fg != null && fg.type == UIBasicSprite.Type.Filled) fg.fillAmount = mValue;
-		}
-	}
-
-	public float alpha
-	{
-		get { return foregroundWidget != null ? foregroundWidget.alpha : backgroundWidget != null ? backgroundWidget.alpha : mAlpha; }
-		set
-		{
-			mAlpha = value;
-			if (foregroundWidget != null) foregroundWidget.alpha = value;
-			if (backgroundWidget != null) backgroundWidget.alpha = value;
-		}
-	}
+	public float value { get { return mValue; } set { mValue = Mathf.Clamp01(value); } }
 }
 
 public class UISlider : UIProgressBar

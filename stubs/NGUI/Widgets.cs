@@ -50,7 +50,7 @@ public class UIWidget : UIRect
 public class UILabel : UIWidget
 {
 	public enum Overflow { ShrinkContent, ClampContent, ResizeFreely, ResizeHeight }
-	public enum Effect { None, Shadow, Outline }
+	public enum Effect { None }
 
 	[SerializeField] string mText = "";
 	[SerializeField] int mFontSize = 16;
@@ -90,11 +90,11 @@ public class UILabel : UIWidget
 
 public abstract class UIBasicSprite : UIWidget
 {
-	public enum Type { Simple, Sliced, Tiled, Filled, Advanced }
-	public enum FillDirection { Horizontal, Vertical, Radial90, Radial180, Radial360 }
+	public enum Type { Simple, Filled }
+	public enum FillDirection { Horizontal }
 
 	public Type type = Type.Simple;
-	public FillDirection fillDirection = FillDirection.Radial360;
+	public FillDirection fillDirection;
 	[SerializeField] float mFillAmount = 1f;
 	public bool invert = false;
 
@@ -117,7 +117,7 @@ public class UISprite : UIBasicSprite
 	public override void MakePixelPerfect()
 	{
 		UISpriteData sd = mAtlas != null ? mAtlas.GetSprite(mSpriteName) : null;
-		if (sd != null && type != Type.Sliced && type != Type.Tiled) SizeTo(sd.width, sd.height);
+		if (sd != null) SizeTo(sd.width, sd.height);
 		base.MakePixelPerfect();
 	}
 }
@@ -167,7 +167,7 @@ public class UIPanel : UIRect
 
 public class UIRoot : MonoBehaviour
 {
-	public enum Scaling { Flexible, Constrained, ConstrainedOnMobiles }
+	public enum Scaling { Flexible, Constrained }
 
 	public Scaling scalingStyle = Scaling.Flexible;
 	public int manualHeight = 720;
@@ -231,7 +231,7 @@ public class BetterList<T>
 	public T[] buffer = new T[0];
 	public int size = 0;
 
-	public T this[int i] { get { return buffer[i]; } set { buffer[i] = value; } }
+	public T this[int i] { get { return buffer[i]; } }
 
 	public void Add(T item)
 	{

@@ -60,6 +60,7 @@ namespace Server
 			if (listener == null) return;
 			try { listener.Close(); } catch (ObjectDisposedException) { }
 			listener = null;
+			loop.Join();  // a request under way is answered and saved before the server is gone
 		}
 
 		public void Dispose() { Stop(); }

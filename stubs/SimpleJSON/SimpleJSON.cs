@@ -21,17 +21,14 @@ namespace SimpleJSON
 		public float AsFloat
 		{
 			get { float v; return float.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out v) ? v : 0f; }
-			set { Value = value.ToString(CultureInfo.InvariantCulture); }
 		}
 		public double AsDouble
 		{
 			get { double v; return double.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out v) ? v : 0.0; }
-			set { Value = value.ToString(CultureInfo.InvariantCulture); }
 		}
 		public bool AsBool
 		{
 			get { bool v; return bool.TryParse(Value, out v) ? v : !string.IsNullOrEmpty(Value); }
-			set { Value = value ? "true" : "false"; }
 		}
 
 		public override string ToString() { return ""; }

@@ -1,13 +1,11 @@
 // Stand-in for Unity's Application (UnityEngine): scenes, data folder, platform, for running the game outside Unity.
 using System;
-using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
 {
 	public static class Application
 	{
-		internal static readonly List<string> openedUrls = new List<string>();
 		internal static int m_targetFrameRate = -1;
 
 		public static int targetFrameRate { get { return m_targetFrameRate; } set { m_targetFrameRate = value; } }
@@ -28,8 +26,8 @@ namespace UnityEngine
 		// Sends OnApplicationQuit to the scripts; stopping the loop is the host's part.
 		public static void Quit() { Engine.SendAll("OnApplicationQuit", null); }
 
-		// Nothing is opened; the address is kept for whoever checks it.
-		public static void OpenURL(string url) { openedUrls.Add(url); }
+		// Nothing is opened.
+		public static void OpenURL(string url) { }
 
 		// Non-additive: at the end of the frame, every object not kept by DontDestroyOnLoad goes, then the scene is built.
 		public static void LoadLevel(string name)

@@ -12,7 +12,7 @@ namespace UnityEngine
 		internal static readonly List<GameObject> objects = new List<GameObject>();
 		internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
 		internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
-		internal static readonly List<KeyValuePair<Object, double>> destroyQueue = new List<KeyValuePair<Object, double>>();
+		internal static readonly List<Object> destroyQueue = new List<Object>();
 		internal static readonly List<Action> loads = new List<Action>();
 		static readonly List<GameObject> pending = new List<GameObject>();
 		internal static int buildDepth, prefabDepth, frameCount;
@@ -174,12 +174,11 @@ namespace UnityEngine
 
 		internal static void ProcessDestroys()
 		{
-			while (true)
+			while (destroyQueue.Count > 0)
 			{
-				var due = destroyQueue.FindAll(e => e.Value <= time + 1e-6);
-				if (due.Count == 0) return;
-				destroyQueue.RemoveAll(e => e.Value <= time + 1e-6);
-				foreach (var e in due) DestroyNow(e.Key);
+				Object[] due = destroyQueue.ToArray();
+				destroyQueue.Clear();
+				foreach (Object o in due) DestroyNow(o);
 			}
 		}
 

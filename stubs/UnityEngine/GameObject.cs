@@ -124,12 +124,7 @@ namespace UnityEngine
 		}
 		public static GameObject FindGameObjectWithTag(string tag)
 		{
-			GameObject[] all = FindGameObjectsWithTag(tag);
-			return all.Length > 0 ? all[0] : null;
-		}
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			return Engine.objects.FindAll(go => !go.m_destroyed && go.activeInHierarchy && go.tag == tag).ToArray();
+			return Engine.objects.Find(go => !go.m_destroyed && go.activeInHierarchy && go.tag == tag);
 		}
 	}
 

@@ -57,7 +57,6 @@ namespace UnityEngine
 			prefabs.Clear();
 			Resources.loaded.Clear();
 			PlayerPrefs.Forget();
-			Application.openedUrls.Clear();
 			Application.m_targetFrameRate = -1;
 			clockOffset = clock.Elapsed.TotalSeconds;
 			ResetServices();

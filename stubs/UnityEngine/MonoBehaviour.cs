@@ -60,7 +60,6 @@ namespace UnityEngine
 	public class AsyncOperation : YieldInstruction, IHostWait
 	{
 		internal bool m_done;
-		public bool isDone { get { return m_done; } }
 		public float progress { get { return m_done ? 1f : 0f; } }
 		public int priority { get; set; }
 		bool IHostWait.keepWaiting { get { return !m_done; } }

@@ -18,7 +18,6 @@ namespace UnityEngine
 			set { if (this is Component c && c.m_go != null) c.m_go.m_name = value; else m_name = value; }
 		}
 
-		public int GetInstanceID() { return m_id; }
 		public override int GetHashCode() { return m_id; }
 		public override bool Equals(object other) { return other == null ? IsNull(this) : other is Object o && this == o; }
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
@@ -32,13 +31,13 @@ namespace UnityEngine
 		public static bool operator !=(Object x, Object y) { return !(x == y); }
 		public static implicit operator bool(Object o) { return !IsNull(o); }
 
-		// Destroy: at the end of the frame (or after t seconds of game time); DestroyImmediate: at once.
-		public static void Destroy(Object obj, float t = 0f)
+		// Destroy: at the end of the frame; DestroyImmediate: at once.
+		public static void Destroy(Object obj)
 		{
-			if (!IsNull(obj)) Engine.destroyQueue.Add(new KeyValuePair<Object, double>(obj, Engine.time + t));
+			if (!IsNull(obj)) Engine.destroyQueue.Add(obj);
 		}
-		public static void DestroyObject(Object obj, float t = 0f) { Destroy(obj, t); }
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false) { Engine.DestroyNow(obj); }
+		public static void DestroyObject(Object obj) { Destroy(obj); }
+		public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
 
 		public static void DontDestroyOnLoad(Object target)
 		{

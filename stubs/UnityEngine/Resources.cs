@@ -69,7 +69,6 @@ namespace UnityEngine
 	{
 		internal byte[] m_bytes;
 
-		public byte[] bytes { get { return m_bytes; } }
 		public string text { get { return new UTF8Encoding(false).GetString(m_bytes).TrimStart('\uFEFF'); } }
 	}
 }

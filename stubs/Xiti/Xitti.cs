@@ -7,7 +7,6 @@ public static class Xitti
 	internal static readonly List<string[]> pages = new List<string[]>();
 	// Scheduled local notifications by id: delay in ms, title, text, flag. Never shown.
 	internal static readonly Dictionary<int, object[]> notifications = new Dictionary<int, object[]>();
-	internal static int badgeResets;
 
 	public static void SetPage(string page) { pages.Add(new[] { page }); }
 	public static void SetPage(string page, string a, string b, string c) { pages.Add(new[] { page, a, b, c }); }
@@ -26,5 +25,6 @@ public static class Xitti
 
 	public static void CancelLocalNotification(int id) { notifications.Remove(id); }
 
-	public static void ResetBadgeNumber() { badgeResets++; }
+	// No badge is shown, so there is none to reset.
+	public static void ResetBadgeNumber() { }
 }

@@ -69,10 +69,10 @@ public class iTween : MonoBehaviour
 		});
 	}
 
-	// Brings the volume of "audiosource" (or the target's AudioSource) to "volume".
+	// Brings the volume of "audiosource" to "volume".
 	public static void AudioTo(GameObject target, Hashtable args)
 	{
-		AudioSource source = args["audiosource"] as AudioSource ?? target.GetComponent<AudioSource>();
+		AudioSource source = (AudioSource)args["audiosource"];
 		float from = 0f;
 		Launch(target, args, () => from = source.volume, (e, p) =>
 		{

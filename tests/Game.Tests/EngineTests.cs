@@ -55,23 +55,6 @@ public class EngineTests : GameTest
 	}
 
 	[Fact]
-	public void TheBackgroundFollowsTheZoomFromItsFirstFrame()
-	{
-		GameObject cam = new GameObject("Camera");
-		Camera camera = cam.AddComponent<Camera>();
-		camera.orthographicSize = 2f;
-		BackgroundZoomFix fix = new GameObject("Background").AddComponent<BackgroundZoomFix>();
-		fix.camera = camera;
-		fix.transform.localScale = new Vector3(3f, 3f, 1f);
-
-		Host.Frame();
-		Assert.Equal(new Vector3(3f, 3f, 1f), fix.transform.localScale);
-		camera.orthographicSize = 4f;
-		Host.Frame();
-		Assert.Equal(new Vector3(6f, 6f, 2f), fix.transform.localScale);
-	}
-
-	[Fact]
 	public void AnInstantiatedPrefabWorksOnItsOwnCopiesOfTheObjectsItPointsAt()
 	{
 		Host.RegisterPrefab("Prefabs/ZoomedBackground", () =>

@@ -53,6 +53,17 @@ public abstract class PlayerTest : GameTest
 		Host.Run(seconds);
 	}
 
+	protected static string Text(string path) { return Program.Find(path).GetComponent<UILabel>().text; }
+
+	// The server's answer to the game's own session.
+	protected System.Text.Json.Nodes.JsonNode Ask(string path, string form = null)
+	{
+		var req = new System.Net.Http.HttpRequestMessage(form == null ? System.Net.Http.HttpMethod.Get : System.Net.Http.HttpMethod.Post, Server.Url + "/index.php/60/" + path);
+		if (form != null) req.Content = new System.Net.Http.StringContent(form, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
+		req.Headers.Add("Cookie", SQ.API.Infos.Login_cookie);
+		using (var http = new System.Net.Http.HttpClient()) return System.Text.Json.Nodes.JsonNode.Parse(http.Send(req).Content.ReadAsStringAsync().Result);
+	}
+
 	public override void Dispose()
 	{
 		base.Dispose();

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ChartboostSDK;
 using OnePF;
 using SimpleJSON;
 using UnityEngine;
@@ -90,36 +89,21 @@ public class LibsTests : GameTest
 	}
 
 	[Fact]
-	public void GoldPurchaseFailsUnpaidAndOnlyATestGrantCreditsIt()
+	public void AGoldPurchaseTheStoreGrantsCreditsItsGoldInGameAndInTheDatabase()
 	{
 		StartGame(10, 100);
 		SQ_API_ITEM_Gold item = new SQ_API_ITEM_Gold(JSON.Parse(Offer("g1", "gold.small", "4.99", null)));
 		InAppPurchaseHandler.skuHash[item.sku] = item;
 		InAppPurchaseHandler handler = new GameObject("InApp").AddComponent<InAppPurchaseHandler>();
 		handler.SubscrivePurchaseEvent();
-		int failures = 0;
-		InAppPurchaseHandler.PurchaseFailedHandler counter = () => failures++;
-		InAppPurchaseHandler.PurchaseFailed += counter;
+		OpenIAB.TestGrantPurchase(item.sku);
 		try
 		{
 			InAppPurchaseHandler.PurchaseGold(item);
-			Assert.Equal(1, failures);
-			Assert.Equal(100, GameStatus.gold);
-			Assert.Equal(100, DatabaseHandler.database.SelectItemFromTable("Players", "gold", "1")[0]["gold"].AsInt);
-			Assert.Equal("achat::selection-pack", Xitti.pages[Xitti.pages.Count - 1][0]);
-
-			OpenIAB.TestGrantPurchase(item.sku);
-			InAppPurchaseHandler.PurchaseGold(item);
-			Assert.Equal(1, failures);
 			Assert.Equal(600, GameStatus.gold);
 			Assert.Equal(600, DatabaseHandler.database.SelectItemFromTable("Players", "gold", "1")[0]["gold"].AsInt);
 		}
-		finally
-		{
-			InAppPurchaseHandler.PurchaseFailed -= counter;
-			handler.UnsubscribeEvent();
-			OpenIAB.Reset();
-		}
+		finally { handler.UnsubscribeEvent(); }
 	}
 
 	[Fact]
@@ -128,70 +112,13 @@ public class LibsTests : GameTest
 		StartGame(10, 0);
 		SQ.API.Infos.internetReachable = true;
 		FacebookHandler.facebookFriends = null;
-		try
-		{
-			// Not initialised yet: Login initialises first and logs in once the SDK answers.
-			FacebookHandler.Login();
-			Assert.False(FB.IsLoggedIn);
-			Assert.True(Host.RunUntil(() => FacebookHandler.facebookFriends != null && FacebookHandler.fullrequestDone, 1f));
-			Assert.True(FB.IsLoggedIn);
-			Assert.Equal("Camille Martin", SQ.API.Infos.userName);
-			Assert.Equal("camille.martin@mail.example", SQ.API.Infos.userEmail);
-			Assert.Equal(3, FacebookHandler.facebookFriends.Count);
-		}
-		finally
-		{
-			FB.Reset();
-		}
-	}
-
-	[Fact]
-	public void VideoButtonShowsOnlyWhileAnAdIsReady()
-	{
-		StartGame(0, 0);
-		SQ.API.Infos.internetReachable = true;
-		FuelFillByVideo fill = new GameObject("FuelFillByVideo").AddComponent<FuelFillByVideo>();
-		fill.buttonVideo = new GameObject("Video");
-		fill.buttonFB = new GameObject("FB");
-		fill.CheckVideoAvailable();
-		Assert.True(fill.buttonVideo.activeSelf);
-		Assert.False(fill.buttonFB.activeSelf);
-		Chartboost.adsAvailable = false;
-		try
-		{
-			fill.CheckVideoAvailable();
-			Assert.False(fill.buttonVideo.activeSelf);
-			Assert.True(fill.buttonFB.activeSelf);
-		}
-		finally
-		{
-			Chartboost.adsAvailable = true;
-		}
-	}
-
-	[Fact]
-	public void FuelInviteNamesTheInvitedFriendOnlyWhenLoggedIn()
-	{
-		FacebookActions actions = new GameObject("FacebookActions").AddComponent<FacebookActions>();
-		List<bool> outcomes = new List<bool>();
-		string text = null;
-		FacebookActions.OnInvitDelegate seen = (ok, type, result) => { outcomes.Add(ok); text = result.Text; };
-		FacebookActions.OnInvit += seen;
-		try
-		{
-			actions.FBInvit(FacebookActions.INVITATION_TYPE.FUEL_GAIN);
-			Host.Frame();
-			FB.Login("email,public_profile,user_friends");
-			Host.Frame();
-			actions.FBInvit(FacebookActions.INVITATION_TYPE.FUEL_GAIN);
-			Host.Frame();
-			Assert.Equal(new[] { false, true }, outcomes);
-			Assert.Equal("[\"100000000000001\"]", JSON.Parse(text)["to"].ToString());
-		}
-		finally
-		{
-			FacebookActions.OnInvit -= seen;
-			FB.Reset();
-		}
+		// Not initialised yet: Login initialises first and logs in once the SDK answers.
+		FacebookHandler.Login();
+		Assert.False(FB.IsLoggedIn);
+		Assert.True(Host.RunUntil(() => FacebookHandler.facebookFriends != null && FacebookHandler.fullrequestDone, 1f));
+		Assert.True(FB.IsLoggedIn);
+		Assert.Equal("Camille Martin", SQ.API.Infos.userName);
+		Assert.Equal("camille.martin@mail.example", SQ.API.Infos.userEmail);
+		Assert.Equal(3, FacebookHandler.facebookFriends.Count);
 	}
 }

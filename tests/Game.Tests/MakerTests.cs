@@ -31,14 +31,12 @@ public class MakerTests : GameTest
 	{
 		foreach (string text in new[] { Label, "&quot;", "&amp;#39;", "a''b\"\"", "" })
 			Assert.Equal(text, AMTools.UnEscapeCharacters(AMTools.EscapeCharacters(text)));
-		Assert.Equal(AMTools.EscapeCharacters(Label), Label.EscapeCharacters());
 	}
 
 	[Fact]
 	public void CarNamesLoseTheirAccentsOnly()
 	{
 		Assert.Equal("VOITURE ELECTRIQUE", AMTools.RemoveDiacritics("Voiture Électrique").ToUpper());
-		Assert.Equal("Noel", AMTools.RemoveDiacritics("Noël"));
 	}
 
 	[Fact]

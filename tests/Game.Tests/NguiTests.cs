@@ -85,18 +85,18 @@ public class NguiTests : GameTest
 		button.AddComponent<UIButton>().onClick.Add(new EventDelegate(switcher, "ClickToggle"));
 		button.SetActive(true);
 
-		Tap(button);
+		Program.Tap(button);
 		Assert.False(AudioController.musicsEnabled);
 		Assert.Equal(0f, slider.value);
 		Assert.Equal(0f, music.volume);
 		Assert.Equal(0, PlayerPrefs.GetInt("MusicEnabled"));
 
 		button.GetComponent<UIButton>().enabled = false;
-		Tap(button);
+		Program.Tap(button);
 		Assert.False(AudioController.musicsEnabled);
 
 		button.GetComponent<UIButton>().enabled = true;
-		Tap(button);
+		Program.Tap(button);
 		Assert.True(AudioController.musicsEnabled);
 		Assert.Equal(1f, slider.value);
 		Assert.Equal(1f, music.volume);
@@ -124,12 +124,5 @@ public class NguiTests : GameTest
 		Assert.Equal(0f, pages[0].transform.localPosition.x);
 		Assert.Equal(Screen.width, pages[2].transform.localPosition.x);
 		Assert.Equal(0f, pages[2].transform.localPosition.y);
-	}
-
-	static void Tap(GameObject go)
-	{
-		UICamera.Notify(go, "OnPress", true);
-		UICamera.Notify(go, "OnPress", false);
-		UICamera.Notify(go, "OnClick", null);
 	}
 }

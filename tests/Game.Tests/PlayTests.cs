@@ -14,9 +14,6 @@ public class PlayTests : PlayerTest
 	static string Map { get { return Program.Path(PartialLevelBuilder.currentDecorInstance.transform) + "/"; } }
 	static readonly JsonArray Steps = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "content.json")))["steps"].AsArray();
 
-	// The game's statics outlive a test as they outlive a scene: the next startup builds the map anew.
-	public PlayTests() { PartialLevelBuilder.LDbuilded = false; }
-
 	// Taps Play on the level's menu and runs the countdown until the first question can be answered.
 	void Play()
 	{
@@ -90,7 +87,7 @@ public class PlayTests : PlayerTest
 		Answer(false);
 		Assert.Equal(9, GameStatus.fuel);
 		Assert.Equal(9, (int)DatabaseHandler.database.SelectItemFromTable("Players", "fuel", "", -1)[0].FindData("fuel").dataValue);
-		Assert.Equal("9L", Program.Find("HUD/Camera/Anchor/Top/Fuel").GetComponent<UILabel>().text);
+		Assert.Equal("9L", Text("HUD/Camera/Anchor/Top/Fuel"));
 		for (int i = 0; i < 3; i++) Answer(true);
 		Results();
 		Assert.Equal(4, GamePlay.instance.devicesPanels.parentQuestions.transform.childCount);
@@ -127,7 +124,7 @@ public class PlayTests : PlayerTest
 		Tap("UIPopup/Camera/Anchor/PopupTuto/TutoLvl2/X", 3f);
 		Tap(Map + "Levels/2/Level2", 3f);
 		Assert.Equal(2, GameStatus.level.numLvl);
-		Assert.Equal("2", Program.Find(Anchor + "MenuPanel/LevelNum").GetComponent<UILabel>().text);
+		Assert.Equal("2", Text(Anchor + "MenuPanel/LevelNum"));
 		Tap(Anchor + "MenuPanel/Back", 3f);
 		Assert.True(GameStatus.gameNav.plateauUI.activeSelf);
 	}
@@ -209,6 +206,6 @@ public class PlayTests : PlayerTest
 		Tap(Map + "Walls/Wall/NormalUnlock/ButtonStar", 3f);
 		Assert.True(GameStatus.GetLevelHandler(3).isUnlocked);
 		Assert.Equal(gold + 20, GameStatus.gold);
-		Assert.Equal("20", Program.Find("UIPopup/Camera/Anchor/PopupAlert/StepGiveGold/StickerTextBot/GoldValue").GetComponent<UILabel>().text);
+		Assert.Equal("20", Text("UIPopup/Camera/Anchor/PopupAlert/StepGiveGold/StickerTextBot/GoldValue"));
 	}
 }

@@ -1,18 +1,13 @@
 using System;
-using Server;
 using SimpleJSON;
 using UnityEngine;
 using Xunit;
 
 // The game's own API classes against the server stand-in on loopback.
-public class ServerTests : GameTest, IDisposable
+public class ServerTests : PlayerTest
 {
-	readonly GameServer server = new GameServer();
-
 	public ServerTests()
 	{
-		server.Start();
-		foreach (string host in GameServer.Hosts) Host.MapHost(host, server.Url);
 		GameObject go = new GameObject("SQ_API");
 		SQ_API_Instance api = go.AddComponent<SQ_API_Instance>();
 		api.EventManager = go.AddComponent<SQ_API_EventManager>();
@@ -28,12 +23,6 @@ public class ServerTests : GameTest, IDisposable
 		SQ.API.Network.CheckInternet();
 		Wait(() => SQ.API.Infos.connectionHasBeenChecked);
 		Assert.True(SQ.API.Infos.internetReachable);
-	}
-
-	public new void Dispose()
-	{
-		server.Stop();
-		base.Dispose();
 	}
 
 	static void Wait(Func<bool> done) { Assert.True(Host.RunUntil(done, 30)); }

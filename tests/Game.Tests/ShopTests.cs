@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using System.Reflection;
 using System.Text.Json.Nodes;
 using UnityEngine;
@@ -18,17 +17,9 @@ public class ShopTests : PlayerTest
 	public ShopTests() { FuelFillByVideo.JustSawVideo = false; }
 
 	// What the server holds for the signed-in player.
-	JsonNode ServerData()
-	{
-		using HttpClient http = new HttpClient();
-		HttpRequestMessage req = new HttpRequestMessage(HttpMethod.Get, Server.Url + "/index.php/60/user/data/all");
-		req.Headers.Add("Cookie", SQ.API.Infos.Login_cookie);
-		return JsonNode.Parse(http.Send(req).Content.ReadAsStringAsync().Result)["datas"];
-	}
+	JsonNode ServerData() { return Ask("user/data/all")["datas"]; }
 
 	static int Db(string column) { return DatabaseHandler.database.SelectItemFromTable("Players", column, "1")[0][column].AsInt; }
-
-	static string Text(string path) { return Program.Find(path).GetComponent<UILabel>().text; }
 
 	static bool Opened(string popup) { return Program.Find(Popups + popup).GetComponent<MicroPopupHandler>().opened; }
 
@@ -40,9 +31,11 @@ public class ShopTests : PlayerTest
 		Host.Run(1f);
 	}
 
-	// From the first launch's level menu back to the map, then a tap on level 1.
-	void TapLevelOne()
+	// Down to 3 litres, from the first launch's level menu back to the map, then a tap on level 1.
+	void LowOnFuelTapLevelOne()
 	{
+		Startup();
+		LoseFuel(7);
 		Host.Run(5f);
 		Tap("UI Root (2D)/Camera/Anchor/MenuPanel/Back", 3f);
 		Tap("PlateauRoot/Anchor/PlateauPanel/DragablePanel/AnchorPaysages/FutureCity(Clone)/Levels/1/Level1", 3f);
@@ -126,9 +119,7 @@ public class ShopTests : PlayerTest
 	[Fact]
 	public void LowOnFuelAVideoAddsThreeLitresAndTheLevelOpens()
 	{
-		Startup();
-		LoseFuel(7);
-		TapLevelOne();
+		LowOnFuelTapLevelOne();
 		Assert.Equal("ATTENTION !\nVOUS N'AVEZ PLUS\nQUE 3 LITRES !", Text(Alert + "StandardText"));
 		Tap(Alert + "Video", 3f);
 		Assert.Equal((6, 6, 6), (GameStatus.fuel, Db("fuel"), (int)ServerData()["fuel"]));
@@ -138,9 +129,7 @@ public class ShopTests : PlayerTest
 	[Fact]
 	public void LowOnFuelTheSmallestTankIsBoughtAtOnceAndTheLevelOpens()
 	{
-		Startup();
-		LoseFuel(7);
-		TapLevelOne();
+		LowOnFuelTapLevelOne();
 		Tap(Alert + "Purchase");
 		Tap(Popups + "PopupAlert/FuelBuyValidation/Yes", 3f);
 		Assert.Equal((15, 15, 50), (GameStatus.fuel, GameStatus.maxFuel, GameStatus.gold));
@@ -151,9 +140,7 @@ public class ShopTests : PlayerTest
 	[Fact]
 	public void LowOnFuelPlayingAnywayShowsAnAdThenTheLevel()
 	{
-		Startup();
-		LoseFuel(7);
-		TapLevelOne();
+		LowOnFuelTapLevelOne();
 		Tap(Alert + "XFuel", 3f);
 		Assert.EndsWith("portal.example/home", AD2Play.portalUrl);
 		Assert.True(GameStatus.isInPregame);
@@ -162,9 +149,7 @@ public class ShopTests : PlayerTest
 	[Fact]
 	public void LowOnFuelTheStationIsOneTapAway()
 	{
-		Startup();
-		LoseFuel(7);
-		TapLevelOne();
+		LowOnFuelTapLevelOne();
 		Tap(Alert + "Station", 2f);
 		Assert.False(Opened("PopupTaille1"));
 		Assert.True(Program.Find(Cat + "Essence/SmallPack").activeInHierarchy);

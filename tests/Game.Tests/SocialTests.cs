@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
@@ -14,7 +13,7 @@ public class SocialTests : PlayerTest
 	const string Facebook = "HUD/Camera/Anchor/Top/Facebook";
 	const string Entry = "DLC/Camera/Anchor/Window/Grid/DLCEntry(Clone)";
 
-	void Start() { PartialLevelBuilder.LDbuilded = false; Startup(); Host.Run(5f); }
+	void Start() { Startup(); Host.Run(5f); }
 
 	// A new player starts on the first level's menu; back from it is the map.
 	void ToMap() { Start(); Tap(Menu + "Back", 3f); }
@@ -22,17 +21,6 @@ public class SocialTests : PlayerTest
 	void Restart() { Host.Reset(); Start(); }
 
 	static string Level(int num) { return Program.Path(GameStatus.GetLevelHandler(num).transform); }
-
-	static string Text(string path) { return Program.Find(path).GetComponent<UILabel>().text; }
-
-	// The server's answer to the game's own session.
-	JsonNode Ask(string path, string form = null)
-	{
-		HttpRequestMessage req = new HttpRequestMessage(form == null ? HttpMethod.Get : HttpMethod.Post, Server.Url + "/index.php/60/" + path);
-		if (form != null) req.Content = new StringContent(form, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
-		req.Headers.Add("Cookie", SQ.API.Infos.Login_cookie);
-		using (HttpClient http = new HttpClient()) return JsonNode.Parse(http.Send(req).Content.ReadAsStringAsync().Result);
-	}
 
 	[Fact]
 	public void FacebookLoginOnTheMapLinksThePlayersAccountOnTheServer()

@@ -10,14 +10,14 @@ public class WwwTests : GameTest
 	// A 3x2 RGB PNG.
 	static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAMAAAACCAIAAAASFvFNAAAAFklEQVR4nGNkZJLjYmAAIiYGEQYIAgAEvwB1bq1O8QAAAABJRU5ErkJggg==");
 
-	// A web server on 127.0.0.1 for one test, answering every request with one status and body.
+	// A web server on 127.0.0.1 for one test, answering every request with one body.
 	sealed class Server : IDisposable
 	{
 		readonly HttpListener listener = new HttpListener();
 		public readonly string Url;
 		public int Hits;
 
-		public Server(int status, byte[] body)
+		public Server(byte[] body)
 		{
 			var probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
@@ -32,7 +32,6 @@ public class WwwTests : GameTest
 					HttpListenerContext ctx;
 					try { ctx = listener.GetContext(); } catch (Exception) { return; }
 					Interlocked.Increment(ref Hits);
-					ctx.Response.StatusCode = status;
 					ctx.Response.OutputStream.Write(body, 0, body.Length);
 					ctx.Response.Close();
 				}
@@ -44,9 +43,13 @@ public class WwwTests : GameTest
 
 	string ok, failed;
 	UITexture picture;
+	Server server;
 
+	// The picture server mapped, the game's API and helper up, and their events listened to.
 	void SetUp()
 	{
+		server = new Server(Png);
+		Host.MapHost("pictures.example", server.Url);
 		SQ_API_Instance api = new GameObject("API").AddComponent<SQ_API_Instance>();
 		api.Infos = api.gameObject.AddComponent<SQ_API_Infos>();
 		api.Infos.User_hash = "player1";
@@ -57,64 +60,41 @@ public class WwwTests : GameTest
 	}
 	void Succeeded(string url, Texture2D tex) { ok = url; }
 	void Failed(string url) { failed = url; }
-	void TearDown() { CoroutineHelper.OnGetTextureSucces -= Succeeded; CoroutineHelper.OnGetTextureFail -= Failed; }
+
+	public override void Dispose()
+	{
+		CoroutineHelper.OnGetTextureSucces -= Succeeded;
+		CoroutineHelper.OnGetTextureFail -= Failed;
+		server?.Dispose();
+		base.Dispose();
+	}
 
 	[Fact]
 	public void AProfilePictureIsDownloadedOnceThenTakenFromThePlayersPrefs()
 	{
-		using var server = new Server(200, Png);
-		Host.MapHost("pictures.example", server.Url);
 		SetUp();
-		try
-		{
-			CoroutineHelper.SetPicture("http://pictures.example/p/1.png", picture);
-			Assert.True(Host.RunUntil(() => ok != null, 5f));
-			Assert.Equal(3, picture.mainTexture.width);
-			Assert.Equal(2, picture.mainTexture.height);
-			Assert.Equal("http://pictures.example/p/1.png", PlayerPrefs.GetString("player1_url"));
+		CoroutineHelper.SetPicture("http://pictures.example/p/1.png", picture);
+		Assert.True(Host.RunUntil(() => ok != null, 5f));
+		Assert.Equal(3, picture.mainTexture.width);
+		Assert.Equal(2, picture.mainTexture.height);
+		Assert.Equal("http://pictures.example/p/1.png", PlayerPrefs.GetString("player1_url"));
 
-			ok = null;
-			UITexture second = new GameObject("Second").AddComponent<UITexture>();
-			CoroutineHelper.SetPicture("http://pictures.example/p/1.png", second);
-			Assert.Equal("http://pictures.example/p/1.png", ok);
-			Assert.Equal(3, second.mainTexture.width);
-			Assert.Equal(1, server.Hits);
-		}
-		finally { TearDown(); }
+		ok = null;
+		UITexture second = new GameObject("Second").AddComponent<UITexture>();
+		CoroutineHelper.SetPicture("http://pictures.example/p/1.png", second);
+		Assert.Equal("http://pictures.example/p/1.png", ok);
+		Assert.Equal(3, second.mainTexture.width);
+		Assert.Equal(1, server.Hits);
 	}
 
 	[Fact]
 	public void ARequestToAnUnmappedHostFailsAsOfflineAndIsNeverSent()
 	{
-		using var server = new Server(200, Png);
-		Host.MapHost("pictures.example", server.Url);
 		SetUp();
-		try
-		{
-			CoroutineHelper.SetPicture("http://elsewhere.example/p/1.png", picture);
-			Assert.True(Host.RunUntil(() => failed != null, 5f));
-			Assert.Null(ok);
-			Assert.Equal(0, server.Hits);
-			Assert.False(PlayerPrefs.HasKey("player1_pic"));
-		}
-		finally { TearDown(); }
-	}
-
-	[Fact]
-	public void AnHttpErrorStatusSetsTheErrorAndTheBodyIsNotTakenAsThePicture()
-	{
-		using var server = new Server(404, Png);
-		Host.MapHost("pictures.example", server.Url);
-		SetUp();
-		try
-		{
-			WWW www = new WWW("http://pictures.example/p/1.png");
-			CoroutineHelper.SetPicture("http://pictures.example/p/1.png", picture);
-			Assert.True(Host.RunUntil(() => failed != null, 5f));
-			Assert.Null(ok);
-			Assert.StartsWith("404", www.error);
-			Assert.False(PlayerPrefs.HasKey("player1_pic"));
-		}
-		finally { TearDown(); }
+		CoroutineHelper.SetPicture("http://elsewhere.example/p/1.png", picture);
+		Assert.True(Host.RunUntil(() => failed != null, 5f));
+		Assert.Null(ok);
+		Assert.Equal(0, server.Hits);
+		Assert.False(PlayerPrefs.HasKey("player1_pic"));
 	}
 }

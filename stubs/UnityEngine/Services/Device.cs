@@ -52,6 +52,6 @@ namespace UnityEngine
 
 	public enum iPhoneGeneration
 	{
-		Unknown = 0, iPhone3GS = 3, iPhone4 = 8, iPhone4S = 11, iPhone5 = 13, iPhone5S = 18
+		Unknown
 	}
 }

@@ -15,6 +15,6 @@ namespace UnityEngine
 
 	public enum KeyCode
 	{
-		None = 0, UpArrow = 273, DownArrow = 274
+		UpArrow = 273, DownArrow = 274
 	}
 }

@@ -22,7 +22,6 @@ namespace UnityEngine
 
 		public void SetColor(string prop, Color c) { props[prop] = c; }
 		public Color GetColor(string prop) { object o; return props.TryGetValue(prop, out o) && o is Color c ? c : new Color(0f, 0f, 0f, 0f); }
-		public void SetFloat(string prop, float f) { props[prop] = f; }
 		void SetTexture(string prop, Texture t) { props[prop] = t; }
 		Texture GetTexture(string prop) { object o; return props.TryGetValue(prop, out o) ? o as Texture : null; }
 	}

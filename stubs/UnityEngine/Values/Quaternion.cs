@@ -29,7 +29,6 @@ namespace UnityEngine
 				else { float m20 = 2f * (x * z - y * w), m00 = 1f - 2f * (y * y + z * z); ey = (float)Math.Atan2(-m20, m00); ez = 0f; }
 				return new Vector3(Wrap(ex * Mathf.Rad2Deg), Wrap(ey * Mathf.Rad2Deg), Wrap(ez * Mathf.Rad2Deg));
 			}
-			set { this = Euler(value); }
 		}
 		static float Wrap(float a) { a %= 360f; if (a < 0f) a += 360f; return a >= 360f ? 0f : a + 0f; }
 
