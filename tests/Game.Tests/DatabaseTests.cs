@@ -5,23 +5,6 @@ using Xunit;
 
 public class DatabaseTests : GameTest
 {
-	static MainDatabase StartDatabase()
-	{
-		MainDatabase md = new GameObject("MainDatabase").AddComponent<MainDatabase>();
-		md.databaseName = "quiz.db";
-		md.UpdateDB();
-		return md;
-	}
-
-	static SQ_API_Instance StartApi()
-	{
-		GameObject go = new GameObject("SQ_API");
-		SQ_API_Instance api = go.AddComponent<SQ_API_Instance>();
-		api.APP = go.AddComponent<SQ_API_APP>();
-		api.Infos = go.AddComponent<SQ_API_Infos>();
-		return api;
-	}
-
 	static List<SQLiteAPIData> Row(params object[] pairs)
 	{
 		List<SQLiteAPIData> row = new List<SQLiteAPIData>();

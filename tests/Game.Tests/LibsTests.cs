@@ -9,15 +9,8 @@ public class LibsTests : GameTest
 {
 	static void StartGame(int fuel, int gold)
 	{
-		GameObject go = new GameObject("SQ_API");
-		SQ_API_Instance api = go.AddComponent<SQ_API_Instance>();
-		api.Infos = go.AddComponent<SQ_API_Infos>();
-		api.Network = go.AddComponent<SQ_API_Network>();
-		api.SHOP = go.AddComponent<SQ_API_SHOP>();
-		api.USER = go.AddComponent<SQ_API_USER>();
-		MainDatabase md = new GameObject("MainDatabase").AddComponent<MainDatabase>();
-		md.databaseName = "quiz.db";
-		md.UpdateDB();
+		StartApi();
+		StartDatabase();
 		DatabaseHandler.database.InsertValues("Players", new List<SQLiteAPIData> {
 			new SQLiteAPIData("playerName", "anonymous"), new SQLiteAPIData("facebookID", 0),
 			new SQLiteAPIData("fuel", fuel), new SQLiteAPIData("gold", gold) });

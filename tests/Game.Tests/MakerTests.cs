@@ -10,9 +10,7 @@ public class MakerTests : GameTest
 	[Fact]
 	public void BonusTextWithQuotesComesBackFromTheDatabase()
 	{
-		MainDatabase md = new GameObject("MainDatabase").AddComponent<MainDatabase>();
-		md.databaseName = "quiz.db";
-		md.UpdateDB();
+		StartDatabase();
 		JSONNode node = JSON.Parse("{\"hash\":\"b1\",\"code\":\"freeze\",\"picture\":\"\",\"offers\":[]}");
 		node["label"] = Label;
 		node["description"] = "Stoppe l'horloge \"net\"";

@@ -8,18 +8,8 @@ public class ServerTests : PlayerTest
 {
 	public ServerTests()
 	{
-		GameObject go = new GameObject("SQ_API");
-		SQ_API_Instance api = go.AddComponent<SQ_API_Instance>();
-		api.EventManager = go.AddComponent<SQ_API_EventManager>();
-		api.Infos = go.AddComponent<SQ_API_Infos>();
-		api.Network = go.AddComponent<SQ_API_Network>();
-		api.APP = go.AddComponent<SQ_API_APP>();
-		api.USER = go.AddComponent<SQ_API_USER>();
-		api.GAME = go.AddComponent<SQ_API_GAME>();
-		api.SHOP = go.AddComponent<SQ_API_SHOP>();
-		MainDatabase md = new GameObject("MainDatabase").AddComponent<MainDatabase>();
-		md.databaseName = "quiz.db";
-		md.UpdateDB();
+		StartApi();
+		StartDatabase();
 		SQ.API.Network.CheckInternet();
 		Wait(() => SQ.API.Infos.connectionHasBeenChecked);
 		Assert.True(SQ.API.Infos.internetReachable);
