@@ -41,6 +41,7 @@ public static partial class Scenes
 		fbState.offline = "CONNEXION FACEBOOK";
 		fbState.onlineF = "CONNECTÉE À FACEBOOK";
 		fbState.onlineM = "CONNECTÉ À FACEBOOK";
+		hud.transform.Find("Camera/Anchor/Top").gameObject.Button("Param", Call(p.param, "TogglePopUpAnimation", Arg(p.paramPanel))).Label("Label", "REGLAGES");
 
 		GameObject shopRoot = Root("Shop");
 		ShopHandler shop = BuildShop(shopRoot, hider, p);
@@ -111,8 +112,8 @@ public static partial class Scenes
 	// The popups of the main scene, on the object tagged UIPopup.
 	class Popups
 	{
-		public MicroPopupHandler size1, alert, round, sizeOne, tuto;
-		public GameObject anchor;
+		public MicroPopupHandler size1, alert, round, sizeOne, tuto, param;
+		public GameObject anchor, paramPanel;
 		public GameObject noMoreCoin, friendRequestAlready, roundPanel, unlockedCar, stepGiveGold, worldUnavailable;
 		public UILabel roundLabel;
 	}
@@ -205,6 +206,31 @@ public static partial class Scenes
 		MicroPopupHandler wait = ph.waitPopupHandler = anchor.Popup("PopupWait");
 		ph.waitPopup = wait.Panel("Wait");
 		ph.waitPopup.Label("Text", "CONNEXION EN COURS");
+
+		// Settings: music and sound effects, each a slider that a tap flips (SliderButton knows
+		// which by the name two levels up); the popup slides in and out by TogglePopUpAnimation.
+		MicroPopupHandler param = p.param = anchor.Popup("PopupParam");
+		GameObject settings = p.paramPanel = param.Panel("Param");
+		foreach (var s in new[] { ("Musique", "MUSIQUE"), ("EffetSonore", "EFFETS SONORES") })
+		{
+			GameObject setting = settings.Go(s.Item1);
+			setting.Label("Label", s.Item2);
+			GameObject toggle = setting.Go("Toggle");
+			SliderButton sb = toggle.Add<SliderButton>();
+			sb.slider = toggle.Go("Slider").Add<UISlider>();
+			sb.slider.gameObject.Tap(Call(sb, "ClickToggle"));
+		}
+		settings.Button("X", Call(param, "TogglePopUpAnimation", Arg(settings)));
+
+		// The request to rate the game, every 21 levels.
+		ReviewAsker review = anchor.Add<ReviewAsker>();
+		review.popupHandler = alert;
+		review.panelReview = alert.Panel("Review");
+		review.panelReview.Label("Text", "VOUS AIMEZ LE JEU ? DONNEZ-LUI UNE NOTE !");
+		GameObject rate = review.panelReview.Button("Rate", Call(alert, "ClosePopup"));
+		rate.GetComponent<UIButton>().onClick.Add(Call(rate.Add<WebRedirector>(), "GoToMyURL"));
+		rate.Label("Label", "NOTER");
+		review.panelReview.Close(alert);
 
 		// Tutorials, shown over the level and over the map.
 		p.tuto = anchor.Popup("PopupTuto");
@@ -723,9 +749,13 @@ public static partial class Scenes
 		Freezer freezer = game.Add<Freezer>();
 		Cooler cooler = game.Add<Cooler>();
 		BonusHandler bonus = game.Add<BonusHandler>();
-		// The boosters, each with the stock left.
-		Value(game.Button("Freeze", Call(bonus, "Freeze_NonStatic")), "Count", HUDMajValue.HUDPART.freeze, "", "", true);
-		Value(game.Button("Slow", Call(bonus, "Cool_NonStatic")), "Count", HUDMajValue.HUDPART.slow, "", "", true);
+		// The boosters, each with the stock left, hidden until the level that unlocks it.
+		GameObject freeze = game.Button("Freeze", Call(bonus, "Freeze_NonStatic"));
+		Value(freeze, "Count", HUDMajValue.HUDPART.freeze, "", "", true);
+		freeze.Add<HideBonusIfNotUnlock>().bonus = BonusHandler.bonusType.freeze;
+		GameObject slow = game.Button("Slow", Call(bonus, "Cool_NonStatic"));
+		Value(slow, "Count", HUDMajValue.HUDPART.slow, "", "", true);
+		slow.Add<HideBonusIfNotUnlock>().bonus = BonusHandler.bonusType.slow;
 		freezer.chrono = cooler.chrono = nav.chrono;
 		freezer.sourceFreeze = game.Go("FreezeSound").Add<AudioSource>();
 		gp.inGameMusicLoop = freezer.sourceMusic = cooler.gameplaySourceAudio = game.Go("Music").Add<AudioSource>();

@@ -87,14 +87,15 @@ public static class Program
 	}
 
 	// Every active (and enabled) label with its text and every object a tap reaches, in the order
-	// they were made; a popup that its MicroPopupHandler has closed (slid off screen) shows nothing.
+	// they were made; a popup that its MicroPopupHandler has closed (slid off screen) shows nothing,
+	// one slid in by TogglePopUpAnimation (which leaves `opened` alone) shows.
 	public static List<string> Screen()
 	{
 		List<string> lines = new List<string>();
 		foreach (Transform t in Object.FindObjectsOfType<Transform>())
 		{
 			MicroPopupHandler popup = t.GetComponentInParent<MicroPopupHandler>();
-			if (popup != null && !popup.opened) continue;
+			if (popup != null && !popup.opened && popup.transform.localPosition != Vector3.zero) continue;
 			UILabel label = t.GetComponent<UILabel>();
 			if (label != null && label.enabled) lines.Add("label " + Path(t) + " = " + label.text.Replace("\n", "\\n"));
 			if (Tappable(t.gameObject)) lines.Add("tap   " + Path(t));

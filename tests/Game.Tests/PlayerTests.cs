@@ -78,6 +78,21 @@ public class PlayerTests : PlayerTest
 
 	static List<(int, string, bool)> Map() { return GameStatus.levelHandlers.Select(h => (h.numLvl, h.GetLevel().hash, h.isUnlocked)).ToList(); }
 
+	[Fact]
+	public void TheSettingsTurnTheMusicOffAndKeepTheChoice()
+	{
+		Startup();
+		Tap("UI Root (2D)/Camera/Anchor/MenuPanel/Back", 3f);
+		Tap("HUD/Camera/Anchor/Top/Param", 2f);
+		const string music = "UIPopup/Camera/Anchor/PopupParam/Param/Musique/Toggle/Slider";
+		Tap(music);
+		Assert.Equal(0, PlayerPrefs.GetInt("MusicEnabled"));
+		Assert.NotEmpty(AudioController.musiques);
+		Assert.All(AudioController.musiques, m => Assert.Equal(0f, m.volume));
+		Tap(music);
+		Assert.True(AudioController.musicsEnabled);
+	}
+
 	static string Hud() { return Text("HUD/Camera/Anchor/Top/Gold") + " " + Text("HUD/Camera/Anchor/Top/Fuel"); }
 
 	static UIEventTrigger NextWorld()
