@@ -32,7 +32,7 @@ public static partial class Scenes
 		Host.RegisterPrefab(DLCManager.decorPrefabNameInBundle, () => Decor(DLCManager.decorPrefabNameInBundle));
 	}
 
-	static Sprite Blank(int width, int height) { return new Sprite { texture = new Texture2D(width, height) }; }
+	static Sprite Blank(int width, int height) { return Sprite.Create(new Texture2D(width, height), new Rect(0, 0, width, height), new Vector2(0.5f, 0.5f)); }
 
 	static GameObject Pool<T>(string name, System.Action<T> init) where T : Component
 	{

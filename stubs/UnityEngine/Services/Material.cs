@@ -38,5 +38,6 @@ namespace UnityEngine
 
 		// A placeholder sprite shows a blank texture of its own.
 		public Texture2D texture { get { return tex ?? (tex = new Texture2D(2, 2) { name = name }); } internal set { tex = value; } }
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture }; }
 	}
 }
