@@ -98,14 +98,14 @@ public static partial class Scenes
 		return s;
 	}
 
-	// A 2D root as NGUI lays one out: the root, its camera (off until the game turns it on) and an
-	// anchor holding the panels.
-	static GameObject Ui(GameObject root, bool cameraOn)
+	// A 2D root as NGUI lays one out: the root, its camera and UI camera (each off where the game
+	// turns it on without the other) and an anchor holding the panels.
+	static GameObject Ui(GameObject root, bool cameraOn, bool inputOn = true)
 	{
 		root.Add<UIRoot>();
 		GameObject cam = root.Go("Camera");
 		cam.Add<Camera>().enabled = cameraOn;
-		cam.Add<UICamera>().enabled = cameraOn;
+		cam.Add<UICamera>().enabled = inputOn;
 		return cam.Go("Anchor");
 	}
 
@@ -332,7 +332,7 @@ public static partial class Scenes
 
 	static ShopHandler BuildShop(GameObject root, HideHUDHandler hider, Popups p)
 	{
-		GameObject anchor = Ui(root, false);
+		GameObject anchor = Ui(root, false, false);
 		GameObject shopGo = anchor.Go("ShopHandler");
 		ShopHandler shop = shopGo.Add<ShopHandler>();
 		shopGo.Add<FuelShopHandler>();
@@ -434,7 +434,7 @@ public static partial class Scenes
 		GameObject cam = anchor.Go("Camera");
 		Camera camera = cam.Add<Camera>();
 		camera.enabled = false;
-		cam.Add<UICamera>().enabled = false;
+		cam.Add<UICamera>();
 		UIDraggableCamera drag = cam.Add<UIDraggableCamera>();
 		GameObject panel = anchor.Go("PlateauPanel");
 		panel.Add<UIPanel>();

@@ -68,7 +68,7 @@ public static class Program
 			case "tap":
 				GameObject go = Find(arg);
 				if (go == null) Console.Out.WriteLine("tap: no active object at " + arg);
-				else Tap(go);
+				else if (!Tap(go)) Console.Out.WriteLine("tap: no enabled UI camera reaches " + arg);
 				break;
 			default:
 				Console.Out.WriteLine("unknown command: " + verb + " (screen, tap <path>, wait <seconds>, quit)");
@@ -78,12 +78,23 @@ public static class Program
 		return true;
 	}
 
-	// A tap as NGUI delivers one: press, release, click.
-	public static void Tap(GameObject go)
+	// A tap as NGUI delivers one: press, release, click; none when no enabled UI camera reaches it.
+	public static bool Tap(GameObject go)
 	{
+		if (!Reached(go)) return false;
 		UICamera.Notify(go, "OnPress", true);
 		UICamera.Notify(go, "OnPress", false);
 		UICamera.Notify(go, "OnClick", null);
+		return true;
+	}
+
+	// NGUI raycasts through every enabled UICamera of an active object into the layers its camera
+	// renders; a UI root is one layer, rendered by the camera set up under that root.
+	static bool Reached(GameObject go)
+	{
+		foreach (UICamera camera in Object.FindObjectsOfType<UICamera>())
+			if (camera.enabled && camera.transform.root == go.transform.root) return true;
+		return false;
 	}
 
 	// Every active (and enabled) label with its text and every object a tap reaches, in the order
@@ -113,10 +124,11 @@ public static class Program
 
 	public static string Path(Transform t) { return t.parent == null ? t.name : Path(t.parent) + "/" + t.name; }
 
-	// An object with an enabled collider or, without a collider, a script that takes OnClick
-	// (UIButton, UIEventTrigger...).
+	// An object a UI camera reaches with an enabled collider or, without a collider, a script that
+	// takes OnClick (UIButton, UIEventTrigger...).
 	static bool Tappable(GameObject go)
 	{
+		if (!Reached(go)) return false;
 		Collider collider = go.GetComponent<Collider>();
 		if (collider != null) return collider.enabled;
 		foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())

@@ -67,6 +67,7 @@ public static partial class Scenes
 
 		// One popup holds the server alert and the Facebook failure panels.
 		GameObject popups = Root("UIPopupLoading");
+		UiCamera(popups);
 		MicroPopupHandler popup = popups.Popup("Popup");
 		gl.alertPopupHandler = gl.popUpHandler = popup;
 		AlertHandler alert = popups.Add<AlertHandler>();
@@ -86,8 +87,17 @@ public static partial class Scenes
 		// The login popup (tagged UIPopup): GeneralLoading hands over to its LoginHandler before
 		// loading the main scene.
 		GameObject loginRoot = Root("UIPopup", "UIPopup");
+		UiCamera(loginRoot);
 		gl.loginHandler = LoginPopup(loginRoot);
 
+	}
+
+	// The camera and UI camera that take the taps on a root's layer.
+	static void UiCamera(GameObject root)
+	{
+		GameObject cam = root.Go("Camera");
+		cam.Add<Camera>();
+		cam.Add<UICamera>();
 	}
 
 	// A login popup with its LoginHandler, in both scenes.

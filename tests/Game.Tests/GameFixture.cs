@@ -72,7 +72,7 @@ public abstract class PlayerTest : GameTest
 	{
 		GameObject go = Program.Find(path);
 		Assert.True(go != null, "nothing to tap at " + path);
-		Program.Tap(go);
+		Assert.True(Program.Tap(go), "no UI camera reaches " + path);
 		Host.Run(seconds);
 	}
 

@@ -84,6 +84,10 @@ public class NguiTests : GameTest
 		switcher.slider = slider;
 		button.AddComponent<UIButton>().onClick.Add(new EventDelegate(switcher, "ClickToggle"));
 		button.SetActive(true);
+		// The settings' root, whose UI camera takes the taps.
+		GameObject ui = new GameObject("UIPopup");
+		button.transform.parent = ui.transform;
+		new GameObject("Camera").AddComponent<UICamera>().transform.parent = ui.transform;
 
 		Program.Tap(button);
 		Assert.False(AudioController.musicsEnabled);
