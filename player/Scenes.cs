@@ -16,9 +16,8 @@ public static partial class Scenes
 		RegisterPrefabs();
 	}
 
-	// The first scene: the API objects, the loading screen driven by GeneralLoading, the local
-	// database, the connectivity check and the startup popups.
-	static void BuildStart()
+	// The API object with its seven components, as the first scene holds it.
+	public static SQ_API_Instance Api()
 	{
 		GameObject api = Root("SQ_API");
 		SQ_API_Instance inst = api.Add<SQ_API_Instance>();
@@ -29,6 +28,14 @@ public static partial class Scenes
 		inst.EventManager = api.Add<SQ_API_EventManager>();
 		inst.Infos = api.Add<SQ_API_Infos>();
 		inst.Network = api.Add<SQ_API_Network>();
+		return inst;
+	}
+
+	// The first scene: the API objects, the loading screen driven by GeneralLoading, the local
+	// database, the connectivity check and the startup popups.
+	static void BuildStart()
+	{
+		Api();
 
 		GameObject root = Root("UILoadingBDD");
 		root.Add<UIRoot>();

@@ -15,7 +15,7 @@ public class DatabaseTests : GameTest
 	[Fact]
 	public void NewInstallKeepsFuelAndGoldAcrossRestart()
 	{
-		StartApi();
+		Scenes.Api();
 		StartDatabase();
 		Assert.True(SQLiteAPI.databaseCreated);
 		Assert.True(File.Exists(Path.Combine(DataDir, "quiz.db")));
@@ -40,8 +40,8 @@ public class DatabaseTests : GameTest
 	[Fact]
 	public void SqApiReachesTheInstanceThatAwoke()
 	{
-		SQ_API_Instance api = StartApi();
-		StartApi();
+		SQ_API_Instance api = Scenes.Api();
+		Scenes.Api();
 		Assert.Same(api, JALRERA.API);
 		Assert.Same(api.APP, SQ.API.APP);
 		Assert.Same(api.Infos, SQ.API.Infos);

@@ -16,21 +16,6 @@ public abstract class GameTest : IDisposable
 		Host.Reset();
 	}
 
-	// The API object with its seven components, as the first scene holds it.
-	protected static SQ_API_Instance StartApi()
-	{
-		GameObject go = new GameObject("SQ_API");
-		SQ_API_Instance api = go.AddComponent<SQ_API_Instance>();
-		api.USER = go.AddComponent<SQ_API_USER>();
-		api.APP = go.AddComponent<SQ_API_APP>();
-		api.GAME = go.AddComponent<SQ_API_GAME>();
-		api.SHOP = go.AddComponent<SQ_API_SHOP>();
-		api.EventManager = go.AddComponent<SQ_API_EventManager>();
-		api.Infos = go.AddComponent<SQ_API_Infos>();
-		api.Network = go.AddComponent<SQ_API_Network>();
-		return api;
-	}
-
 	// The local database, created or brought up to date by the game's own scripts.
 	protected static void StartDatabase()
 	{

@@ -9,7 +9,7 @@ public class LibsTests : GameTest
 {
 	static void StartGame(int fuel, int gold)
 	{
-		StartApi();
+		Scenes.Api();
 		StartDatabase();
 		DatabaseHandler.database.InsertValues("Players", new List<SQLiteAPIData> {
 			new SQLiteAPIData("playerName", "anonymous"), new SQLiteAPIData("facebookID", 0),

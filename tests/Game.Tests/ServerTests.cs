@@ -8,7 +8,7 @@ public class ServerTests : PlayerTest
 {
 	public ServerTests()
 	{
-		StartApi();
+		Scenes.Api();
 		StartDatabase();
 		SQ.API.Network.CheckInternet();
 		Wait(() => SQ.API.Infos.connectionHasBeenChecked);
