@@ -639,18 +639,18 @@ public class SQ_API_GAME : MonoBehaviour
 		}
 	}
 
-	public Coroutine SaveReward(string json, bool delayed = false)
+	public Coroutine SaveReward(string json, bool delayed = false, string playDate = null)
 	{
-		return StartCoroutine(SaveReward_CR(json, delayed));
+		return StartCoroutine(SaveReward_CR(json, delayed, playDate));
 	}
 	
-	private IEnumerator SaveReward_CR(string json, bool delayed)
+	private IEnumerator SaveReward_CR(string json, bool delayed, string playDate)
 	{
 		requestSaveRewardTime = Time.time;
 
 		// Captured before the network wait so the queued row and the success callback share the
-		// time the reward was submitted.
-		string now = DateTime.UtcNow.ToString("yyyy-M-d HH:mm:ss");
+		// time the reward was submitted; a resent row keeps the date it was queued under.
+		string now = playDate ?? DateTime.UtcNow.ToString("yyyy-M-d HH:mm:ss");
 
 		Network.CheckInternet();
 		

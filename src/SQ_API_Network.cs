@@ -254,14 +254,14 @@ public class SQ_API_Network : MonoBehaviour {
 
 	// Fonction permettant d'envoyer les DatasPartie en attentes
 	private IEnumerator SendWaitingGameDatas(){
-		List<SQLiteAPIRow> rows = DatabaseHandler.database.SelectItemFromTable("DatasParties", "json,jsonType","sended = 'false'") ;
+		List<SQLiteAPIRow> rows = DatabaseHandler.database.SelectItemFromTable("DatasParties", "json,jsonType,playDate","sended = 'false'") ;
 		Debug.LogWarning("Sending Game Datas") ;
 		for (int i = 0; i < rows.Count; i++) {
 			if(rows[i]["jsonType"].AsString == "gameplayDatas"){
 				yield return SQ.API.GAME.Save(JSON.Parse(AMTools.UnEscapeCharacters(rows[i].FindData("json").dataValue.ToString())), true) ;
 			}else{
-				// Any type other than gameplayDatas is sent as a reward save.
-				yield return SQ.API.GAME.SaveReward((string)JSON.Parse(AMTools.UnEscapeCharacters(rows[i].FindData("json").dataValue.ToString())), true) ;
+				// Any type other than gameplayDatas is sent as a reward save, with the date it was queued under.
+				yield return SQ.API.GAME.SaveReward(AMTools.UnEscapeCharacters(rows[i].FindData("json").dataValue.ToString()), true, rows[i].FindData("playDate").dataValue.ToString()) ;
 			}
 			nbSendedData ++ ;
 		}

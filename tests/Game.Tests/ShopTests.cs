@@ -170,8 +170,8 @@ public class ShopTests : PlayerTest
 		}
 	}
 
-	[Fact]
-	public void AfterThreeStarsAVideoDoublesTheLevelsGold()
+	// Level 1 won with three stars, up to the after-game reward's video offer.
+	void WinLevelOne()
 	{
 		Startup();
 		Tap("UI Root (2D)/Camera/Anchor/MenuPanel/Play", 5f);
@@ -185,7 +185,33 @@ public class ShopTests : PlayerTest
 		}
 		Assert.True(Host.RunUntil(() => Opened("PopupRound"), 20f));
 		Assert.Equal("VOUS AVEZ GAGNÉ 10", Text(Popups + "PopupRound/AskingForVideo/Winning"));
+	}
+
+	[Fact]
+	public void AfterThreeStarsAVideoDoublesTheLevelsGold()
+	{
+		WinLevelOne();
 		Tap(Popups + "PopupRound/AskingForVideo/Yes", 3f);
 		Assert.Equal((120, 120, 120), (GameStatus.gold, Db("gold"), (int)ServerData()["gold"]));
+	}
+
+	// The server gone while the video plays: the reward is queued, then sent once at the next
+	// online start.
+	[Fact]
+	public void ARewardEarnedOfflineReachesTheServerOnce()
+	{
+		WinLevelOne();
+		Server.Stop();
+		Tap(Popups + "PopupRound/AskingForVideo/Yes", 5f);
+		Assert.Equal(1, DatabaseHandler.database.CountLinesFromTable("DatasParties", "sended", "sended = 'false' AND jsonType = 'rewardDatas'"));
+		Server.Start(Server.Port);
+		for (int start = 0; start < 2; start++)
+		{
+			Host.Reset();
+			Startup();
+			Host.Run(5f);
+			Assert.Equal(0, DatabaseHandler.database.CountLinesFromTable("DatasParties", "sended", string.Empty));
+			Assert.Equal(120, (int)ServerData()["gold"]);
+		}
 	}
 }
