@@ -142,6 +142,14 @@ public class UIDraggableCamera : MonoBehaviour
 		return NGUIMath.ConstrainRect(b.min, b.max, c[0], c[2]);
 	}
 
+	// As NGUI: the camera moves against the drag (screen pixels), in its root's units.
+	public void Drag(Vector2 delta)
+	{
+		UIRoot root = GetComponentInParent<UIRoot>();
+		if (root != null) delta *= (float)root.activeHeight / Screen.height;
+		transform.localPosition += new Vector3(-delta.x * scale.x, -delta.y * scale.y, 0f);
+	}
+
 	public void Press(bool isPressed)
 	{
 		this.isPressed = isPressed;
@@ -165,6 +173,11 @@ public class UIDragCamera : MonoBehaviour
 	protected void OnPress(bool isPressed)
 	{
 		if (enabled && gameObject.activeInHierarchy && draggableCamera != null) draggableCamera.Press(isPressed);
+	}
+
+	protected void OnDrag(Vector2 delta)
+	{
+		if (enabled && gameObject.activeInHierarchy && draggableCamera != null) draggableCamera.Drag(delta);
 	}
 }
 
