@@ -435,6 +435,7 @@ public static partial class Scenes
 		Camera camera = cam.Add<Camera>();
 		camera.enabled = false;
 		cam.Add<UICamera>();
+		cam.Add<ZoomManager>();
 		UIDraggableCamera drag = cam.Add<UIDraggableCamera>();
 		GameObject panel = anchor.Go("PlateauPanel");
 		panel.Add<UIPanel>();

@@ -41,11 +41,16 @@ public static partial class Scenes
 		return go;
 	}
 
-	// A world of the map: where PartialLevelBuilder puts the levels, walls and grids, and the
-	// bands leading to the previous and next worlds (none from a pack's world).
+	// A world of the map: its background (dragging it drags the map), where PartialLevelBuilder
+	// puts the levels, walls and grids, and the bands leading to the previous and next worlds (none
+	// from a pack's world).
 	static GameObject Decor(string name)
 	{
 		GameObject d = Root(name);
+		GameObject background = d.Go("Background");
+		background.Add<UITexture>();
+		background.Add<BoxCollider>();
+		background.Add<UIDragCamera>();
 		d.Go("Walls");
 		d.Go("Levels").Add<UIPanel>();
 		UI2DSprite grid = d.Go("Grids").Go("Grid").Add<UI2DSprite>();

@@ -1,6 +1,6 @@
 // Does Unity's part for the game: starts the server stand-in (unless GAME_SERVER names one), maps
 // the game's hosts to it, loads the first scene, runs the loop paced to the wall clock and reads
-// commands on standard input: screen, tap <path>, wait <seconds>, quit.
+// commands on standard input: screen, tap <path>, drag <path> <dx> <dy>, pinch <pixels>, wait <seconds>, quit.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -70,8 +70,25 @@ public static class Program
 				if (go == null) Console.Out.WriteLine("tap: no active object at " + arg);
 				else if (!Tap(go)) Console.Out.WriteLine("tap: no enabled UI camera reaches " + arg);
 				break;
+			case "drag":
+				string[] words = arg.Split(' ');
+				float dx, dy;
+				if (words.Length < 3 || !Number(words[words.Length - 2], out dx) || !Number(words[words.Length - 1], out dy)) Console.Out.WriteLine("drag: <path> <dx> <dy> expected");
+				else
+				{
+					string path = string.Join(" ", words, 0, words.Length - 2);
+					GameObject dragged = Find(path);
+					if (dragged == null) Console.Out.WriteLine("drag: no active object at " + path);
+					else if (!Drag(dragged, new Vector2(dx, dy))) Console.Out.WriteLine("drag: no enabled UI camera reaches " + path);
+				}
+				break;
+			case "pinch":
+				float pixels;
+				if (Number(arg, out pixels)) Pinch(pixels);
+				else Console.Out.WriteLine("pinch: pixels expected");
+				break;
 			default:
-				Console.Out.WriteLine("unknown command: " + verb + " (screen, tap <path>, wait <seconds>, quit)");
+				Console.Out.WriteLine("unknown command: " + verb + " (screen, tap <path>, drag <path> <dx> <dy>, pinch <pixels>, wait <seconds>, quit)");
 				break;
 		}
 		Console.Out.Flush();
@@ -87,6 +104,40 @@ public static class Program
 		UICamera.Notify(go, "OnClick", null);
 		return true;
 	}
+
+	// A drag as NGUI delivers one: press, the move in ten steps a frame apart, release; no click.
+	public static bool Drag(GameObject go, Vector2 delta)
+	{
+		if (!Reached(go)) return false;
+		UICamera.Notify(go, "OnPress", true);
+		for (int i = 0; i < 10; i++)
+		{
+			UICamera.Notify(go, "OnDrag", delta * 0.1f);
+			Host.Frame();
+		}
+		UICamera.Notify(go, "OnPress", false);
+		return true;
+	}
+
+	// Two fingers on the screen's middle moving apart by that many pixels (together when negative)
+	// in ten steps a frame apart, then lifted.
+	public static void Pinch(float pixels)
+	{
+		Vector2 middle = new Vector2(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f), half = new Vector2(50f + Mathf.Abs(pixels) / 2f, 0f);
+		Host.Touches(TouchPhase.Began, middle - half, middle + half);
+		Host.Frame();
+		for (int i = 0; i < 10; i++)
+		{
+			half.x += pixels / 20f;
+			Host.Touches(TouchPhase.Moved, middle - half, middle + half);
+			Host.Frame();
+		}
+		Host.Touches(TouchPhase.Ended, middle - half, middle + half);
+		Host.Frame();
+		Host.Touches(TouchPhase.Ended);
+	}
+
+	static bool Number(string s, out float f) { return float.TryParse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out f); }
 
 	// NGUI raycasts through every enabled UICamera of an active object into the layers its camera
 	// renders; a UI root is one layer, rendered by the camera set up under that root.

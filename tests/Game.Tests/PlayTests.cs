@@ -80,6 +80,27 @@ public class PlayTests : PlayerTest
 	}
 
 	[Fact]
+	public void TheMapDragsSidewaysAndAPinchZoomsItOutUnlessTheShopIsOpen()
+	{
+		ZoomManager.zoom = 1f; // the game's statics outlive a test: another may have left them
+		ZoomManager.zoomSpeed = 0.005f;
+		Startup();
+		Host.Run(5f);
+		Tap(Anchor + "MenuPanel/Back", 3f);
+		Camera cam = Object.FindObjectOfType<ZoomManager>().camera;
+		Vector3 before = cam.transform.localPosition;
+		Assert.True(Program.Drag(Program.Find(Map + "Background"), new Vector2(-300f, 40f)));
+		Assert.Equal(before + new Vector3(300f, 0f, 0f), cam.transform.localPosition);
+		float size = cam.orthographicSize;
+		Program.Pinch(-100f);
+		Assert.Equal(0.5f, ZoomManager.zoom, 3);
+		Assert.True(cam.orthographicSize > size);
+		Tap("HUD/Camera/Anchor/ShopButtons/Bank");
+		Program.Pinch(-100f);
+		Assert.Equal(0.5f, ZoomManager.zoom, 3);
+	}
+
+	[Fact]
 	public void AWrongAnswerCostsFuelAndItsQuestionComesBack()
 	{
 		Startup();
