@@ -53,13 +53,14 @@ public class FuelBackgroundCalculator : MonoBehaviour {
 		double secondsRemaining = (double)par [0];
 		float time = (float)par [1];
 		GameStatus.fuelReplenishTimer = secondsRemaining;
+		TimeSpan timespan = TimeSpan.FromSeconds (secondsRemaining);
+		minuteText = Mathf.Clamp((float)timespan.Minutes, 0f, addingInterval).ToString ("00");
+		secondText = Mathf.Clamp(timespan.Seconds, 0, 60).ToString ("00");
+		timeLeftLabel.text = minuteText + " : " + secondText;
 		
 		yield return new WaitForSeconds (time);
 
 		if (!GameStatus.isFuelFull) {
-			TimeSpan timespan = TimeSpan.FromSeconds (secondsRemaining);
-			minuteText = Mathf.Clamp((float)timespan.Minutes, 0f, addingInterval).ToString ("00");
-			secondText = Mathf.Clamp(timespan.Seconds, 0, 60).ToString ("00");
 			if (secondsRemaining > 0f) {
 				lastCoroutineRender = RenderTime (new object[]{secondsRemaining - 1, 1f});            
 				StartCoroutine (lastCoroutineRender);

@@ -190,7 +190,7 @@ public class PopupHandler : MonoBehaviour{
 	{
 		ShopHandler sh = FindObjectOfType<ShopHandler>();
 
-		if(GameStatus.gold > sh.listFuelItems[0].price)
+		if(GameStatus.gold >= sh.listFuelItems[0].price)
 		{
 			PopOut();			
 			alertPopup.PopChoosenPopup(fuelBuyValidation, true, 0F);

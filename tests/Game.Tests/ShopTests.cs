@@ -28,6 +28,7 @@ public class ShopTests : PlayerTest
 	{
 		FuelHandler.SetFuel(GameStatus.fuel - litres, true);
 		SQ.API.USER.LooseFuel(-litres, "q-1-1", DateTime.UtcNow.ToString("yyyy-M-d HH:mm:ss"));
+		FuelBackgroundCalculator.ComputeAndStartRenderTimeSTATIC();
 		Host.Run(1f);
 	}
 
@@ -127,13 +128,23 @@ public class ShopTests : PlayerTest
 	}
 
 	[Fact]
-	public void LowOnFuelTheSmallestTankIsBoughtAtOnceAndTheLevelOpens()
+	public void LowOnFuelTheAlertShowsTheHudsTimeAndGoldEqualToThePriceBuysTheSmallestTankAtOnce()
 	{
-		LowOnFuelTapLevelOne();
+		Startup();
+		// The station's smallest tank leaves 50 gold, the price of the smallest tank again.
+		Tap(Hud + "ShopButtons/Station");
+		Tap(Cat + "Essence/SmallPack");
+		Tap(Shop + "PopupShop/FuelConfirmation/Yes", 3f);
+		Tap(Shop + "Back/Map", 2f);
+		LoseFuel(12);
+		Tap("UI Root (2D)/Camera/Anchor/MenuPanel/Back", 3f);
+		Tap("PlateauRoot/Anchor/PlateauPanel/DragablePanel/AnchorPaysages/FutureCity(Clone)/Levels/1/Level1", 0f);
+		Assert.True(Host.RunUntil(() => Opened("PopupTaille1"), 10f));
+		Assert.Equal(Text(Hud + "Top/FuelTimer"), Text(Alert + "TimerText"));
 		Tap(Alert + "Purchase");
 		Tap(Popups + "PopupAlert/FuelBuyValidation/Yes", 3f);
-		Assert.Equal((15, 15, 50), (GameStatus.fuel, GameStatus.maxFuel, GameStatus.gold));
-		Assert.Equal(15, (int)ServerData()["fuel"]);
+		Assert.Equal((20, 20, 0), (GameStatus.fuel, GameStatus.maxFuel, GameStatus.gold));
+		Assert.Equal(20, (int)ServerData()["fuel"]);
 		Assert.True(GameStatus.isInPregame);
 	}
 
