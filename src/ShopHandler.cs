@@ -417,13 +417,18 @@ public class ShopHandler : MonoBehaviour
     public void CreateFuelItemFromLocalBDD()
     {
         Debug.LogError("Creating Fuel Items from local BDD");
-        // Unlike the server path, this does not sort the offers or push capacities into
-        // fuelShopHandler.quantities. Prices then come from whatever quantities were set before.
+        // As on the server path, the offers are sorted by capacity and their capacities pushed
+        // into fuelShopHandler.quantities.
         listFuelItems = new List<SQ_API_ITEM_Fuel>();
         List<SQLiteAPIRow> listFuelItemFromBDD = DatabaseHandler.database.SelectAllFromTable("FuelOffers");
         for (var i = 0; i < listFuelItemFromBDD.Count; i++)
         {
             listFuelItems.Add(new SQ_API_ITEM_Fuel(listFuelItemFromBDD[i]));
+        }
+        listFuelItems.Sort((x,y)=>(x.capacityBonus.CompareTo(y.capacityBonus )));
+        for (var i = 0; i < listFuelItems.Count; i++)
+        {
+            fuelShopHandler.quantities[fuelShopHandler.quantities.Keys.ElementAt(i)] = listFuelItems[i].capacityBonus;
         }
         fuelLocalyLoaded=true;
     }
