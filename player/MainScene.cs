@@ -352,14 +352,22 @@ public static partial class Scenes
 		GameObject back = anchor.Go("Back");
 		ShopButton(back, "Map", shop, ShopCategory.Category.Carte, "RETOUR");
 		List<GameObject> catList = new List<GameObject>();
+		// A category's container slides in (group 1) and out (group 0), then goes inactive.
+		void Slide(ShopCategory.Category c, GameObject container)
+		{
+			container.Move(1, new Vector3(0f, -800f, 0f), Vector3.zero);
+			container.Move(0, Vector3.zero, new Vector3(0f, -800f, 0f)).onFinished.Add(Call(shop.shopTweenHandler, "DisableObject", Arg(container)));
+			shop.shopTweenHandler.openers.Add(new CategoryTween { category = c, tweenContainers = new List<GameObject> { container }, tweenGroup = 1 });
+			shop.shopTweenHandler.closers.Add(new CategoryTween { category = c, tweenContainers = new List<GameObject> { container }, tweenGroup = 0 });
+		}
 		foreach (ShopCategory.Category c in new[] { ShopCategory.Category.Banque, ShopCategory.Category.Boost, ShopCategory.Category.Essence, ShopCategory.Category.Garage })
 		{
-			GameObject cat = cats.Go(c.ToString(), false);
+			// The boosters' category stays; its containers are Freeze and Slow (below), the only
+			// tweens ShopTweenHandler plays for it.
+			GameObject cat = cats.Go(c.ToString(), c == ShopCategory.Category.Boost);
 			catList.Add(cat);
-			cat.Move(1, new Vector3(0f, -800f, 0f), Vector3.zero);
-			cat.Move(0, Vector3.zero, new Vector3(0f, -800f, 0f)).onFinished.Add(Call(shop.shopTweenHandler, "DisableObject", Arg(cat)));
-			shop.shopTweenHandler.openers.Add(new CategoryTween { category = c, tweenContainers = new List<GameObject> { cat }, tweenGroup = 1 });
-			shop.shopTweenHandler.closers.Add(new CategoryTween { category = c, tweenContainers = new List<GameObject> { cat }, tweenGroup = 0 });
+			if (c == ShopCategory.Category.Boost) continue;
+			Slide(c, cat);
 			cat.Label("Title", c.ToString().ToUpper());
 		}
 		shop.categories = catList.ToArray();
@@ -391,8 +399,8 @@ public static partial class Scenes
 		foreach (var b in new[] { ("Freeze", "BuyFreeze", BonusHandler.bonusType.freeze, HUDMajValue.HUDPART.freezePackValue, HUDMajValue.HUDPART.freezePackDescription),
 			("Slow", "BuySlow", BonusHandler.bonusType.slow, HUDMajValue.HUDPART.slowPackValue, HUDMajValue.HUDPART.slowPackDescription) })
 		{
-			GameObject boost = catList[1].Go(b.Item1);
-			boost.Move(1, new Vector3(0f, -800f, 0f), Vector3.zero);
+			GameObject boost = catList[1].Go(b.Item1, false);
+			Slide(ShopCategory.Category.Boost, boost);
 			HUDMajValue price = Value(boost, "Price", b.Item4, "", " OR");
 			BonusQuantifieur q = price.gameObject.Add<BonusQuantifieur>();
 			q.bonus = b.Item3;
