@@ -109,7 +109,7 @@ public static class FB
 			if (field == "name") node["name"] = p.name;
 			else if (field == "gender") node["gender"] = p.gender;
 			else if (field == "email" && p.email != null) node["email"] = p.email;
-			else if (field.StartsWith("picture")) node["picture"]["data"]["url"] = "https://graph.facebook.com/" + p.id + "/picture?width=128&height=128";
+			else if (field.StartsWith("picture")) node["picture"]["data"]["url"] = "https://graph.facebook.example/" + p.id + "/picture?width=128&height=128";
 			else if (field == "friends" && p == me)
 			{
 				node["friends"]["data"] = JSON.Parse("[]");

@@ -15,8 +15,12 @@ namespace Server
 {
 	public sealed partial class GameServer : IDisposable
 	{
-		// The hosts the game names: API (and its bundles and internet check), login, packs, the other register.
-		public static readonly string[] Hosts = { "api.quizgame.example", "api.quiz-server.example", "api.trivia-packs.example", "dev.game-server.example" };
+		// The hosts the game names: API (and its bundles and internet check), login, packs, the other
+		// register; and the Facebook users' pictures (<id>/picture).
+		public static readonly string[] Hosts = { "api.quizgame.example", "api.quiz-server.example", "api.trivia-packs.example", "dev.game-server.example", "graph.facebook.example" };
+
+		// A Facebook user's picture: a small PNG.
+		static readonly byte[] Picture = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAYAAABytg0kAAAAEUlEQVR42mNwSt/0H4QZYAwAT7YJaS9fkGcAAAAASUVORK5CYII=");
 
 		static readonly string[] Areas = { "app", "user", "game", "shop", "dlc", "log", "loginCheck" };
 
@@ -112,6 +116,7 @@ namespace Server
 				case "app": return App(b);
 				case "log": return Ok();
 			}
+			if (b == "picture") return Picture;
 			if (!Areas.Contains(a)) return null;
 			if (a == "user" && b == "register") return Register(q);
 			if (a == "user" && b == "hash") return HashOf(At(p, 3));
