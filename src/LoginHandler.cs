@@ -669,6 +669,13 @@ public class LoginHandler : MonoBehaviour
 				datas.Add(playerHash);
 
 				DatabaseHandler.database.UpdateTable("Players",datas,"1");
+
+				// A new link: what FetchProgress_CR does for an account already known
+				if(FBidAvailable)
+				{
+					SQ.API.GAME.GetFriendsProgress();
+					MajOnFBConnect.GeneralOnFBConnect();
+				}
 			}
 			else
 			{

@@ -23,7 +23,7 @@ public class SocialTests : PlayerTest
 	static string Level(int num) { return Program.Path(GameStatus.GetLevelHandler(num).transform); }
 
 	[Fact]
-	public void FacebookLoginOnTheMapLinksThePlayersAccountOnTheServer()
+	public void FacebookLoginOnTheMapLinksTheAccountAndShowsTheFriendsAndThePictureAtOnce()
 	{
 		ToMap();
 		string hash = SQ.API.Infos.User_hash;
@@ -35,6 +35,9 @@ public class SocialTests : PlayerTest
 		Assert.Equal(hash, (string)owner["user"]["hash"]);
 		Assert.Equal("Camille Martin", (string)Ask("user/data/all")["datas"]["username"]);
 		Assert.Equal(FB.UserId, DatabaseHandler.database.SelectItemFromTable("Players", "facebookID", "1")[0]["facebookID"].AsString);
+		Assert.Equal("CONNECTÉE À FACEBOOK", Text(Facebook + "/Label"));
+		Assert.Equal(new[] { "EMMA PETIT", "LUCAS BERNARD" }, UnityEngine.Object.FindObjectsOfType<FriendCarMap>().Select(c => c.userName).OrderBy(n => n));
+		Assert.Equal(2, GameStatus.carHandler.FBpp.GetComponent<UITexture>().mainTexture.width); // the server's picture
 	}
 
 	[Fact]
