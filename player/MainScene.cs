@@ -201,6 +201,7 @@ public static partial class Scenes
 		MicroPopupHandler sizeOne = p.sizeOne = anchor.Popup("PopupSizeOne");
 		p.unlockedCar = sizeOne.Panel("UnlockedCar");
 		p.unlockedCar.Label("Text", "NOUVELLE VOITURE !");
+		p.unlockedCar.Button("Share", Call(Object.FindObjectOfType<FacebookActions>(), "FBPublish")).Label("Label", "PARTAGER");
 		p.unlockedCar.Close(sizeOne);
 
 		MicroPopupHandler wait = ph.waitPopupHandler = anchor.Popup("PopupWait");

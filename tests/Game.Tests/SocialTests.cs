@@ -41,6 +41,25 @@ public class SocialTests : PlayerTest
 	}
 
 	[Fact]
+	public void TheNewCarPopupsShareButtonPublishes()
+	{
+		ToMap();
+		Tap(Facebook, 10f);
+		bool published = false;
+		FacebookActions.OnPublishDelegate onPublish = ok => published = ok;
+		FacebookActions.OnPublish += onPublish;
+		try
+		{
+			PartialLevelBuilder plb = UnityEngine.Object.FindObjectOfType<PartialLevelBuilder>();
+			plb.sizeOnePopup.PopChoosenPopup(plb.unlockedCar, true); // as a wall giving a car does
+			Tap("UIPopup/Camera/Anchor/PopupSizeOne/UnlockedCar/Share", 2f);
+			Assert.True(published);
+			Assert.Equal("Camille Martin a débloqué une nouvelle voiture ! | Rejoins moi dans cette course folle ! | www.racegame.example", Assert.Single(FB.posts));
+		}
+		finally { FacebookActions.OnPublish -= onPublish; }
+	}
+
+	[Fact]
 	public void FriendsStandOnTheMapAtTheirLevelsAndRaceTheirBestTimes()
 	{
 		ToMap();
