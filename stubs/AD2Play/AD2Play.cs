@@ -1,4 +1,4 @@
-// Stand-in for the AD2Play ad SDK, for running the game outside Unity: an ad is always ready and draws nothing.
+// Stand-in for the AD2Play ad SDK, for running the game outside Unity: an ad is ready (none with GAME_NO_ADS=1) and draws nothing.
 using System;
 
 // Showing an ad closes it at once as if watched; with adsAvailable false there is no ad and OnErrorOccured runs.
@@ -7,7 +7,7 @@ public static class AD2Play
 	public enum Positions { FullScreen, si }
 	public enum ErrorCode { NoAdAvailable }
 
-	internal static bool adsAvailable = true;
+	internal static bool adsAvailable = Environment.GetEnvironmentVariable("GAME_NO_ADS") != "1";
 	internal static string portalUrl;
 
 	public static event Action OnAdClosed;

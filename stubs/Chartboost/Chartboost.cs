@@ -1,4 +1,4 @@
-// Stand-in for the Chartboost SDK (ChartboostSDK), for running the game outside Unity: ads are always ready and draw nothing.
+// Stand-in for the Chartboost SDK (ChartboostSDK), for running the game outside Unity: ads are ready (none with GAME_NO_ADS=1) and draw nothing.
 using System;
 
 namespace ChartboostSDK
@@ -22,7 +22,7 @@ namespace ChartboostSDK
 	// no ad and the failure event runs.
 	public static class Chartboost
 	{
-		internal static bool adsAvailable = true;
+		internal static bool adsAvailable = Environment.GetEnvironmentVariable("GAME_NO_ADS") != "1";
 		internal const int reward = 10;
 
 		public static event Action<CBLocation> didCacheInterstitial, didDisplayInterstitial, didClickInterstitial, didCloseInterstitial, didDismissInterstitial;
