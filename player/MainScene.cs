@@ -136,7 +136,6 @@ public static partial class Scenes
 		GameObject fuel = ph.panelAlertFuel = size1.Panel("PanelAlertFuel");
 		PopupAlertFuel paf = fuel.Add<PopupAlertFuel>();
 		paf.popupHandler = ph;
-		paf.popupAlert = size1;
 		paf.standardText = fuel.Label("StandardText").gameObject;
 		paf.timerText = fuel.Label("TimerText").gameObject;
 		paf.values = new HUDMajValue[0];
@@ -184,6 +183,7 @@ public static partial class Scenes
 		paf.tryFBAgainButton = paf.tryFBAgainPopUp.Button("Button").GetComponent<UIButton>();
 		paf.tryFBAgainButton.gameObject.Label("Label", "INVITER D'AUTRES AMIS");
 		paf.tryFBAgainPopUp.Close(alert);
+		paf.popupAlert = alert;
 		paf.continueFacebookPanel = alert.Panel("ContinueFacebook");
 		paf.continueFacebookPanel.Label("Text", "LE PLEIN EST FAIT !");
 		paf.continueFacebookPanel.Button("Play", Call(alert, "ClosePopup"), Call(ph, "GoPlay")).Label("Label", "JOUER");

@@ -88,7 +88,7 @@ public class SocialTests : PlayerTest
 			FuelHandler.SetFuel(2);
 			Tap(Level(1), 3f);
 			Tap(fuel, 3f);
-			Assert.NotNull(Program.Find(alert + "ContinueFacebook"));
+			Assert.Contains("label " + alert + "ContinueFacebook/Text = LE PLEIN EST FAIT !", Program.Screen());
 			Assert.Equal(10, GameStatus.fuel);
 			Assert.Equal(10, (int)Ask("user/data/fuel")["data"]["fuel"]);
 
