@@ -731,6 +731,11 @@ public static partial class Scenes
 		best.panelReward.Label("Text", "NOUVEAU RECORD !");
 		best.leftGyro = best.panelReward.Go("LeftGyro").Tween<TweenRotation>(0);
 		best.rightGyro = best.panelReward.Go("RightGyro").Tween<TweenRotation>(0);
+		// The failure summary of a lost level: one of its three panels.
+		SyntheEchecHandler synthe = sh.syntheEchec = stats.Go("SyntheEchec", false).Add<SyntheEchecHandler>();
+		synthe.normalSynthe = synthe.gameObject.Label("Normal", "ECHEC ! ESSAYEZ LES BONUS").gameObject;
+		synthe.zeroFauteSynthe = synthe.gameObject.Label("ZeroFaute", "ECHEC ! ZERO FAUTE PERMISE").gameObject;
+		synthe.noBonusSynthe = synthe.gameObject.Label("NoBonus", "ECHEC ! RETENTEZ VOTRE CHANCE").gameObject;
 		nav.statCarsHandler = Rivals(stats, "StatCars");
 		foreach (var choice in new[] { ("Replay", BufferStatAction.NEXT_ACTION.replay, "REJOUER"), ("Next", BufferStatAction.NEXT_ACTION.next, "SUIVANT"), ("Menu", BufferStatAction.NEXT_ACTION.menu, "CARTE") })
 		{

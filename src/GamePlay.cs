@@ -306,7 +306,9 @@ public class GamePlay : MonoBehaviour
             ForceEndParty();
         }
 
-        if (chrono.running)
+        // Stars follow the chrono only while the level is played, as the chrono does: once the
+        // level has ended they are the ones EndLevel settled.
+        if (chrono.running && GameStatus.status == GameStatus.Status.Game)
         {
             // Star thresholds are upper bounds on the chrono score: below scoreEtoile3 keeps 3
             // stars, and reaching scoreEtoile1 drops to 0.
@@ -322,7 +324,7 @@ public class GamePlay : MonoBehaviour
 
         // A first-star threshold of 0 would make 0 stars certain, so such levels always grant at
         // least one star.
-        if (GameStatus.level.score.scoreEtoile1 == 0)
+        if (GameStatus.level.score.scoreEtoile1 == 0 && GameStatus.status == GameStatus.Status.Game)
             GameStatus.nbStars = Mathf.Max(GameStatus.nbStars, 1);
 
         // The bar eases toward the share of correct answers needed, e.g. 3 of 5 still needed gives

@@ -19,12 +19,19 @@ public class StatsHandler : MonoBehaviour {
 	public float starDelay = 0.5f;
 	public ScoreAnimation scoreAnimation;
 	public NewBestScoreReward newBestScoreReward;
+	public SyntheEchecHandler syntheEchec;
 
 	void OnEnable() {
 		nextAction = BufferStatAction.NEXT_ACTION.none;
 		isWaitingForAnAction = false;
 		if (GameStatus.statsMode == GameStatus.StatsMode.Single) {
 			SaveResult();
+		}
+		// A lost level shows its failure summary; zeroFaute: too many wrong answers took the stars
+		// (as GamePlay.EndLevel decides), not the time.
+		syntheEchec.gameObject.SetActive(GameStatus.nbStars == 0);
+		if (GameStatus.nbStars == 0) {
+			syntheEchec.UpdateSynthe(!SQ.API.Infos.firstLaunch && GameStatus.level.failLimitNoQuit >= 0 && GamePlay.nbFailed > GameStatus.level.failLimitNoQuit);
 		}
 		StartCoroutine(ShowStars());
 	}

@@ -53,6 +53,16 @@ public class PlayTests : PlayerTest
 		Tap("UIPopup/Camera/Anchor/PopupRound/AskingForVideo/No");
 	}
 
+	// From a fresh start, plays level 1 and opens level 2's menu from its results.
+	void ToLevel2()
+	{
+		Startup();
+		PlayLevel();
+		Tap(Anchor + "Stats/Next", 3f);
+		Tap("UIPopup/Camera/Anchor/PopupTuto/TutoLvl2/X", 3f);
+		Tap(Map + "Levels/2/Level2", 3f);
+	}
+
 	[Fact]
 	public void PlayingLevel1RightGivesStarsSavesTheBestTimeAndUnlocksLevel2()
 	{
@@ -128,6 +138,21 @@ public class PlayTests : PlayerTest
 		Assert.Null(Program.Find("UIPopup/Camera/Anchor/PopupRound/AskingForVideo/No"));
 		Tap(Anchor + "Stats/Menu", 3f);
 		Assert.False(GameStatus.GetLevelHandler(2).isUnlocked);
+	}
+
+	[Fact]
+	public void ALevelLostByTooManyWrongAnswersKeepsNoStarsAndShowsTheFailureSummary()
+	{
+		ToLevel2();
+		Play();
+		Answer(false);
+		Answer(false); // one more than the level allows for a star
+		for (int i = 0; i < 3; i++) Answer(true);
+		Results();
+		Assert.Equal(0, Object.FindObjectOfType<StatsHandler>().stars.Count(s => s.activeSelf));
+		Assert.Equal("ECHEC ! RETENTEZ VOTRE CHANCE", Text(Anchor + "Stats/SyntheEchec/NoBonus")); // no freeze yet
+		Assert.Equal(0, (int)DatabaseHandler.database.SelectItemFromTable("Levels", "stars", "version = 'lv-2'", -1)[0].FindData("stars").dataValue);
+		Assert.Equal("3", Text("HUD/Camera/Anchor/Top/Stars"));
 	}
 
 	[Fact]
@@ -215,11 +240,7 @@ public class PlayTests : PlayerTest
 	[Fact]
 	public void AWallOpensWithStarsAndGivesItsGold()
 	{
-		Startup();
-		PlayLevel();
-		Tap(Anchor + "Stats/Next", 3f);
-		Tap("UIPopup/Camera/Anchor/PopupTuto/TutoLvl2/X", 3f);
-		Tap(Map + "Levels/2/Level2", 3f);
+		ToLevel2();
 		PlayLevel();
 		Tap(Anchor + "Stats/Menu", 3f);
 		int gold = GameStatus.gold;
