@@ -58,6 +58,8 @@ public class StatsHandler : MonoBehaviour {
 		foreach (GameObject star in stars) {
 			star.SetActive(false);
 		}
+		// The time label wakes after this handler, and its OnEnable clears activateUpdate.
+		yield return null;
 		scoreAnimation.StartCalcul(1f);
 		scoreAnimation.activateUpdate = true;
 		for (int i = 0; i < GameStatus.nbStars && i < stars.Length; i++) {
