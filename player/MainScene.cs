@@ -637,7 +637,7 @@ public static partial class Scenes
 		DoubleSideText flip = coin.Add<DoubleSideText>();
 		flip.backText = coin.Go("Back").Add<TextMesh>();
 
-		nav.statItem = BuildStats(anchor, nav);
+		nav.statItem = BuildStats(anchor, nav, p);
 		nav.gameItems = BuildGamePlay(anchor, nav, p);
 
 		// Tutorials shown over the level.
@@ -668,7 +668,9 @@ public static partial class Scenes
 		tfl.semiBackgroundFuelLoose = Semi(p.anchor, "SemiBackgroundFuel");
 		fuelTuto.Close(p.alert, Call(tfl, "CloseTuto"));
 
-		BarrageReward reward = nav.rewardNbStarReached = anchor.Add<BarrageReward>();
+		// The rewards sit beside their popups, which stay active while they run; the 2D root and
+		// the results go inactive a second after the map comes back.
+		BarrageReward reward = nav.rewardNbStarReached = p.anchor.Add<BarrageReward>();
 		reward.microPopupReward = p.round;
 		reward.panelReward = p.round.Panel("StarsReward");
 		reward.panelReward.Label("Text", "OBJECTIF D'ETOILES ATTEINT !");
@@ -711,7 +713,7 @@ public static partial class Scenes
 	}
 
 	// The results: stars, time, and the choice of what comes next.
-	static GameObject BuildStats(GameObject anchor, GameNavigation nav)
+	static GameObject BuildStats(GameObject anchor, GameNavigation nav, Popups p)
 	{
 		GameObject stats = anchor.Go("Stats", false);
 		Vector3 off = new Vector3(0f, -800f, 0f);
@@ -725,7 +727,7 @@ public static partial class Scenes
 		sh.scoreAnimation = time.gameObject.Add<ScoreAnimation>();
 		sh.scoreAnimation.label = time;
 		sh.scoreAnimation.chronoScr = nav.chrono;
-		NewBestScoreReward best = sh.newBestScoreReward = stats.Add<NewBestScoreReward>();
+		NewBestScoreReward best = sh.newBestScoreReward = p.anchor.Add<NewBestScoreReward>();
 		best.microPopupReward = nav.alertPopup;
 		best.panelReward = nav.alertPopup.Panel("NewBestScore");
 		best.panelReward.Label("Text", "NOUVEAU RECORD !");
