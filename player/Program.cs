@@ -68,7 +68,7 @@ public static class Program
 			case "tap":
 				GameObject go = Find(arg);
 				if (go == null) Console.Out.WriteLine("tap: no active object at " + arg);
-				else if (!Tap(go)) Console.Out.WriteLine("tap: no enabled UI camera reaches " + arg);
+				else if (!Tap(go)) Console.Out.WriteLine("tap: no enabled UI camera reaches " + arg + ", or it is transparent");
 				break;
 			case "drag":
 				string[] words = arg.Split(' ');
@@ -140,9 +140,18 @@ public static class Program
 	static bool Number(string s, out float f) { return float.TryParse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out f); }
 
 	// NGUI raycasts through every enabled UICamera of an active object into the layers its camera
-	// renders; a UI root is one layer, rendered by the camera set up under that root.
+	// renders; a UI root is one layer, rendered by the camera set up under that root. It skips an
+	// object whose widgets and panels leave it transparent (their alphas multiplied, finalAlpha,
+	// under 0.001).
 	static bool Reached(GameObject go)
 	{
+		float alpha = 1f;
+		for (Transform t = go.transform; t != null; t = t.parent)
+		{
+			UIRect rect = t.GetComponent<UIRect>();
+			if (rect != null) alpha *= rect.alpha;
+		}
+		if (alpha < 0.001f) return false;
 		foreach (UICamera camera in Object.FindObjectsOfType<UICamera>())
 			if (camera.enabled && camera.transform.root == go.transform.root) return true;
 		return false;
