@@ -809,9 +809,9 @@ public class GamePlay : MonoBehaviour
 
         if (GameStatus.level.perturbateur.code == "reverse")
         {
-            // A question mirrored on x is the one the reverse disruptor affects, so it is fired
+            // A question marked reversed is the one the reverse disruptor affects, so it is fired
             // only then.
-            if (totalQuestions[currentQuestion].transform.localScale.x < 0)
+            if (totalQuestions[currentQuestion].GetComponent<QuestionProperty>().reversed)
             {
                 PerturbateurHandler.PerturbateurFire();
             }

@@ -231,10 +231,10 @@ public class PlayTests : PlayerTest
 		Answer(true);
 		Results();
 		QuestionProperty[] reversed = gp.devicesPanels.parentQuestions.GetComponentsInChildren<QuestionProperty>(true).Where(q => q.reversed).ToArray();
-		// "reverse" mirrors two questions as they slide in; its fire in NextQuestion looks for a
-		// mirrored question before the slide, so it never counts.
+		// "reverse" mirrors two questions as they slide in.
 		if (code == "reverse") Assert.True(reversed.Length == 2 && reversed.All(q => q.transform.localScale.x < 0f));
-		else Assert.True(reversed.Length == 0 && fired > 0);
+		else Assert.Empty(reversed);
+		Assert.True(fired > 0);
 	}
 
 	[Fact]
