@@ -548,6 +548,7 @@ public class GameNavigation : MonoBehaviour {
 			Debug.LogWarning ("GoMenu NOT firstLaunch");
 			StartCoroutine (OpenPlateau ());
 			plateauUI.SetActive (true);
+			GameStatus.carHandler.StartCoroutine (GameStatus.carHandler.UpdateCarState (1f, false));
 
             decorMusicHandler.ReEnable();
 

@@ -63,6 +63,16 @@ public class PlayTests : PlayerTest
 		Tap(Map + "Levels/2/Level2", 3f);
 	}
 
+	// Plays the level whose menu is open with right answers, the first one too late: no star.
+	void PlayLevelTooSlow()
+	{
+		Play();
+		Answer(true, 61f);
+		Answer(true);
+		Answer(true);
+		Results();
+	}
+
 	[Fact]
 	public void PlayingLevel1RightGivesStarsSavesTheBestTimeAndUnlocksLevel2()
 	{
@@ -128,11 +138,7 @@ public class PlayTests : PlayerTest
 	public void ALevelTooSlowEndsWithoutStarsAndOpensNothing()
 	{
 		Startup();
-		Play();
-		Answer(true, 61f);
-		Answer(true);
-		Answer(true);
-		Results();
+		PlayLevelTooSlow();
 		Assert.Equal(0, Object.FindObjectOfType<StatsHandler>().stars.Count(s => s.activeSelf));
 		Assert.Equal(0, (int)DatabaseHandler.database.SelectItemFromTable("Levels", "stars", "version = 'lv-1'", -1)[0].FindData("stars").dataValue);
 		Assert.Null(Program.Find("UIPopup/Camera/Anchor/PopupRound/AskingForVideo/No"));
@@ -153,6 +159,20 @@ public class PlayTests : PlayerTest
 		Assert.Equal("ECHEC ! RETENTEZ VOTRE CHANCE", Text(Anchor + "Stats/SyntheEchec/NoBonus")); // no freeze yet
 		Assert.Equal(0, (int)DatabaseHandler.database.SelectItemFromTable("Levels", "stars", "version = 'lv-2'", -1)[0].FindData("stars").dataValue);
 		Assert.Equal("3", Text("HUD/Camera/Anchor/Top/Stars"));
+	}
+
+	[Fact]
+	public void CarteAfterALevelWonDrivesTheCarToTheLevelItOpened()
+	{
+		Startup();
+		// Level 1 lost first: its CARTE ends the first launch, so the next CARTE is the usual one.
+		PlayLevelTooSlow();
+		Tap(Anchor + "Stats/Menu", 3f);
+		Tap("UIPopup/Camera/Anchor/PopupTuto/TutoLvl2/X", 3f);
+		Tap(Map + "Levels/1/Level1", 3f);
+		PlayLevel();
+		Tap(Anchor + "Stats/Menu", 5f);
+		Assert.Equal(GameStatus.GetLevelHandler(2).transform.position.x, GameStatus.carHandler.transform.position.x, 3);
 	}
 
 	[Fact]
