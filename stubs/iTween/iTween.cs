@@ -5,12 +5,14 @@ using UnityEngine;
 
 // Each tween is an iTween component on its target: it waits "delay", then runs over "time" (default 1 s)
 // frame by frame and removes itself at the end, sending "oncomplete" (with "oncompleteparams") to
-// "oncompletetarget" or its own object.
+// "oncompletetarget" or its own object. As in iTween, a tween that starts replaces the ones of the same
+// method running on its object (ValueTo excepted).
 public class iTween : MonoBehaviour
 {
 	public enum EaseType { linear, easeOutExpo }
 
 	Hashtable args;
+	string method;
 	float delay, time, elapsed;
 	bool started;
 	EaseType ease;
@@ -29,9 +31,10 @@ public class iTween : MonoBehaviour
 		return args.Contains(key) ? Convert.ToSingle(args[key]) : fallback;
 	}
 
-	static void Launch(GameObject target, Hashtable args, Action begin, Action<float, float> apply)
+	static void Launch(string method, GameObject target, Hashtable args, Action begin, Action<float, float> apply)
 	{
 		iTween t = target.AddComponent<iTween>();
+		t.method = method;
 		t.args = args;
 		t.delay = Get(args, "delay", 0f);
 		t.time = Get(args, "time", 1f);
@@ -46,7 +49,7 @@ public class iTween : MonoBehaviour
 		bool ints = args["from"] is int && args["to"] is int;
 		float from = Convert.ToSingle(args["from"]), to = Convert.ToSingle(args["to"]);
 		string onupdate = args["onupdate"] as string;
-		Launch(target, args, null, (e, p) =>
+		Launch("ValueTo", target, args, null, (e, p) =>
 		{
 			float v = from + (to - from) * e;
 			if (onupdate != null)
@@ -59,7 +62,7 @@ public class iTween : MonoBehaviour
 	{
 		Vector3 amount = new Vector3(Get(args, "x", 0f), Get(args, "y", 0f), Get(args, "z", 0f));
 		Vector3 start = Vector3.zero;
-		Launch(target, args, () => start = target.transform.localEulerAngles, (e, p) =>
+		Launch("ShakeRotation", target, args, () => start = target.transform.localEulerAngles, (e, p) =>
 		{
 			float k = 1f - p;
 			target.transform.localEulerAngles = p >= 1f ? start : start + new Vector3(
@@ -74,7 +77,7 @@ public class iTween : MonoBehaviour
 	{
 		AudioSource source = (AudioSource)args["audiosource"];
 		float from = 0f;
-		Launch(target, args, () => from = source.volume, (e, p) =>
+		Launch("AudioTo", target, args, () => from = source.volume, (e, p) =>
 		{
 			source.volume = from + (Get(args, "volume", from) - from) * e;
 		});
@@ -85,7 +88,7 @@ public class iTween : MonoBehaviour
 	{
 		Renderer[] renderers = null;
 		float[] from = null;
-		Launch(target, Hash("time", time), () =>
+		Launch("FadeTo", target, Hash("time", time), () =>
 		{
 			renderers = target.GetComponentsInChildren<Renderer>();
 			from = new float[renderers.Length];
@@ -116,6 +119,8 @@ public class iTween : MonoBehaviour
 		if (!started)
 		{
 			started = true;
+			foreach (iTween other in GetComponents<iTween>())
+				if (other != this && other.started && other.method == method && method != "ValueTo") { other.enabled = false; Destroy(other); }
 			if (begin != null) begin();
 		}
 		elapsed += Time.deltaTime;
