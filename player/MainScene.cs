@@ -49,6 +49,9 @@ public static partial class Scenes
 		GameObject buy = popups.GetComponent<PopupHandler>().fuelBuyValidation.Button("Yes", Call(p.alert, "ClosePopup"));
 		buy.GetComponent<UIButton>().onClick.Add(Call(shop, "ValidateFuelBuy", Arg(buy.Add<ShopCategory>(), "originShop")));
 		buy.Label("Label", "FAIRE LE PLEIN");
+		// A wall's "not enough gold" stops the shop: its way to the bank and its cross give it back.
+		ShopLink(p.noMoreCoin, "Bank", ShopCategory.Category.Banque, "BANQUE").Tap(Call(shop, "EnableInteraction"), Call(p.alert, "ClosePopup"));
+		p.noMoreCoin.Close(p.alert, Call(shop, "EnableInteraction"));
 		GameObject buttons = hud.transform.Find("Camera/Anchor/ShopButtons").gameObject;
 		ShopButton(buttons, "Bank", shop, ShopCategory.Category.Banque, "BANQUE");
 		GameObject boost = ShopButton(buttons, "Boost", shop, ShopCategory.Category.Boost, "BONUS");
@@ -167,7 +170,6 @@ public static partial class Scenes
 		ph.goToBank.Close(alert);
 		p.noMoreCoin = alert.Panel("NoMoreCoin");
 		p.noMoreCoin.Label("Text", "PAS ASSEZ D'OR");
-		p.noMoreCoin.Close(alert);
 		p.friendRequestAlready = alert.Panel("FriendRequestAlready");
 		p.friendRequestAlready.Label("Text", "AMIS DEJA INVITES");
 		p.friendRequestAlready.Go("Button").Add<UIButton>();
@@ -263,7 +265,7 @@ public static partial class Scenes
 	static GameObject ShopLink(GameObject panel, string name, ShopCategory.Category category, string label)
 	{
 		GameObject go = panel.Go(name);
-		go.Add<BoxCollider>();
+		go.Tap(); // the button's own calls come before the category opens
 		go.Add<UIEventTrigger>();
 		ShopCategory sc = go.Add<ShopCategory>();
 		sc.category = category;
