@@ -68,7 +68,7 @@ public static class Program
 			case "tap":
 				GameObject go = Find(arg);
 				if (go == null) Console.Out.WriteLine("tap: no active object at " + arg);
-				else if (!Tap(go)) Console.Out.WriteLine("tap: no enabled UI camera reaches " + arg + ", or it is transparent");
+				else if (!Tap(go)) Console.Out.WriteLine("tap: no enabled UI camera reaches " + arg + ", or it is transparent, or a higher one's collider covers it");
 				break;
 			case "drag":
 				string[] words = arg.Split(' ');
@@ -142,9 +142,11 @@ public static class Program
 	// NGUI raycasts through every enabled UICamera of an active object into the layers its camera
 	// renders; a UI root is one layer, rendered by the camera set up under that root. It skips an
 	// object whose widgets and panels leave it transparent (their alphas multiplied, finalAlpha,
-	// under 0.001).
+	// under 0.001). A higher camera's full-screen collider takes the taps meant for the cameras under
+	// it.
 	static bool Reached(GameObject go)
 	{
+		if (Scenes.Covered(go)) return false;
 		float alpha = 1f;
 		for (Transform t = go.transform; t != null; t = t.parent)
 		{

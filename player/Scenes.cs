@@ -53,7 +53,9 @@ public static partial class Scenes
 		cam.Add<Camera>();
 		cam.Add<UICamera>();
 		GameObject anchor = cam.Go("Anchor");
-		anchor.Go("PanelFondLoop").Add<UITexture>().gameObject.Fade(0, 1f, 0f, 1f);
+		GameObject fond = anchor.Go("PanelFondLoop");
+		fond.Add<UITexture>().gameObject.Fade(0, 1f, 0f, 1f);
+		cover = fond.Add<BoxCollider>();
 		GameObject panelRoot = anchor.Go("PanelRoot");
 		gl.panelRoot = panelRoot;
 		panelRoot.Move(1, new Vector3(0f, 800f, 0f), Vector3.zero);
@@ -96,7 +98,23 @@ public static partial class Scenes
 		GameObject loginRoot = Root("UIPopup", "UIPopup");
 		UiCamera(loginRoot);
 		gl.loginHandler = LoginPopup(loginRoot);
+		overCover.Clear();
+		overCover.Add(popups.transform);
+		overCover.Add(loginRoot.transform);
+	}
 
+	// The loading screen's backdrop holds a full-screen collider; its camera renders over the main
+	// scene's cameras, and the first scene's popups over it.
+	static Collider cover;
+	static readonly List<Transform> overCover = new List<Transform>();
+
+	// Whether the backdrop, while it shows, takes a tap meant for that object, as NGUI gives a touch
+	// to the highest camera's visible collider it hits.
+	public static bool Covered(GameObject go)
+	{
+		Transform root = go.transform.root;
+		return cover != null && cover.enabled && cover.gameObject.activeInHierarchy && cover.GetComponent<UIWidget>().alpha > 0.001f
+			&& root != cover.transform.root && !overCover.Contains(root);
 	}
 
 	// The camera and UI camera that take the taps on a root's layer.

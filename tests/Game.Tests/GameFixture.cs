@@ -44,12 +44,13 @@ public abstract class PlayerTest : GameTest
 		Scenes.Register();
 	}
 
-	// Loads the first scene and runs the startup until the map is built.
+	// Loads the first scene and runs the startup until the map is built and the loading cover lets
+	// taps through.
 	protected void Startup()
 	{
 		PartialLevelBuilder.LDbuilded = false;
 		Application.LoadLevel(Scenes.Start);
-		Assert.True(Host.RunUntil(() => PartialLevelBuilder.LDbuilded, 120f), "the map was not built");
+		Assert.True(Host.RunUntil(() => PartialLevelBuilder.LDbuilded && !Scenes.Covered(GameStatus.gameNav.gameObject), 120f), "the map was not built");
 	}
 
 	// Taps the active object at that path, then runs the game on for some seconds.
