@@ -50,7 +50,9 @@ public class DLCManager : MonoBehaviour
 
 	private void BundleLoaded (AssetBundle bundle, bool fromCache, string universeHash)
 	{
-		PartialLevelBuilder.OnGenerationFinished += HandleOnGenerationFinished;
+		// Only a bundle from the cache starts a world build (DLCEntry.HandleOnDLCLoaded).
+		if (fromCache)
+			PartialLevelBuilder.OnGenerationFinished += HandleOnGenerationFinished;
 		Debug.Log ("BundleLoaded");
 		if (OnBundleLoaded != null)
 			OnBundleLoaded.Invoke (bundle, fromCache, universeHash);
@@ -143,6 +145,8 @@ public class DLCManager : MonoBehaviour
 		else if (row.FindData ("owned").AsString == "false") {
 			DLCNotOwned ();
 			SubscribeShopEvent ();
+			OnServerValidatedDLC -= HandleOnServerValidatedDLC;
+			OnServerValidatedDLC += HandleOnServerValidatedDLC;
 			StartCoroutine (CheckDLCOwned (row ["universeHash"].AsString, false, row ["SKU"].AsString));
 		} else if (System.DateTime.Compare (row.FindData ("validityDate").AsDate, System.DateTime.Now) < 0) {
 			OnServerValidatedDLC += HandleOnServerValidatedDLC;
@@ -170,6 +174,7 @@ public class DLCManager : MonoBehaviour
 
 	void HandleOnServerValidatedDLC (string hash)
 	{
+		DLCWindow.CloseSyntheAchat ();
 		SQLiteAPIRow row = DatabaseHandler.database.SelectAllFromTable ("Universe", "universeHash = '" + EscapeSql (hash) + "'", 1) [0];
 		UpdateValidityDate (row, row.FindData ("owned").AsString);
 		
@@ -237,7 +242,7 @@ public class DLCManager : MonoBehaviour
 
 		DLC_URL = row.FindData ("universeAndroidURL").AsString;
 
-		DLC_URL = "http://api.quizgame.example/packages/" + DLC_URL;
+		DLC_URL = DLCWindow.BASE_DLC_URL + DLC_URL;
 		Debug.Log (DLC_URL);
 		int neededVersion = (int)row.FindData ("version").AsDouble;
 		

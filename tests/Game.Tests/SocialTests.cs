@@ -153,8 +153,7 @@ public class SocialTests : PlayerTest
 		Assert.Equal("dlc.notOwned", (string)Ask("dlc/check/pack-decouverte")["code"]);
 
 		Ask("dlc/buy", "dlcHash=pack-decouverte"); // bought before, on another device
-		Tap(Entry, 5f); // the server's check
-		Tap(Entry, 5f); // the bundle's download
+		Tap(Entry, 5f); // the server's check, then the bundle's download
 		Assert.Equal("VISITER", Text(Entry + "/Button/Label"));
 		Tap(Entry, 5f);
 		Assert.Equal("pack-decouverte", GameStatus.currentDLCHash);
