@@ -616,12 +616,14 @@ public static partial class Scenes
 		menu.Button("Play", Call(nav, "GoRebour")).Label("Label", "JOUER");
 		menu.Button("Back", Call(nav, "LeaveGameBeforeBeginning")).Label("Label", "RETOUR");
 		QuestionMarkHandler qm = nav.tutoLevelTypes = menu.Go("LevelType").Add<QuestionMarkHandler>();
-		qm.TA = qm.gameObject.Add<UISprite>().gameObject.Fade(0, 0f, 1f);
+		qm.gameObject.Add<UISprite>().alpha = 0f;
+		qm.TA = qm.gameObject.Fade(0, 0f, 1f);
 		qm.ruban = qm.gameObject.Sprite("Ruban");
 		qm.labelChallenge = qm.gameObject.Label("Challenge", "CHALLENGE", false).gameObject;
 		qm.labelVitesse = qm.gameObject.Label("Vitesse", "VITESSE", false).gameObject;
 		qm.labelZero = qm.gameObject.Label("Zero", "ZERO FAUTE", false).gameObject;
 		qm.labelEndurance = qm.gameObject.Label("Endurance", "ENDURANCE", false).gameObject;
+		qm.gameObject.Tap(Call(qm, "Disapear"));
 		nav.buttonQuestionMark = menu.Button("QuestionMark", Call(qm, "DisplayExplanation"));
 		nav.pregameCarsHandler = Rivals(menu, "PregameCars");
 
@@ -644,23 +646,23 @@ public static partial class Scenes
 
 		// Tutorials shown over the level.
 		MicroPopupHandler tuto = nav.panelTuto = p.tuto;
+		nav.semiBackgroundTutoBonus = Semi(anchor, "SemiBackgroundBonus");
+		nav.semiBackgroundRival = Semi(anchor, "SemiBackgroundRival");
 		nav.panelTutoLvl2 = tuto.Panel("TutoLvl2");
 		nav.panelTutoLvl2.Label("Text", "BRAVO ! PASSEZ AU NIVEAU SUIVANT");
 		nav.panelTutoLvl2.Close(tuto);
 		nav.panelTutoRival = tuto.Panel("TutoRival");
 		nav.panelTutoRival.Label("Text", "BATTEZ VOTRE RIVAL !");
-		nav.panelTutoRival.Close(tuto);
+		nav.panelTutoRival.Close(tuto, Call(nav.semiBackgroundRival, "Disapear"));
 		nav.panelTutoPerturbateur = tuto.Panel("TutoPerturbateur");
 		nav.panelTutoPerturbateur.Label("Text", "ATTENTION AUX PERTURBATEURS !");
 		nav.panelTutoBonus1 = tuto.Panel("TutoBonus1");
 		nav.textTutoSlow = nav.panelTutoBonus1.Label("Text");
-		nav.panelTutoBonus1.Close(tuto, Call(chrono, "ResumeChrono"));
+		nav.panelTutoBonus1.Close(tuto, Call(chrono, "ResumeChrono"), Call(nav.semiBackgroundTutoBonus, "Disapear"));
 		nav.panelTutoBonus2 = tuto.Panel("TutoBonus2");
 		nav.textTutoMainFreeze = nav.panelTutoBonus2.Label("Title");
 		nav.textTutoFreeze = nav.panelTutoBonus2.Label("Text");
-		nav.panelTutoBonus2.Close(tuto, Call(chrono, "ResumeChrono"));
-		nav.semiBackgroundTutoBonus = Semi(anchor, "SemiBackgroundBonus");
-		nav.semiBackgroundRival = Semi(anchor, "SemiBackgroundRival");
+		nav.panelTutoBonus2.Close(tuto, Call(chrono, "ResumeChrono"), Call(nav.semiBackgroundTutoBonus, "Disapear"));
 		nav.slowTarget = anchor.Go("SlowTarget").transform;
 		nav.freezeTarget = anchor.Go("FreezeTarget").transform;
 		GameObject fuelTuto = nav.panelTutoFuelLoose = p.alert.Panel("TutoFuelLoose");
