@@ -155,13 +155,15 @@ public class SVGImporterCS : MonoBehaviour
 			}
 
 			//New Mesh Object
-			newGameObject.AddComponent<MeshFilter>();
+			newGameObject.AddComponent<MeshFilter>().sharedMesh = msh;
 			newGameObject.AddComponent<MeshRenderer>();
 
 			if(materials.Count == 0){
 				Material tempMat = Instantiate(mat) as Material;
 				tempMat.name = Random.Range(0,10).ToString();
 				tempMat.SetColor("_Color", color_shape);
+				newGameObject.renderer.sharedMaterial = tempMat;
+				materials.Add(tempMat);
 				hsb = HSBColor.FromColor(color_shape);
 				// Brightness drops to 36 %, e.g. 0.5 becomes 0.18.
 				hsb.b *= 0.36f;
@@ -184,6 +186,8 @@ public class SVGImporterCS : MonoBehaviour
 					Material tempMat = Instantiate(mat) as Material;
 					tempMat.name = Random.Range(0,10).ToString();
 					tempMat.SetColor("_Color", color_shape);
+					newGameObject.renderer.sharedMaterial = tempMat;
+					materials.Add(tempMat);
 					hsb = HSBColor.FromColor(color_shape);
 					hsb.b *= 0.36f;
 					color_shape = HSBColor.ToColor(hsb);

@@ -11,13 +11,14 @@ public class SVGLoaderCS : MonoBehaviour{
 	}
 
 	/// <summary>
-	/// Only removes previously imported children; see SVGLoad.
+	/// Removes the previously imported children, then imports the asset again.
 	/// </summary>
 	public void Generate () {
 		importer = GetComponent <SVGImporterCS>();
 		string extname = string.Empty;
 
 		SVGLoad();
+		importer.ImportData();
 	}
 
 	/// <summary>

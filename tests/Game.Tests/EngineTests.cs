@@ -85,4 +85,28 @@ public class EngineTests : GameTest
 		Assert.True(prefab.transform.Find("Background").GetComponent<BoxCollider>().enabled);
 		Assert.Null(GameObject.Find("ZoomedBackground"));
 	}
+
+	[Fact]
+	public void AnSvgOfThreeShapesImportsAsThreeMeshesWithTheirMaterials()
+	{
+		GameObject board = new GameObject("Board");
+		SVGImporterCS importer = board.AddComponent<SVGImporterCS>();
+		importer.mat = Resources.Load<Material>("Materials/Plateau");
+		importer.asset = new TextAsset { name = "shapes", m_bytes = System.Text.Encoding.UTF8.GetBytes("<svg>\n" +
+			"<polygon id=\"tri\" fill=\"#FF0000\" points=\"0,0 10,0 10,10 \"/>\n" +
+			"<rect x=\"0\" y=\"20\" fill=\"#00FF00\" width=\"10\" height=\"5\"/>\n" +
+			"<path fill=\"#0000FF\" d=\"M20,0l10,0l0,10z\"/>\n</svg>") };
+		SVGLoaderCS loader = board.AddComponent<SVGLoaderCS>();
+		loader.Generate();
+		loader.Generate(); // the new import takes the place of the last one
+
+		Assert.Equal(3, board.transform.childCount);
+		Color[] fills = { Color.red, Color.green, new Color(0f, 0f, 1f) };
+		for (int i = 0; i < 3; i++)
+		{
+			Transform shape = board.transform.GetChild(i);
+			Assert.NotEmpty(shape.GetComponent<MeshFilter>().sharedMesh.triangles);
+			Assert.Equal(fills[i], shape.renderer.sharedMaterial.GetColor("_Color"));
+		}
+	}
 }
