@@ -146,29 +146,34 @@ public static class Program
 	// it.
 	static bool Reached(GameObject go)
 	{
-		if (Scenes.Covered(go)) return false;
-		float alpha = 1f;
-		for (Transform t = go.transform; t != null; t = t.parent)
-		{
-			UIRect rect = t.GetComponent<UIRect>();
-			if (rect != null) alpha *= rect.alpha;
-		}
-		if (alpha < 0.001f) return false;
+		if (Scenes.Covered(go) || Transparent(go.transform)) return false;
 		foreach (UICamera camera in Object.FindObjectsOfType<UICamera>())
 			if (camera.enabled && camera.transform.root == go.transform.root) return true;
 		return false;
 	}
 
-	// Every active (and enabled) label with its text and every object a tap reaches, in the order
-	// they were made; a popup that its MicroPopupHandler has closed (slid off screen) shows nothing,
-	// one slid in by TogglePopUpAnimation (which leaves `opened` alone) shows.
+	// Whether its widgets and panels leave it transparent: NGUI draws nothing of it.
+	static bool Transparent(Transform t)
+	{
+		float alpha = 1f;
+		for (; t != null; t = t.parent)
+		{
+			UIRect rect = t.GetComponent<UIRect>();
+			if (rect != null) alpha *= rect.alpha;
+		}
+		return alpha < 0.001f;
+	}
+
+	// Every active (and enabled) label that is not transparent, with its text, and every object a tap
+	// reaches, in the order they were made; a popup that its MicroPopupHandler has closed (slid off
+	// screen) shows nothing, one slid in by TogglePopUpAnimation (which leaves `opened` alone) shows.
 	public static List<string> Screen()
 	{
 		List<string> lines = new List<string>();
 		foreach (Transform t in Object.FindObjectsOfType<Transform>())
 		{
 			MicroPopupHandler popup = t.GetComponentInParent<MicroPopupHandler>();
-			if (popup != null && !popup.opened && popup.transform.localPosition != Vector3.zero) continue;
+			if (popup != null && !popup.opened && popup.transform.localPosition != Vector3.zero || Transparent(t)) continue;
 			UILabel label = t.GetComponent<UILabel>();
 			if (label != null && label.enabled) lines.Add("label " + Path(t) + " = " + label.text.Replace("\n", "\\n"));
 			if (Tappable(t.gameObject)) lines.Add("tap   " + Path(t));
