@@ -37,14 +37,17 @@ public static partial class Scenes
 	{
 		Api();
 
-		GameObject root = Root("UILoadingBDD");
+		// GeneralLoading outlives the loading screen under it, which the game destroys once the map
+		// shows: later pack downloads still reach the database through it.
+		GameObject loader = Root("Loading");
+		GameObject root = loader.Go("UILoadingBDD");
 		root.Add<UIRoot>();
-		GeneralLoading gl = root.Add<GeneralLoading>();
+		GeneralLoading gl = loader.Add<GeneralLoading>();
 		gl.levelName = Main;
-		gl.loadingMusic = root.Add<AudioSource>();
+		gl.loadingMusic = loader.Add<AudioSource>();
 		gl.levelPool = new List<GameObject>();
 		gl.wallPool = new List<GameObject>();
-		gl.mainDatabase = root.Add<MainDatabase>();
+		gl.mainDatabase = loader.Add<MainDatabase>();
 		gl.mainDatabase.databaseName = "game.db";
 		root.Add<InternetChecker>();
 		root.Add<CBHandler>();
