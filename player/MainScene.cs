@@ -6,6 +6,9 @@ using static B;
 
 public static partial class Scenes
 {
+	// Where a shop category's container waits until it slides in.
+	public static readonly Vector3 BelowScreen = new Vector3(0f, -800f, 0f);
+
 	static void BuildMain()
 	{
 		GameObject managers = Root("Managers");
@@ -355,11 +358,13 @@ public static partial class Scenes
 		GameObject back = anchor.Go("Back");
 		ShopButton(back, "Map", shop, ShopCategory.Category.Carte, "RETOUR");
 		List<GameObject> catList = new List<GameObject>();
-		// A category's container slides in (group 1) and out (group 0), then goes inactive.
+		// A category's container waits below the screen, slides in (group 1) and out (group 0), then
+		// goes inactive.
 		void Slide(ShopCategory.Category c, GameObject container)
 		{
-			container.Move(1, new Vector3(0f, -800f, 0f), Vector3.zero);
-			container.Move(0, Vector3.zero, new Vector3(0f, -800f, 0f)).onFinished.Add(Call(shop.shopTweenHandler, "DisableObject", Arg(container)));
+			container.transform.localPosition = BelowScreen;
+			container.Move(1, BelowScreen, Vector3.zero);
+			container.Move(0, Vector3.zero, BelowScreen).onFinished.Add(Call(shop.shopTweenHandler, "DisableObject", Arg(container)));
 			shop.shopTweenHandler.openers.Add(new CategoryTween { category = c, tweenContainers = new List<GameObject> { container }, tweenGroup = 1 });
 			shop.shopTweenHandler.closers.Add(new CategoryTween { category = c, tweenContainers = new List<GameObject> { container }, tweenGroup = 0 });
 		}

@@ -146,7 +146,7 @@ public static class Program
 	// it.
 	static bool Reached(GameObject go)
 	{
-		if (Scenes.Covered(go) || Transparent(go.transform)) return false;
+		if (Scenes.Covered(go) || Transparent(go.transform) || Under(go.transform, BelowScreen())) return false;
 		foreach (UICamera camera in Object.FindObjectsOfType<UICamera>())
 			if (camera.enabled && camera.transform.root == go.transform.root) return true;
 		return false;
@@ -164,16 +164,35 @@ public static class Program
 		return alpha < 0.001f;
 	}
 
-	// Every active (and enabled) label that is not transparent, with its text, and every object a tap
-	// reaches, in the order they were made; a popup that its MicroPopupHandler has closed (slid off
+	// The shop's category containers that sit below the screen, where the scene holds them until
+	// their slide brings them in (ShopTweenHandler never slides a locked booster's).
+	static List<Transform> BelowScreen()
+	{
+		List<Transform> below = new List<Transform>();
+		foreach (ShopTweenHandler shop in Object.FindObjectsOfType<ShopTweenHandler>())
+			foreach (CategoryTween c in shop.openers)
+				foreach (GameObject box in c.tweenContainers)
+					if (box.transform.localPosition == Scenes.BelowScreen) below.Add(box.transform);
+		return below;
+	}
+
+	static bool Under(Transform t, List<Transform> boxes)
+	{
+		for (; t != null; t = t.parent) if (boxes.Contains(t)) return true;
+		return false;
+	}
+
+	// Every active (and enabled) label that is not transparent or below the screen, with its text, and
+	// every object a tap reaches, in the order they were made; a popup that its MicroPopupHandler has closed (slid off
 	// screen) shows nothing, one slid in by TogglePopUpAnimation (which leaves `opened` alone) shows.
 	public static List<string> Screen()
 	{
 		List<string> lines = new List<string>();
+		List<Transform> below = BelowScreen();
 		foreach (Transform t in Object.FindObjectsOfType<Transform>())
 		{
 			MicroPopupHandler popup = t.GetComponentInParent<MicroPopupHandler>();
-			if (popup != null && !popup.opened && popup.transform.localPosition != Vector3.zero || Transparent(t)) continue;
+			if (popup != null && !popup.opened && popup.transform.localPosition != Vector3.zero || Transparent(t) || Under(t, below)) continue;
 			UILabel label = t.GetComponent<UILabel>();
 			if (label != null && label.enabled) lines.Add("label " + Path(t) + " = " + label.text.Replace("\n", "\\n"));
 			if (Tappable(t.gameObject)) lines.Add("tap   " + Path(t));

@@ -72,15 +72,18 @@ public class ShopTests : PlayerTest
 	}
 
 	[Fact]
-	public void TheBoosterShopSellsAFreezeForGold()
+	public void TheBoosterShopSellsAnUnlockedBoosterForGold()
 	{
 		Startup();
+		// Level 8 reached: slow is unlocked there, freeze one level later.
+		DatabaseHandler.database.UpdateTable("Levels", new List<SQLiteAPIData> { new SQLiteAPIData("unlocked", "true") }, "1");
 		Tap(Hud + "ShopButtons/Boost");
-		Assert.Equal("20 OR", Text(Cat + "Boost/Freeze/Price"));
-		Tap(Cat + "Boost/Freeze");
+		Assert.DoesNotContain("label " + Cat + "Boost/Freeze/Price = 20 OR", Program.Screen());
+		Assert.Equal("20 OR", Text(Cat + "Boost/Slow/Price"));
+		Tap(Cat + "Boost/Slow");
 		Tap(Shop + "PopupShop/BonusConfirmation/Yes", 3f);
-		Assert.Equal((1, 80), (GameStatus.nbFreeze, GameStatus.gold));
-		Assert.Equal((1, 80, 80), (Db("freeze"), Db("gold"), (int)ServerData()["gold"]));
+		Assert.Equal((1, 80), (GameStatus.nbSlow, GameStatus.gold));
+		Assert.Equal((1, 80, 80), (Db("slow"), Db("gold"), (int)ServerData()["gold"]));
 	}
 
 	[Fact]
