@@ -140,59 +140,48 @@ public static class Program
 	static bool Number(string s, out float f) { return float.TryParse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out f); }
 
 	// NGUI raycasts through every enabled UICamera of an active object into the layers its camera
-	// renders; a UI root is one layer, rendered by the camera set up under that root. It skips an
-	// object whose widgets and panels leave it transparent (their alphas multiplied, finalAlpha,
-	// under 0.001). A higher camera's full-screen collider takes the taps meant for the cameras under
-	// it.
+	// renders; a UI root is one layer, rendered by the camera set up under that root. It skips what it
+	// does not draw, and a higher camera's full-screen collider takes the taps meant for the cameras
+	// under it.
 	static bool Reached(GameObject go)
 	{
-		if (Scenes.Covered(go) || Transparent(go.transform) || Under(go.transform, BelowScreen())) return false;
+		if (Scenes.Covered(go) || Hidden(go.transform)) return false;
 		foreach (UICamera camera in Object.FindObjectsOfType<UICamera>())
 			if (camera.enabled && camera.transform.root == go.transform.root) return true;
 		return false;
 	}
 
-	// Whether its widgets and panels leave it transparent: NGUI draws nothing of it.
-	static bool Transparent(Transform t)
-	{
-		float alpha = 1f;
-		for (; t != null; t = t.parent)
-		{
-			UIRect rect = t.GetComponent<UIRect>();
-			if (rect != null) alpha *= rect.alpha;
-		}
-		return alpha < 0.001f;
-	}
-
-	// The shop's category containers that sit below the screen, where the scene holds them until
-	// their slide brings them in (ShopTweenHandler never slides a locked booster's).
-	static List<Transform> BelowScreen()
+	// Whether NGUI draws nothing of it: its widgets and panels leave it transparent (their alphas
+	// multiplied, finalAlpha, under 0.001), or it is in a shop category's container that sits below
+	// the screen, where the scene holds one until its slide brings it in (ShopTweenHandler never
+	// slides a locked booster's).
+	public static bool Hidden(Transform t)
 	{
 		List<Transform> below = new List<Transform>();
 		foreach (ShopTweenHandler shop in Object.FindObjectsOfType<ShopTweenHandler>())
 			foreach (CategoryTween c in shop.openers)
 				foreach (GameObject box in c.tweenContainers)
 					if (box.transform.localPosition == Scenes.BelowScreen) below.Add(box.transform);
-		return below;
+		float alpha = 1f;
+		for (; t != null; t = t.parent)
+		{
+			UIRect rect = t.GetComponent<UIRect>();
+			if (rect != null) alpha *= rect.alpha;
+			if (below.Contains(t)) return true;
+		}
+		return alpha < 0.001f;
 	}
 
-	static bool Under(Transform t, List<Transform> boxes)
-	{
-		for (; t != null; t = t.parent) if (boxes.Contains(t)) return true;
-		return false;
-	}
-
-	// Every active (and enabled) label that is not transparent or below the screen, with its text, and
-	// every object a tap reaches, in the order they were made; a popup that its MicroPopupHandler has closed (slid off
+	// Every active (and enabled) label that NGUI draws, with its text, and every object a tap
+	// reaches, in the order they were made; a popup that its MicroPopupHandler has closed (slid off
 	// screen) shows nothing, one slid in by TogglePopUpAnimation (which leaves `opened` alone) shows.
 	public static List<string> Screen()
 	{
 		List<string> lines = new List<string>();
-		List<Transform> below = BelowScreen();
 		foreach (Transform t in Object.FindObjectsOfType<Transform>())
 		{
 			MicroPopupHandler popup = t.GetComponentInParent<MicroPopupHandler>();
-			if (popup != null && !popup.opened && popup.transform.localPosition != Vector3.zero || Transparent(t) || Under(t, below)) continue;
+			if (popup != null && !popup.opened && popup.transform.localPosition != Vector3.zero || Hidden(t)) continue;
 			UILabel label = t.GetComponent<UILabel>();
 			if (label != null && label.enabled) lines.Add("label " + Path(t) + " = " + label.text.Replace("\n", "\\n"));
 			if (Tappable(t.gameObject)) lines.Add("tap   " + Path(t));

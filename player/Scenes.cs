@@ -116,7 +116,7 @@ public static partial class Scenes
 	public static bool Covered(GameObject go)
 	{
 		Transform root = go.transform.root;
-		return cover != null && cover.enabled && cover.gameObject.activeInHierarchy && cover.GetComponent<UIWidget>().alpha > 0.001f
+		return cover != null && cover.enabled && cover.gameObject.activeInHierarchy && !Program.Hidden(cover.transform)
 			&& root != cover.transform.root && !overCover.Contains(root);
 	}
 
