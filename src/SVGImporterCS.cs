@@ -100,18 +100,20 @@ public class SVGImporterCS : MonoBehaviour
 			}
 
 			//Color
-			int colorIdentifier = tempSplitted[i].IndexOf("fill=")+7;
-			string diffColor = tempSplitted[i].Substring (colorIdentifier,6);
+			// With no #rrggbb fill the shape takes SVG's default black; fill="none" is made
+			// fully transparent below.
+			int colorIdentifier = tempSplitted[i].IndexOf("fill=\"#")+7;
+			string diffColor = colorIdentifier == 6 ? "000000" : tempSplitted[i].Substring (colorIdentifier,6);
 			Color color_shape = colorHexConv.HexToRGB(diffColor);
 			float colorOpacity = 1.0f;
 			int opacityIdentifier = tempSplitted[i].IndexOf("opacity=");
 			if(opacityIdentifier != -1) {
-				// Skips opacity=" and one more character, so opacity="0.5" leaves ".5", which
-				// parses as 0.5. Values are expected in the 0.x form.
-				opacityIdentifier += 10;
+				// Skips opacity=" so the whole value is read: "1", "0.5" and ".5" all parse.
+				opacityIdentifier += 9;
 				colorOpacity = float.Parse(tempSplitted[i].Substring(opacityIdentifier).Split("\""[0])[0]);
 				color_shape.a = colorOpacity;
 			}
+			if(tempSplitted[i].IndexOf("fill=\"none\"") != -1)color_shape.a = 0f;
 
 			Triangulator tr = new Triangulator(p);
 			// Triangulator reverses only for "reverse", so this keeps the order it produced.

@@ -109,4 +109,26 @@ public class EngineTests : GameTest
 			Assert.Equal(fills[i], shape.renderer.sharedMaterial.GetColor("_Color"));
 		}
 	}
+
+	static Transform ImportSvg(string shapes)
+	{
+		GameObject board = new GameObject("Board");
+		SVGImporterCS importer = board.AddComponent<SVGImporterCS>();
+		importer.mat = Resources.Load<Material>("Materials/Plateau");
+		importer.asset = new TextAsset { name = "shapes", m_bytes = System.Text.Encoding.UTF8.GetBytes("<svg>\n" + shapes + "</svg>") };
+		importer.ImportData();
+		return board.transform;
+	}
+
+	[Fact]
+	public void AnSvgShapesFillAndOpacityGiveItsColour()
+	{
+		Transform board = ImportSvg("<polygon points=\"0,0 10,0 10,10 \"/>\n" +
+			"<polygon fill=\"none\" stroke=\"#FF0000\" points=\"0,0 10,0 10,10 \"/>\n" +
+			"<polygon fill=\"#FF0000\" opacity=\"1\" points=\"0,0 10,0 10,10 \"/>\n" +
+			"<polygon fill=\"#FF0000\" opacity=\".5\" points=\"0,0 10,0 10,10 \"/>\n");
+		Color[] colours = { Color.black, new Color(0f, 0f, 0f, 0f), Color.red, new Color(1f, 0f, 0f, 0.5f) };
+		for (int i = 0; i < 4; i++)
+			Assert.Equal(colours[i], board.GetChild(i).renderer.sharedMaterial.GetColor("_Color"));
+	}
 }
