@@ -305,12 +305,12 @@ public class SVGImporterCS : MonoBehaviour
 		string tempstr = str.Substring(temp1, temp2-temp1);
 		tempstr = tempstr.Split("\""[0])[0];
 		
-		// Expects "x,y" pairs separated by single spaces. The last piece is not read; it is empty
-		// when the list ends with a space.
-		string[] points = tempstr.Split(" "[0]);
+		// Expects "x,y" pairs separated by single spaces. A space at either end is trimmed, so the
+		// last pair is read whether or not the list ends with one.
+		string[] points = tempstr.Trim().Split(" "[0]);
 		
-		Vector2[] p = new Vector2[points.Length-1];
-		for(int i=0; i<(points.Length-1);i++){
+		Vector2[] p = new Vector2[points.Length];
+		for(int i=0; i<(points.Length);i++){
 			
 			string[] xy = points[i].Split(","[0]);
 			float tempX = float.Parse(xy[0]);
@@ -336,23 +336,26 @@ public class SVGImporterCS : MonoBehaviour
 
 		Vector2[] p = new Vector2[4];
 
+		// A missing x or y stays 0, as in SVG.
 		int idnx = str.IndexOf("x=");
 		if(idnx != -1){
 			idnx+=3;
 			string txtdnx = str.Substring(idnx).Split("\""[0])[0];
 			rx = float.Parse(txtdnx);
+		}
 			
-			int idny1 = str.IndexOf("y=")+3;
+		int idny1 = str.IndexOf("y=");
+		if(idny1 != -1){
+			idny1+=3;
 			string txtdny1 = str.Substring(idny1).Split("\""[0])[0];
 			ry = float.Parse(txtdny1);
-			
-			// Corner order: (x,y), (x,y+h), (x+w,y+h), (x+w,y).
-			p[0] = new Vector2( rx, ry );
-			p[1] = new Vector2( rx, ry + temph);
-			p[2] = new Vector2( rx + tempw, ry + temph);
-			p[3] = new Vector2( rx + tempw, ry);
-
 		}
+			
+		// Corner order: (x,y), (x,y+h), (x+w,y+h), (x+w,y).
+		p[0] = new Vector2( rx, ry );
+		p[1] = new Vector2( rx, ry + temph);
+		p[2] = new Vector2( rx + tempw, ry + temph);
+		p[3] = new Vector2( rx + tempw, ry);
 
 		int idtransform = str.IndexOf("transform=");
 		if(idtransform != -1){
@@ -426,6 +429,8 @@ public class SVGImporterCS : MonoBehaviour
 			
 			switch(curve){
 
+			// A path's opening moveto is absolute even when written m.
+			case "m":
 	       case "M":
 				if(coord.Substring(0,1) == ","){
 					coord = coord.Substring(1);
@@ -557,6 +562,20 @@ public class SVGImporterCS : MonoBehaviour
 				for(int j=0; j<xyS.Length; j+=4){
 					tempx = float.Parse(xyS[j+2]);
 					tempy = float.Parse(xyS[j+3]);
+					varray.Add (new Vector2(tempx, tempy));
+				}
+				break;
+
+			// Relative smooth curve, kept as its end point as S is: from (10,10), "s5,5,0,10" adds
+			// (10,20).
+			case "s":
+				if(coord.Substring(0,1) == ","){
+					coord = coord.Substring(1);
+				}
+				string[] xys = coord.Split(","[0]);
+				for(int j=0; j<xys.Length; j+=4){
+					tempx = tempx + float.Parse(xys[j+2]);
+					tempy = tempy + float.Parse(xys[j+3]);
 					varray.Add (new Vector2(tempx, tempy));
 				}
 				break;
