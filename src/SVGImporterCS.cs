@@ -47,10 +47,10 @@ public class SVGImporterCS : MonoBehaviour
 
 		//======================================================== handle line breaks for .net
 		string labelText = asset.text;
-		// Strips line breaks and tabs so each tag sits on one line. Each doubled-space pass halves
-		// a run, so runs of up to four spaces end as one.
-		labelText = labelText.Replace(" \n",string.Empty);
-		labelText = labelText.Replace("\n",string.Empty);
+		// Turns line breaks into spaces and strips tabs so each tag sits on one line, its words and
+		// points still apart. Each doubled-space pass halves a run, so runs of up to four spaces end as one.
+		labelText = labelText.Replace(" \n"," ");
+		labelText = labelText.Replace("\n"," ");
 		labelText = labelText.Replace("\t",string.Empty);
 		labelText = labelText.Replace("  "," ");
 		labelText = labelText.Replace("  "," ");
