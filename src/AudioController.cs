@@ -110,7 +110,7 @@ public static class AudioController
         if (!sounds.Contains(uiPlaySound))
         {
             sounds.Add(uiPlaySound);
-            ActiveMusics(musicsEnabled);
+            uiPlaySound.volume = effectEnabled ? 1 : 0;
         }
         else
         {

@@ -91,6 +91,14 @@ public class PlayerTests : PlayerTest
 		Assert.All(AudioController.musiques, m => Assert.Equal(0f, m.volume));
 		Tap(music);
 		Assert.True(AudioController.musicsEnabled);
+		// A UI sound registered while the effects are off stays silent until they are on again.
+		const string effects = "UIPopup/Camera/Anchor/PopupParam/Param/EffetSonore/Toggle/Slider";
+		Tap(effects);
+		UIPlaySound sound = new GameObject("Sound").AddComponent<UIPlaySound>();
+		AudioController.RegisterUIPlaySound(sound);
+		Assert.Equal(0f, sound.volume);
+		Tap(effects);
+		Assert.Equal(1f, sound.volume);
 	}
 
 	static string Hud() { return Text("HUD/Camera/Anchor/Top/Gold") + " " + Text("HUD/Camera/Anchor/Top/Fuel"); }
