@@ -166,7 +166,7 @@ public class MicroPopupHandler : MonoBehaviour {
 			AudioDecorEffectHandler effectHandler = GameObject.FindObjectOfType<AudioDecorEffectHandler>();
 			if(effectHandler != null){ effectHandler.DisableEffects(); }
 
-			GameStatus.isPopupDisplaying = true;
+			GameStatus.isPopupDisplaying = false;
 			foreach(Transform child in transform){
 				if(child.gameObject.activeSelf){
 					Transform xout = child.transform.FindChild("XOUT");
@@ -330,7 +330,7 @@ public class MicroPopupHandler : MonoBehaviour {
 		AudioDecorEffectHandler effectHandler = GameObject.FindObjectOfType<AudioDecorEffectHandler>();
 		if(effectHandler != null){ effectHandler.EnableEffects(); }
 
-		GameStatus.isPopupDisplaying = false;
+		GameStatus.isPopupDisplaying = true;
 		gameObject.SetActive( true );
 
 

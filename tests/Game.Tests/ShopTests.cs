@@ -164,8 +164,10 @@ public class ShopTests : PlayerTest
 	public void LowOnFuelTheStationIsOneTapAway()
 	{
 		LowOnFuelTapLevelOne();
+		Assert.True(GameStatus.isPopupDisplaying);
 		Tap(Alert + "Station", 2f);
 		Assert.False(Opened("PopupTaille1"));
+		Assert.False(GameStatus.isPopupDisplaying);
 		Assert.True(Program.Find(Cat + "Essence/SmallPack").activeInHierarchy);
 	}
 
