@@ -169,8 +169,9 @@ public class ButtonPusher : MonoBehaviour {
 		
 		
 		Debug.Log(baseLabelPos);
-		// Assumes label is set, even though the lines above allow it to be null.
-		Debug.Log(label.transform.localPosition);
+		if (label != null) {
+			Debug.Log(label.transform.localPosition);
+		}
 		
 		isActive = true;
 	}

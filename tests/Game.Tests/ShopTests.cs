@@ -203,6 +203,22 @@ public class ShopTests : PlayerTest
 		Assert.Equal("VOUS AVEZ GAGNÉ 10", Text(Popups + "PopupRound/AskingForVideo/Winning"));
 	}
 
+	// The video button turned off and on again without its optional label (ButtonPusher.TurnOn).
+	[Fact]
+	public void AButtonWithoutALabelTurnsOnAgainAndTakesAPush()
+	{
+		GameObject button = new GameObject("Yes");
+		button.AddComponent<BoxCollider>();
+		ButtonPusher pusher = button.AddComponent<ButtonPusher>();
+		GameObject[] parts = new[] { "Unpushed", "Pushed", "Lighted" }.Select(n => new GameObject(n)).ToArray();
+		foreach (GameObject part in parts) part.transform.parent = button.transform;
+		(pusher.buttonUnpushed, pusher.buttonPushed, pusher.buttonUnpushedLighted) = (parts[0], parts[1], parts[2]);
+		pusher.TurnOff();
+		pusher.TurnOn();
+		pusher.Push();
+		Assert.Equal((false, true), (parts[0].activeSelf, parts[1].activeSelf));
+	}
+
 	[Fact]
 	public void AfterThreeStarsAVideoDoublesTheLevelsGold()
 	{
