@@ -62,6 +62,13 @@ public class DLCWindow : MonoBehaviour {
 
     }
 
+    void OnDestroy() {
+        DLCManager.OnServerValidatedDLCPurchase -= HandleOnServerValidatedDLCPurchase;
+        DLCManager.OnServerRejectedDLCPurchase -= HandleOnServerRejectedDLCPurchase;
+        DLCManager.OnDLCGetted -= HandleOnDLCGetted;
+        DLCManager.OnEmptyDLC -= HandleOnEmptyDLC;
+    }
+
     public static void OpenSyntheAchat() {
         instance.syntheAchat.PopChoosenPopup(instance.panelSyntheAchat, true, 0);
     }

@@ -142,6 +142,17 @@ public class SocialTests : PlayerTest
 		finally { alerting.Stop(); }
 	}
 
+	// A restart destroys the pack window, and its purchase handlers go with it: only the new
+	// window's hear the server's answers.
+	[Fact]
+	public void AfterARestartOnlyTheNewPackWindowHearsThePurchaseResults()
+	{
+		Start();
+		Restart();
+		foreach (string e in new[] { "OnServerValidatedDLCPurchase", "OnServerRejectedDLCPurchase" })
+			Assert.Single(((Delegate)typeof(DLCManager).GetField(e, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null)).GetInvocationList());
+	}
+
 	[Fact]
 	public void APackIsNeverBoughtUnpaidAndOnceTheServerOwnsItItsWorldIsBuilt()
 	{
