@@ -51,7 +51,7 @@ public class FacebookInviteFuel : MonoBehaviour
 			yield return null;
 		}
 		int i = 0;
-		while(i<FacebookHandler.facebookFriends.Count)
+		while(i<FacebookHandler.facebookFriends.Count && i<friends.Length)
 		{
 			WWW www = new WWW (FacebookHandler.facebookFriends[i].profilePictureURL);
 			
@@ -102,7 +102,7 @@ public class FacebookInviteFuel : MonoBehaviour
 			n_fuel += (10 * send_number);
 			DatabaseHandler.database.InsertValues("FuelTransactions", new List<SQLiteAPIData>(){
 					new SQLiteAPIData("type","fb_connect_earning"),
-					new SQLiteAPIData("value", (100 * send_number))});
+					new SQLiteAPIData("value", (10 * send_number))});
 			
 			DatabaseHandler.database.UpdateTable("Players", new List<SQLiteAPIData>(){
 					new SQLiteAPIData("fuel",n_fuel)}, 

@@ -153,6 +153,37 @@ public class SocialTests : PlayerTest
 			Assert.Single(((Delegate)typeof(DLCManager).GetField(e, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null)).GetInvocationList());
 	}
 
+	// The fuel invite panel fills its three friends from a longer list, and an invitation of two
+	// friends books the fuel it gives.
+	[Fact]
+	public void TheFuelInvitePanelShowsThreeFriendsAndAnInvitationBooksTheFuelItGives()
+	{
+		ToMap();
+		Tap(Facebook, 10f);
+		GameObject panel = new GameObject("InviteFuel");
+		panel.SetActive(false);
+		FacebookInviteFuel invite = panel.AddComponent<FacebookInviteFuel>();
+		invite.inviteButton = new GameObject("Invite");
+		invite.material = Resources.Load<Material>("Friend");
+		invite.friends = new[] { 1, 2, 3 }.Select(i => new GameObject("Friend" + i)).ToArray();
+		foreach (GameObject f in invite.friends) { f.AddComponent<FacebookFriendHandler>(); f.AddComponent<UITexture>(); f.AddComponent<UILabel>(); }
+		panel.SetActive(true);
+		FacebookHandler.facebookFriends = new[] { 1, 2, 3, 4 }.Select(i => new FacebookFriend("10000000000000" + i, "Ami " + i, "https://graph.facebook.example/10000000000000" + i + "/picture")).ToList();
+		FacebookHandler.requestDone = true;
+		TextWriter err = Console.Error;
+		StringWriter log = new StringWriter();
+		Console.SetError(log);
+		try { Host.Run(3f); }
+		finally { Console.SetError(err); }
+		Assert.Equal(new[] { "Ami 1", "Ami 2", "Ami 3" }, invite.friends.Select(f => f.GetComponent<UILabel>().text));
+		Assert.DoesNotContain("[Exception]", log.ToString());
+
+		int fuel = GameStatus.fuel;
+		typeof(FacebookInviteFuel).GetMethod("CallbackInvite", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(invite, new object[] { new FBResult("{\"to\":[\"100000000000001\",\"100000000000002\"]}") });
+		Assert.Equal(fuel + 20, GameStatus.fuel);
+		Assert.Equal(20, DatabaseHandler.database.SelectItemFromTable("FuelTransactions", "value", "type = 'fb_connect_earning'", 1)[0]["value"].AsInt);
+	}
+
 	[Fact]
 	public void APackIsNeverBoughtUnpaidAndOnceTheServerOwnsItItsWorldIsBuilt()
 	{
