@@ -51,8 +51,10 @@ public class DLCManager : MonoBehaviour
 	private void BundleLoaded (AssetBundle bundle, bool fromCache, string universeHash)
 	{
 		// Only a bundle from the cache starts a world build (DLCEntry.HandleOnDLCLoaded).
-		if (fromCache)
+		if (fromCache) {
+			PartialLevelBuilder.OnGenerationFinished -= HandleOnGenerationFinished;
 			PartialLevelBuilder.OnGenerationFinished += HandleOnGenerationFinished;
+		}
 		Debug.Log ("BundleLoaded");
 		if (OnBundleLoaded != null)
 			OnBundleLoaded.Invoke (bundle, fromCache, universeHash);
