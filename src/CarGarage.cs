@@ -24,7 +24,7 @@ public class CarGarage : MonoBehaviour {
 	public void CheckButtonColor (bool unlockCar) {
 		// The grandparent is switched on for the update and then put back to its earlier state, so
 		// a hidden slot stays hidden.
-		var tmpParentState = this.transform.parent.parent.gameObject.activeInHierarchy;
+		var tmpParentState = this.transform.parent.parent.gameObject.activeSelf;
 		this.transform.parent.parent.gameObject.SetActive(true);
 		// Only the car named in lastCarUnlocked scrolls into view, by springing the scroll view to
 		// centre it.
@@ -39,8 +39,10 @@ public class CarGarage : MonoBehaviour {
 			SpringPanel.Begin(this.parentScrollView.gameObject, new Vector3((-this.transform.localPosition.x), this.parentScrollView.transform.localPosition.y, 0) + new Vector3(this.carSprite.width/2f,0,0), 10);
 		}
 			
-		// A spriteName missing from listCarsDatas gives null here and throws.
-		if ( CarGarageHandler.GetCarsByName(this.carSprite.spriteName).unlocked == false ) {
+		// A spriteName missing from listCarsDatas (the list is empty until the server answers) shows
+		// the slot locked; the answer refreshes every slot.
+		var car = CarGarageHandler.GetCarsByName(this.carSprite.spriteName);
+		if ( car == null || car.unlocked == false ) {
 			labelButton.text = LOCKED;
 			
 			foreach (GameObject t in EnabledObjects) {

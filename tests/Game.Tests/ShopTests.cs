@@ -97,6 +97,24 @@ public class ShopTests : PlayerTest
 		Assert.Equal(new[] { "CHOISIR", "CHOISI", "BLOQUÉ" }, labels());
 		Assert.Equal("VOITURE BONBON", GameStatus.carHandler.carGFX.GetComponent<UISprite>().spriteName);
 		Assert.Equal("car-bonbon", (string)ServerData()["car"]["hash"]);
+
+		// Shown before the server's cars come, the slots are locked; the answer, come while the
+		// shop is shut, shows them again once it opens.
+		Tap(Shop + "Back/Map");
+		CarGarageHandler.listCarsDatas.Clear();
+		Tap(Hud + "ShopButtons/Garage");
+		Assert.Equal(new[] { "BLOQUÉ", "BLOQUÉ", "BLOQUÉ" }, labels());
+		Tap(Shop + "Back/Map");
+		CarGarageHandler.LoadUnlockedCar();
+		Host.Run(2f);
+		Tap(Hud + "ShopButtons/Garage");
+		Assert.Equal(new[] { "CHOISIR", "CHOISI", "BLOQUÉ" }, labels());
+		// Refreshed while an object above its category is inactive, a slot leaves the category on.
+		GameObject categories = Program.Find(Cat.TrimEnd('/'));
+		categories.SetActive(false);
+		CarGarageHandler.CheckAllButtonColor(false);
+		categories.SetActive(true);
+		Assert.Equal(new[] { "CHOISIR", "CHOISI", "BLOQUÉ" }, labels());
 	}
 
 	[Fact]
