@@ -107,6 +107,11 @@ public class FriendCarHandler : MonoBehaviour
         instance = this;
     }
 
+    void OnDestroy()
+    {
+        SQ.API.GAME.OnGetFriendsRankingFinished -= LoadData;
+    }
+
 
     public void Prepare()
     {
@@ -326,8 +331,8 @@ public class FriendCarHandler : MonoBehaviour
 
             int currentBestime = int.Parse(DatabaseHandler.database.SelectItemFromTable("Levels", "bestTime", "DLCHash = '" + EscapeSql(GameStatus.currentDLCHash) + "' AND numLevel = '" + GameStatus.level.numLvl + "'")[0].FindData("bestTime").dataValue.ToString());
             // Lower is better: the stored best is overwritten only when the server value is
-            // smaller.
-            if (currentBestime > bestTime)
+            // smaller. No entry reads 0, which is no time and overwrites nothing.
+            if (bestTime != 0 && currentBestime > bestTime)
             {
                 DatabaseHandler.database.UpdateTable("Levels", new List<SQLiteAPIData>(new SQLiteAPIData[] { new SQLiteAPIData("bestTime", bestTime) }), "version = '" + EscapeSql(GameStatus.level.hash) + "'");
             }
@@ -506,7 +511,9 @@ public class FriendCarHandler : MonoBehaviour
                 lastNode[1] = SimpleJSON.JSON.Parse("{hash :" + SQ.API.Infos.User_hash + ",email : " + SQ.API.Infos.userEmail + ",facebookId :" + FB.UserId + ",best_time : " + newTime + " }");
             }
             bool contains = false;
-            if (lastNode.Count <= listCars.Count)
+            // A spare car is needed for the player when absent, so as many entries as cars take
+            // the branch below.
+            if (lastNode.Count < listCars.Count)
             {
                 Debug.Log("Last Node count < listCars count");
                 for (int i = 0; i < lastNode.Count; i++)
@@ -538,8 +545,8 @@ public class FriendCarHandler : MonoBehaviour
                     countNode = i + 1;
                 }
 
-                // If the player is absent from the data, the last car is taken over with the new
-                // time, and that car is kept when trimming below.
+                // If the player is absent from the data, the last car, a spare one, is taken over
+                // with the new time, and that car is kept when trimming below.
                 if (contains == false)
                 {
                     Debug.Log("Si le joueur n'était pas dans le json on force son apparition en prenant la dernière voiture");

@@ -169,22 +169,22 @@ public class FriendCarMap : MonoBehaviour
 
     void HandleOnGetTextureSucces(string picURl, Texture2D tex)
     {
-        // Both handlers are detached on either outcome, so each request is handled once.
-        CoroutineHelper.OnGetTextureFail -= HandleOnGetTextureFail;
-        CoroutineHelper.OnGetTextureSucces -= HandleOnGetTextureSucces;
-
+        // Both handlers are detached on either outcome for this car's own URL, so each request is
+        // handled once.
         if (picURl == profilePicURL)
         {
+            CoroutineHelper.OnGetTextureFail -= HandleOnGetTextureFail;
+            CoroutineHelper.OnGetTextureSucces -= HandleOnGetTextureSucces;
             Debug.Log("Succes retrieve FB picture for " + userName);
         }
     }
 
     void HandleOnGetTextureFail(string picURl)
     {
-        CoroutineHelper.OnGetTextureFail -= HandleOnGetTextureFail;
-        CoroutineHelper.OnGetTextureSucces -= HandleOnGetTextureSucces;
         if (picURl == profilePicURL)
         {
+            CoroutineHelper.OnGetTextureFail -= HandleOnGetTextureFail;
+            CoroutineHelper.OnGetTextureSucces -= HandleOnGetTextureSucces;
             Debug.Log("Fail retrieve FB picture for " + userName);
         }
     }

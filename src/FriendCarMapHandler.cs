@@ -28,6 +28,12 @@ public class FriendCarMapHandler: MonoBehaviour
 		SQ.API.GAME.OnGetFriendsProgressFinished += HandleOnGetFriendsProgressFinished;
 	}
 
+	void OnDestroy()
+	{
+		SQ.API.GAME.OnGetFriendsProgressFinished -= HandleOnGetFriendsProgressFinished;
+		PartialLevelBuilder.OnGenerationFinished -= HandleOnGenerationFinished;
+	}
+
 	public void HideAll()
 	{
 		foreach (FriendCarMap friend in friendCars)
@@ -62,6 +68,10 @@ public class FriendCarMapHandler: MonoBehaviour
 	void HandleOnGetFriendsProgressFinished(ref JSONNode node)
 	{
 		RevealAll();
+		// A slot that no friend of this response fills keeps no level, and is hidden and left
+		// unplaced.
+		foreach (FriendCarMap friend in friendCars)
+			friend.levelReached = 0;
 
 		// The map is reset before counting, so a repeated progress response does not add to the
 		// previous counts.
@@ -72,7 +82,7 @@ public class FriendCarMapHandler: MonoBehaviour
 
 		// remplissage des amis dans, pour chaque niveau
 		// gestion du minimal nombre de voitures
-		for (int i = 0; i < friendsNode.Count; i++)
+		for (int i = 0; i < friendsNode.Count && i < friendCars.Length; i++)
 		{
 			// The cap only applies once a level already has a car. The first friend on any level
 			// is always placed.
@@ -90,7 +100,7 @@ public class FriendCarMapHandler: MonoBehaviour
 			}
 			
 			// Cars are indexed by the friend's position in the response. Skipped friends leave
-			// their slot unfilled, and more friends than friendCars would run past the array.
+			// their slot unfilled, and friends past the last of friendCars are not shown.
 			friendCars[i].FBID = friendsNode[i]["facebookId"].Value;
 			friendCars[i].levelReached = friendsNode[i]["level"]["order"].AsInt;
 			friendCars[i].carChoosed = friendsNode[i]["car"]["label"].Value.ToUpper();
@@ -135,6 +145,9 @@ public class FriendCarMapHandler: MonoBehaviour
 				friendCars[i].gameObject.SetActive(false);
 			}
 		}
+		foreach (FriendCarMap friend in friendCars)
+			if (friend.levelReached == 0)
+				friend.gameObject.SetActive(false);
 
 		// pour changer le pseudo
 		GameStatus.carHandler.MajName();
@@ -149,14 +162,19 @@ public class FriendCarMapHandler: MonoBehaviour
 	/// </summary>
 	public void SetFriendCarMapOnPosition()
 	{
-		// This rebuilds the stacking from the stored friend fields without reapplying the
-		// per-level cap, so every slot in friendCars gets placed.
+		// This rebuilds the stacking from the stored friend fields; the slots that the last
+		// response left without a level (skipped by the per-level cap, or unfilled) stay hidden.
 		dicoCarsOnLevel = new Dictionary<int, List<FriendCarMap>>();
 
 		// remplissage des amis dans, pour chaque niveau
 		// gestion du minimal nombre de voitures
 		for (int i = 0; i < friendCars.Length; i++)
 		{
+			if (friendCars[i].levelReached == 0)
+			{
+				friendCars[i].gameObject.SetActive(false);
+				continue;
+			}
 			if (!dicoCarsOnLevel.ContainsKey(friendCars[i].levelReached))
 			{
 				dicoCarsOnLevel[friendCars[i].levelReached] = new List<FriendCarMap>();

@@ -76,6 +76,40 @@ public class SocialTests : PlayerTest
 		Assert.Equal(new[] { "LUCAS 21:00", "EMMA 52:00" }, new[] { 0, 1 }.Select(i => Program.Find(race + i).GetComponentsInChildren<UILabel>().Last().text + " " + Text(race + i + "/Info/Time")));
 	}
 
+	// Friends as the server lists them, on levels and with best times.
+	static SimpleJSON.JSONNode Friends(params (int level, int time)[] friends)
+	{
+		return SimpleJSON.JSON.Parse("[" + string.Join(",", friends.Select((f, i) => "{\"facebookId\":\"9" + i + "\",\"email\":\"ami" + i + "@mail.example\",\"username\":\"AMI " + i + "\",\"car\":{\"label\":\"VOITURE BONBON\"},\"level\":{\"order\":" + f.level + "},\"best_time\":" + f.time + "}")) + "]");
+	}
+
+	[Fact]
+	public void TheMapShowsNoMoreFriendsThanItHasCarsAndOnlyThoseOfTheLastProgress()
+	{
+		ToMap();
+		Tap(Facebook, 10f);
+		FriendCarMapHandler map = UnityEngine.Object.FindObjectOfType<FriendCarMapHandler>();
+		map.testFriendProgress(SimpleJSON.JSON.Parse("{\"friends\":" + Friends((1, 0), (1, 0), (2, 0), (3, 0)).ToString() + "}"));
+		Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<FriendCarMap>().Length);
+		map.testFriendProgress(SimpleJSON.JSON.Parse("{\"friends\":" + Friends((2, 0)).ToString() + "}"));
+		map.SetFriendCarMapOnPosition(); // as a world built next does
+		Assert.Equal(new[] { "AMI 0" }, UnityEngine.Object.FindObjectsOfType<FriendCarMap>().Select(c => c.userName));
+	}
+
+	[Fact]
+	public void TheResultsRaceKeepsTheLocalBestTimeAndMakesRoomForThePlayer()
+	{
+		ToMap();
+		Tap(Facebook, 10f);
+		FriendCarHandler stats = GameStatus.gameNav.statCarsHandler;
+		DatabaseHandler.database.UpdateTable("Levels", new List<SQLiteAPIData> { new SQLiteAPIData("bestTime", 30000) }, "version = 'lv-1'");
+		stats.LoadData(SimpleJSON.JSON.Parse("[]")); // no friend has a time on the level
+		Assert.Equal(30000, DatabaseHandler.database.SelectItemFromTable("Levels", "bestTime", "version = 'lv-1'")[0]["bestTime"].AsInt);
+		// As many friends as cars, the player not among them.
+		stats.LoadData(Friends((1, 21000), (1, 22000), (1, 23000), (1, 24000)));
+		stats.LoadLastData(25000);
+		Assert.Contains(stats.carsNode.GetComponentsInChildren<FriendCar>(true), c => c.FBID == FB.UserId && c.time_int == 25000);
+	}
+
 	[Fact]
 	public void InvitingAFriendFillsTheTankOnceAndTheSameFriendIsRefused()
 	{
