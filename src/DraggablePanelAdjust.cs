@@ -43,6 +43,9 @@ public class DraggablePanelAdjust : MonoBehaviour
 		instance = this;
 		CarHandler.OnForcePosition += GoToCarDelay;
 	}
+	void OnDestroy(){
+		CarHandler.OnForcePosition -= GoToCarDelay;
+	}
 	public static void Lock (){		
 		isLock = true;
 		// Stores the world position that LateUpdate restores every frame until UnLock.
@@ -104,6 +107,9 @@ public class DraggablePanelAdjust : MonoBehaviour
 		tempX = Mathf.Clamp(scrollView.transform.localPosition.x, minX, maxX);
 
 		localPositionBuffer = scrollView.transform.localPosition;
+		// Only the left limit holds the camera: the right one is measured from where the camera
+		// stood when it was set, so holding it could keep the camera off the car.
+		localPositionBuffer.x = Mathf.Max(localPositionBuffer.x, minX);
 		// y always follows ZoomManager's buffer rather than the drag.
 		localPositionBuffer.y = ZoomManager.camPositionBuffer.y;
 		scrollView.transform.localPosition = localPositionBuffer;

@@ -133,8 +133,9 @@ public class GameNavigation : MonoBehaviour {
     }
 
     private void LogicalCarPos(string decorName, int decorID) {
-        GameStatus.carHandler.UpdateCarState(0f, true);
+        // The car is placed first, so the update starts from a level of this decor.
         GameStatus.carHandler.ForcePosition(GameStatus.lastLevelHandlerReachedInCurrentDecor);
+        GameStatus.carHandler.StartCoroutine(GameStatus.carHandler.UpdateCarState(0f, true));
         PartialLevelBuilder.OnGenerationFinished -= LogicalCarPos;
     }
 

@@ -29,6 +29,11 @@ public class VisibilityHandler : MonoBehaviour {
         PartialLevelBuilder.OnGenerationFinished += HandleOnGenerationFinished;
 	}
 
+    void OnDestroy()
+    {
+        PartialLevelBuilder.OnGenerationFinished -= HandleOnGenerationFinished;
+    }
+
     void HandleOnGenerationFinished(string decorName, int decorID)
     {
         Init();

@@ -111,6 +111,8 @@ public class PlayTests : PlayerTest
 		Vector3 before = cam.transform.localPosition;
 		Assert.True(Program.Drag(Program.Find(Map + "Background"), new Vector2(-300f, 40f)));
 		Assert.Equal(before + new Vector3(300f, 0f, 0f), cam.transform.localPosition);
+		Assert.True(Program.Drag(Program.Find(Map + "Background"), new Vector2(5000f, 0f)));
+		Assert.Equal(103.86f, cam.transform.localPosition.x, 2); // held at the map's left limit
 		float size = cam.orthographicSize;
 		Program.Pinch(-100f);
 		Assert.Equal(0.5f, ZoomManager.zoom, 3);
@@ -118,6 +120,17 @@ public class PlayTests : PlayerTest
 		Tap("HUD/Camera/Anchor/ShopButtons/Bank");
 		Program.Pinch(-100f);
 		Assert.Equal(0.5f, ZoomManager.zoom, 3);
+	}
+
+	[Fact]
+	public void BackFromTheNextWorldTheCarIsUpdatedOnItsLevel()
+	{
+		Startup();
+		Host.Run(5f);
+		Tap(Anchor + "MenuPanel/Back", 3f);
+		Tap(Map + "BandesNext/Button/Next", 8f);
+		Tap(Map + "BandesPrev/Button/Prev", 8f);
+		Assert.Equal("MOI", GameStatus.carHandler.GetComponentInChildren<UILabel>().text);
 	}
 
 	[Fact]

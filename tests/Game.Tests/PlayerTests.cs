@@ -61,6 +61,36 @@ public class PlayerTests : PlayerTest
 		Assert.Equal(map, Map());
 	}
 
+	// The start scene loaded again, as a new login does: the handlers destroyed with the first one
+	// no longer listen to the game's events.
+	[Fact]
+	public void AReloadedStartLeavesNoDestroyedHandlerListening()
+	{
+		Startup();
+		Startup();
+		var events = new (Type, object, string)[] { (typeof(PartialLevelBuilder), null, "OnGenerationFinished"), (typeof(CarHandler), null, "OnForcePosition"),
+			(typeof(SQ_API_GAME), SQ.API.GAME, "OnGetFriendsProgressFinished"), (typeof(SQ_API_GAME), SQ.API.GAME, "OnGetFriendsRankingFinished") };
+		foreach (var (type, owner, name) in events)
+		{
+			Delegate handlers = (Delegate)type.GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
+			Assert.DoesNotContain(handlers == null ? new Delegate[0] : handlers.GetInvocationList(), h => h.Target is VisibilityHandler || h.Target is FriendCarMapHandler || h.Target is FriendCarHandler || h.Target is DraggablePanelAdjust ? (UnityEngine.Object)h.Target == null : false);
+		}
+	}
+
+	// A scenery piece whose mesh filter holds no mesh is kept when a world is cut at its wall.
+	[Fact]
+	public void CuttingAWorldKeepsASceneryPieceWithoutMesh()
+	{
+		GameObject world = new GameObject("World"), wall = new GameObject("Wall");
+		GameObject piece = new GameObject("Piece");
+		piece.transform.parent = new GameObject("Item2").transform;
+		piece.transform.parent.parent = world.transform;
+		piece.AddComponent<MeshFilter>();
+		LevelBuilder.CleanWorld(world.transform, ref wall);
+		Host.Run(0.1f);
+		Assert.True(piece != null);
+	}
+
 	global::Server.GameServer Serve(global::Server.GameServer server)
 	{
 		server.Start();
