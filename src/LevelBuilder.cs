@@ -294,7 +294,7 @@ public class LevelBuilder : MonoBehaviour
         List<SQLiteAPIRow> dataLevel = DatabaseHandler.database.SelectItemFromTable("Levels", "numLevel, uneEtoile, deuxEtoile, troisEtoile, nbQuestions, universeID, themeID, version, fuelMalus,stars,unlocked,nbQuestions,levelID", "", -1);
         List<SQLiteAPIRow> dataQuestion = DatabaseHandler.database.SelectItemFromTable("Questions", "questionTheme, questionID, questionText, reponseQuestion, version", "", -1);
         List<SQLiteAPIRow> dataTheme = DatabaseHandler.database.SelectItemFromTable("Themes", "themeID, themeName, themeChoix1, themeChoix2, version", "", -1);
-        List<SQLiteAPIRow> dataPerturbateurs = DatabaseHandler.database.SelectItemFromTable("Perturbateurs", "code,quantity,starModifier,hash", "", -1);
+        List<SQLiteAPIRow> dataPerturbateurs = DatabaseHandler.database.SelectItemFromTable("Perturbateurs", "code,quantity,starModifier,hash,themeID", "", -1);
         List<SQLiteAPIRow> dataWall = DatabaseHandler.database.SelectItemFromTable("Wall", "rowid,nbStars,nextLevel,price,endStep,version,rewardType,rewardValue", "", -1);
 
         int universe = 0;
@@ -348,7 +348,7 @@ public class LevelBuilder : MonoBehaviour
 
         for (int i = 0; i < dataPerturbateurs.Count; i++)
         {
-            PerturbateurBuild pertub = new PerturbateurBuild(dataPerturbateurs[i]);
+            PerturbateurBuild pertub = new PerturbateurBuild(Convert.ToInt32(dataPerturbateurs[i].FindData("themeID").dataValue), dataPerturbateurs[i]);
             perturbateursBuilding.Add(pertub);
         }
 
@@ -406,20 +406,17 @@ public class LevelBuilder : MonoBehaviour
                             AMTools.UnEscapeCharacters(_rowData.FindData("themeChoix2").dataValue.ToString()),
                             AMTools.UnEscapeCharacters(_rowData.FindData("version").dataValue.ToString()));
 
-                        // A level is added only inside this loop. With no theme match or no
-                        // Perturbateurs rows, the level is dropped.
+                        // A level is added once per theme match. With no Perturbateurs row for
+                        // its theme, the level gets the "empty" disruptor.
                         PerturbateurData disruptor = new PerturbateurData("empty", 0, 0, "0");
 
                         if (dataPerturbateurs.Count > 0)
                         {
-                            int incrementor = 0;
-
                             foreach (PerturbateurBuild pertubateur in perturbateursBuilding)
                             {
-                                // Disruptor rows are paired with level rows by position, not by
-                                // theme. A level gets one Level entry for each matching position,
-                                // each with that row's disruptor.
-                                if (levelBuilding[incrementor].themeID == themeID)
+                                // Disruptor rows are paired with levels by theme; the first
+                                // matching row is used.
+                                if (pertubateur.themeID == themeID)
                                 {
                                     SQLiteAPIRow _rowData2 = pertubateur.row;
                                     disruptor = new PerturbateurData(
@@ -428,14 +425,14 @@ public class LevelBuilder : MonoBehaviour
                                         int.Parse(_rowData2.FindData("starModifier").dataValue.ToString()),
                                         _rowData2.FindData("hash").dataValue.ToString()
                                         );
-
-                                    tempList.Add(new Level(numLvl, Score,
-                                        nbQuestion, uID, tempQuestions,
-                                        tempTheme, disruptor, malus, questionVersion, 0, 0, -1, -1, "none", 0, false));
+                                    break;
                                 }
-                                incrementor++;
                             }
                         }
+
+                        tempList.Add(new Level(numLvl, Score,
+                            nbQuestion, uID, tempQuestions,
+                            tempTheme, disruptor, malus, questionVersion, 0, 0, -1, -1, "none", 0, false));
                     }
                 }
             }
@@ -549,12 +546,13 @@ public class LevelBuilder : MonoBehaviour
     public static void EmptyLevels()
     {
         // Any child of Levels not itself named "Levels" is destroyed. Pooled objects in
-        // GameStatus.levelPool are destroyed too, yet the pool still refers to them.
+        // GameStatus.levelPool are destroyed too, so the pool is emptied.
         foreach (Transform prop in plateauRoot.transform.Find("Anchor/PlateauPanel/DragablePanel/AnchorPaysages/Levels"))
         {
             if (prop.name != "Levels")
                 Destroy(prop.gameObject);
         }
+        GameStatus.levelPool.Clear();
     }
 
     /// <summary>
@@ -630,6 +628,7 @@ public class LevelBuilder : MonoBehaviour
                 Destroy(prop.gameObject);
             }
         }
+        GameStatus.wallPool.Clear();
     }
 
     private static GameObject plateauRoot;
@@ -824,7 +823,7 @@ public class LevelBuilder : MonoBehaviour
 
     /// <summary>
     /// Removes every mesh child, outside "Item1", whose scaled left edge lies right of the wall in
-    /// that child's space. A null sharedMesh is logged but still used.
+    /// that child's space. A child with a null sharedMesh is logged and kept.
     /// </summary>
     public static void CleanWorld(Transform world, ref GameObject WallGO)
     {
@@ -839,7 +838,10 @@ public class LevelBuilder : MonoBehaviour
                     if (grandChild.GetComponent<MeshFilter>() != null)
                     {
                         if (grandChild.GetComponent<MeshFilter>().sharedMesh == null)
+                        {
                             Debug.LogError(grandChild.transform.parent);
+                            continue;
+                        }
 
                         grandChild.GetComponent<MeshFilter>().sharedMesh.RecalculateBounds();
 

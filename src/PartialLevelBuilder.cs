@@ -1033,9 +1033,9 @@ public class PartialLevelBuilder : MonoBehaviour
 			CleanWorld(currentDecorInstance.transform.FindChild("Layers"));
 		}
         
-		// lastWallOfDecor is only set in the branch above. This access depends on that branch
-		// having run in this or an earlier build.
-		if(lastWallOfDecor.isLastOfAllWalls)
+		// lastWallOfDecor is only set in the branch above; with no such wall, or a destroyed one of
+		// an earlier decor, there is nothing to mark.
+		if(lastWallOfDecor != null && lastWallOfDecor.isLastOfAllWalls)
 		{
 			lastWallOfDecor.hash = WallChecker.fakeHash;
 		}
@@ -1089,7 +1089,7 @@ public class PartialLevelBuilder : MonoBehaviour
 				foreach(Transform t2 in t)
 				{
 					u++;
-					if(t2.GetComponent<MeshFilter>() != null)
+					if(t2.GetComponent<MeshFilter>() != null && t2.GetComponent<MeshFilter>().sharedMesh != null)
 					{
 						t2.GetComponent<MeshFilter>().sharedMesh.RecalculateBounds();
 						// A mesh's left edge is its local x plus the bounds' min x times the

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -72,6 +73,22 @@ public class DatabaseTests : GameTest
 		GameStatus.currentDecorLoadedID = -1;
 		Assert.Equal(5, DatabaseHandler.database.SelectAllFromTable("Levels", string.Empty, -1).Count);
 		Assert.Equal(4, DatabaseHandler.database.SelectItemFromTable("Levels", "numLevel", "1 ORDER BY numLevel DESC", 2)[1]["numLevel"].dataValue);
+	}
+
+	// Levels built from the local tables: each once, with the disruptor of its theme or none.
+	[Fact]
+	public void LocalLevelsAreBuiltOnceWithTheirThemesDisruptor()
+	{
+		StartDatabase();
+		List<List<SQLiteAPIData>> levels = new List<List<SQLiteAPIData>>();
+		foreach (int n in new[] { 1, 2, 3 })
+			levels.Add(Row("levelID", n, "numLevel", n, "themeID", n == 3 ? 2 : 1, "universeID", 0, "nbQuestions", 3, "uneEtoile", 60000, "deuxEtoile", 40000, "troisEtoile", 25000, "fuelMalus", 1, "version", "h" + n));
+		DatabaseHandler.database.InsertValues("Levels", levels, 10);
+		foreach (int t in new[] { 1, 2 })
+			DatabaseHandler.database.InsertValues("Themes", Row("themeID", t, "themeName", "T" + t, "themeChoix1", "A", "themeChoix2", "B", "version", "t" + t));
+		Assert.Equal(new[] { "empty", "empty", "empty" }, LevelBuilder.CreateListLevels().Select(l => l.perturbateur.code));
+		DatabaseHandler.database.InsertValues("Perturbateurs", Row("code", "reverse", "quantity", 2, "starModifier", 0, "themeID", 2, "hash", "p1"));
+		Assert.Equal(new[] { "empty", "empty", "reverse" }, LevelBuilder.CreateListLevels().Select(l => l.perturbateur.code));
 	}
 
 	[Fact]
