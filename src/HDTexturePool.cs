@@ -32,9 +32,9 @@ public class HDTexturePool : MonoBehaviour
 		{
 			if (this.pool[i] != null && (this.pool[i]).name == name)
 			{
-				// Removing while moving forward skips the entry after each match, so two adjacent
-				// duplicates leave one.
+				// Stepping back after a removal checks the entry that moved into its place.
 				this.pool.Remove(this.pool[i]);
+				i--;
 			}
 		}
 	}

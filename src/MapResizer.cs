@@ -13,8 +13,7 @@ public class MapResizer : MonoBehaviour
 
 	private void Awake()
 	{
-		// Height goes into the region's width slot and width into its height slot, in screen
-		// pixels.
-		base.transform.GetComponent<UIPanel>().baseClipRegion = new Vector4(0f, 0f, (float)Screen.height, (float)Screen.width);
+		// The region takes the screen's width and height, in screen pixels.
+		base.transform.GetComponent<UIPanel>().baseClipRegion = new Vector4(0f, 0f, (float)Screen.width, (float)Screen.height);
 	}
 }

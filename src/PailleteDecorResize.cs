@@ -13,6 +13,8 @@ public class PailleteDecorResize : MonoBehaviour
 	}
 
 	void Process(){
+		// A scale under 0.01 has no percent to divide by, so nothing changes.
+		if ((int)(scaleModified.x * 100f) <= 0) return;
 		texture = GetComponent<UITexture>();
 		
 		// Sets the scale first and then grows the texture size by its inverse, so the displayed

@@ -38,7 +38,7 @@ public class Road : MonoBehaviour {
 		for ( int i = 0; i < p.Length; ++i )
 			realPoint[ it++ ] = p[ i ].position;
 		realPoint[ it++ ] = p[ 0 ].position;
-		realPoint[ it++ ] = p[ 1 ].position;
+		realPoint[ it++ ] = p[ 1 % p.Length ].position;
 		
 		spline_ = new CRSpline( realPoint);
 	}

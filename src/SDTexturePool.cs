@@ -12,13 +12,13 @@ public class SDTexturePool : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Unlike the HD pool there is no null check, so a null entry throws on name.
+	/// Returns the first pooled texture with that name, or null. Null entries are skipped.
 	/// </summary>
 	public Texture2D GetTexture(string name)
 	{
 		for (int i = 0; i < this.pool.Count; i++)
 		{
-			if ((this.pool[i]).name == name)
+			if (this.pool[i] != null && (this.pool[i]).name == name)
 			{
 				return this.pool[i];
 			}
@@ -27,7 +27,7 @@ public class SDTexturePool : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Removal moves forward, so after each removed match the next entry is not checked.
+	/// Removal steps back after each match, so the entry moved into its place is checked too.
 	/// </summary>
 	public void RemoveTexture(string name)
 	{
@@ -36,6 +36,7 @@ public class SDTexturePool : MonoBehaviour
 			if (this.pool[i] != null && (this.pool[i]).name == name)
 			{
 				this.pool.Remove(this.pool[i]);
+				i--;
 			}
 		}
 	}
@@ -51,7 +52,7 @@ public class SDTexturePool : MonoBehaviour
 		{
 			for (int j = 0; j < this.pool.Count; j++)
 			{
-				if ((this.pool[j]).name == textureHDArray[i].GetTextureName())
+				if (this.pool[j] != null && (this.pool[j]).name == textureHDArray[i].GetTextureName())
 				{
 					textureHDArray[i].ForceUpdate(this.pool[j]);
 				}

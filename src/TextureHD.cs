@@ -90,9 +90,9 @@ public class TextureHD : MonoBehaviour
 			{
 				hDTexturePool.RemoveTexture(this.GetTextureName());
 			}
+			// Only a widget that owns its texture unloads it; a shared one stays for the others.
+			Resources.UnloadAsset(this.texture2D);
 		}
-		// Runs even without removeOnDestroy, so an asset shared elsewhere is unloaded too.
-		Resources.UnloadAsset(this.texture2D);
 		GC.Collect();
 	}
 }

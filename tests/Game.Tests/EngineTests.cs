@@ -19,6 +19,38 @@ public class EngineTests : GameTest
 		finally { Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir); System.IO.Directory.Delete(DataDir + "-other", true); }
 	}
 
+	// Map helpers: a road on one point, an SD pool with an empty entry, the map panel's clip.
+	[Fact]
+	public void MapHelpersTakeARoadOfOnePointAPoolHoleAndTheScreensShape()
+	{
+		GameObject road = new GameObject("Road");
+		road.SetActive(false);
+		road.AddComponent<MeshFilter>();
+		road.AddComponent<MeshRenderer>();
+		Road r = road.AddComponent<Road>();
+		r.lp = new System.Collections.Generic.List<Transform> { new GameObject("P").transform };
+		r.resolution = 4;
+		road.SetActive(true);
+		Assert.NotNull(r.GetSpline());
+
+		Texture2D sd = new Texture2D(2, 2) { name = "bg" };
+		GameObject widget = new GameObject("Widget");
+		widget.AddComponent<UITexture>().mainTexture = new Texture2D(2, 2) { name = "bg" };
+		TextureHD hd = widget.AddComponent<TextureHD>();
+		GameObject pool = new GameObject("Pool");
+		pool.SetActive(false);
+		pool.AddComponent<SDTexturePool>().pool = new System.Collections.Generic.List<Texture2D> { null, sd };
+		pool.SetActive(true);
+		Assert.Same(sd, widget.GetComponent<UITexture>().mainTexture);
+
+		GameObject map = new GameObject("Map");
+		map.SetActive(false);
+		map.AddComponent<UIPanel>();
+		map.AddComponent<MapResizer>();
+		map.SetActive(true);
+		Assert.Equal(new Vector4(0f, 0f, Screen.width, Screen.height), map.GetComponent<UIPanel>().baseClipRegion);
+	}
+
 	[Fact]
 	public void TheSlowBonusLastsItsTimeInRealSecondsThenRestoresTheGameSpeed()
 	{
