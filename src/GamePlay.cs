@@ -375,8 +375,9 @@ public class GamePlay : MonoBehaviour
 
     void OnApplicationPause(bool pause)
     {
-        // Pausing the app abandons the round, except while the firstLaunch key is missing or 0.
-        if (PlayerPrefs.HasKey("firstLaunch") && PlayerPrefs.GetInt("firstLaunch") != 0)
+        // Pausing the app abandons the round, except while the firstLaunch key is missing or 0;
+        // resuming does nothing.
+        if (pause && PlayerPrefs.HasKey("firstLaunch") && PlayerPrefs.GetInt("firstLaunch") != 0)
         {
             ForceEndParty();
         }
@@ -622,6 +623,7 @@ public class GamePlay : MonoBehaviour
                 GameStatus.nbStars = 3;
                 GameStatus.fuel = GameStatus.maxFuel;
                 Debug.LogError("First question ! Giving fuel and stuff ");
+                if (currentQuestion + 1 == nbQuestions) CreateQuestionsUILabels(true);
                 NextQuestion();
             }
             else
@@ -919,11 +921,12 @@ public class GamePlay : MonoBehaviour
             tempQuestions = new List<Question>();
             tempQuestions.AddRange(questions);
             // Keeps the last nbQuestions of the shuffled list; if the level has fewer, all of them
-            // are used.
+            // are used and the counts shrink to match.
             while (tempQuestions.Count > nbQuestions)
             {
                 tempQuestions.RemoveAt(0);
             }
+            nbQuestions = nbSuccessToWin = initialNbQuestions = tempQuestions.Count;
             totalQuestions = new List<GameObject>();
             wrongQuestions = new List<GameObject>();
             GameObject go = null;

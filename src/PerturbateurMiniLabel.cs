@@ -33,8 +33,8 @@ public static class PerturbateurMiniLabel {
 				
 				foreach(TweenScale aTween in go.GetComponents<TweenScale>()){
 					if(aTween.tweenGroup == 99){ 
-						// Plays back only when the scale still equals the tween's start value.
-						if(Mathf.Approximately(aTween.transform.localScale.x,aTween.from.x)){ aTween.PlayReverse(); } 
+						// Plays back only when the scale equals the tween's end value, the shrunk size.
+						if(Mathf.Approximately(aTween.transform.localScale.x,aTween.to.x)){ aTween.PlayReverse(); } 
 					}				
 				}
 			}

@@ -13,9 +13,9 @@ public static class PerturbateurPermutation {
 	public static void Execute(GamePlay gp){
 		if(GameStatus.level.perturbateur.code == "switch"){
 			// While fewer swaps are left than successes needed, each question swaps only with
-			// chance 1 in 2; otherwise every question swaps.
+			// chance 1 in 2, and none once they are spent; otherwise every question swaps.
 			if(quantity<gp.nbSuccessToWin){
-				if(Random.Range(0,2)==1){
+				if(quantity>0 && Random.Range(0,2)==1){
 					quantity--;
 					PerturbateurHandler.PerturbateurFire();
 					// The routine removes itself when done, so a new one is added for each swap.

@@ -135,6 +135,30 @@ public class PlayTests : PlayerTest
 	}
 
 	[Fact]
+	public void TheFirstLaunchRefillsATankEmptiedOnTheLastQuestionAndReplaysIt()
+	{
+		Startup();
+		Play();
+		Answer(true);
+		Answer(true);
+		GameStatus.fuel = 1;
+		Answer(false);
+		Assert.Equal(GameStatus.maxFuel, GameStatus.fuel);
+		Answer(true);
+		Results();
+	}
+
+	[Fact]
+	public void ALevelWithFewerQuestionsThanItsCountEndsAfterItsLastOne()
+	{
+		Startup();
+		GameStatus.level.nbQuestions = 4; // its theme holds 3
+		Play();
+		for (int i = 0; i < 3; i++) Answer(true);
+		Results();
+	}
+
+	[Fact]
 	public void ALevelTooSlowEndsWithoutStarsAndOpensNothing()
 	{
 		Startup();
@@ -248,13 +272,15 @@ public class PlayTests : PlayerTest
 			case "switch": Assert.NotEqual(first, gp.choix[0].text); break;
 		}
 		Answer(true);
+		if (code == "switch") for (int i = 0; i < 6; i++) Answer(false); // its 2 swaps are spent
 		Answer(true);
 		Results();
+		if (code == "shrink") Assert.Equal(1f, gp.choix[0].transform.localScale.x); // grown back
 		QuestionProperty[] reversed = gp.devicesPanels.parentQuestions.GetComponentsInChildren<QuestionProperty>(true).Where(q => q.reversed).ToArray();
 		// "reverse" mirrors two questions as they slide in.
 		if (code == "reverse") Assert.True(reversed.Length == 2 && reversed.All(q => q.transform.localScale.x < 0f));
 		else Assert.Empty(reversed);
-		Assert.True(fired > 0);
+		Assert.True(code == "switch" ? fired == 2 : fired > 0);
 	}
 
 	[Fact]
