@@ -31,9 +31,10 @@ public class Freezer : MonoBehaviour {
 	public IEnumerator FreezeGame_CR (float time = -1){
         chrono.FreezeChrono ();
 		needUnfreeze = true;
+		// The music volume is saved so UnFreeze can restore both music sources to it; a freeze over
+		// a running one keeps the volume saved before it.
+		if (!isFrozen) saveVolume = sourceMusic.volume;
 		isFrozen = true;
-		// The music volume is saved so UnFreeze can restore both music sources to it.
-		saveVolume = sourceMusic.volume;
 		sourceMusic.volume = 0f;
         secondMusicSource.volume = 0f;
         sourceFreeze.Play();
@@ -46,6 +47,9 @@ public class Freezer : MonoBehaviour {
                 chrono.ResumeChrono();
                 isFrozen = false;
                 AudioListener.pause = false;
+                sourceFreeze.Stop();
+                sourceMusic.volume = saveVolume;
+                secondMusicSource.volume = saveVolume;
 			}
 		}
 			

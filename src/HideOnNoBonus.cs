@@ -37,7 +37,7 @@ public class HideOnNoBonus : MonoBehaviour {
 	}
 
 	void CheckBonusState(){
-		if (GameStatus.nbSlow > 0 && GameStatus.nbFreeze > 0){
+		if (GameStatus.nbSlow > 0 || GameStatus.nbFreeze > 0){
 			widget.enabled = true;
 			widget.gameObject.SetActive(true);
 		}else{

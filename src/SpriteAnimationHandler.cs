@@ -21,6 +21,7 @@ public class SpriteAnimationHandler : MonoBehaviour
         StopAnim();
         myCoroutine = PlayAnimation();
         spriteAnim = GetComponent<UI2DSpriteAnimation>();
+        currentStep = 0;
         // Sets the first step's sprites right away so the first frame is correct during the
         // frameDelay wait.
         spriteAnim.frames = keyFrames[currentStep].sprites;
@@ -60,10 +61,9 @@ public class SpriteAnimationHandler : MonoBehaviour
             {
                 if (keyFrames[currentStep].playReverse)
                 {
-                    // This reverses the shared array in place. Every pass through a reversed step
-                    // flips the order again.
-                    System.Array.Reverse(keyFrames[currentStep].sprites);
-                    spriteAnim.frames = keyFrames[currentStep].sprites;
+                    // A reversed copy is played, so the shared array keeps its order for the next
+                    // pass.
+                    spriteAnim.frames = keyFrames[currentStep].sprites.Reverse().ToArray();
                 }
                 else
                 {

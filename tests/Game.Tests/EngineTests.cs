@@ -39,6 +39,61 @@ public class EngineTests : GameTest
 	}
 
 	[Fact]
+	public void ATimedFreezeGivesTheMusicBackAndAFreezeOverAFreezeKeepsItsVolume()
+	{
+		Freezer freezer = new GameObject("Freezer").AddComponent<Freezer>();
+		GameObject chrono = new GameObject("Chrono");
+		chrono.SetActive(false);
+		freezer.chrono = chrono.AddComponent<ChronoScript>();
+		freezer.sourceFreeze = freezer.gameObject.AddComponent<AudioSource>();
+		freezer.sourceMusic = new GameObject("Music").AddComponent<AudioSource>();
+		freezer.secondMusicSource = new GameObject("Music2").AddComponent<AudioSource>();
+		freezer.sourceMusic.volume = freezer.secondMusicSource.volume = 0.8f;
+
+		freezer.FreezeGame(2f);
+		Assert.Equal(0f, freezer.sourceMusic.volume);
+		Host.Run(2.5f);
+		Assert.Equal((false, 0.8f, 0.8f), (freezer.isFrozen, freezer.sourceMusic.volume, freezer.secondMusicSource.volume));
+		freezer.FreezeGame(-1f);
+		freezer.FreezeGame(-1f);
+		freezer.UnFreeze();
+		Assert.Equal((0.8f, 0.8f), (freezer.sourceMusic.volume, freezer.secondMusicSource.volume));
+	}
+
+	[Fact]
+	public void TheBonusWidgetShowsWhileEitherBonusIsLeft()
+	{
+		GameStatus.nbSlow = 1;
+		GameStatus.nbFreeze = 0;
+		GameObject go = new GameObject("Bonus");
+		go.AddComponent<UISprite>();
+		go.AddComponent<HideOnNoBonus>();
+		Assert.True(go.activeSelf);
+		GameStatus.nbSlow = 0;
+		Assert.False(go.activeSelf);
+		GameStatus.nbFreeze = 1;
+		Assert.True(go.activeSelf);
+		Object.DestroyImmediate(go);
+		GameStatus.nbFreeze = 0;
+	}
+
+	[Fact]
+	public void AReversedSpriteAnimationStepPlaysBackwardsEveryTime()
+	{
+		GameObject go = new GameObject("Anim");
+		UI2DSpriteAnimation anim = go.AddComponent<UI2DSpriteAnimation>();
+		SpriteAnimationHandler handler = go.AddComponent<SpriteAnimationHandler>();
+		Sprite last = Sprite.Create(null, default(Rect), default(Vector2));
+		handler.keyFrames = new[] { new AnimationKeyFrame { sprites = new[] { Sprite.Create(null, default(Rect), default(Vector2)), last }, FPS = 10, playReverse = true, duration = 1 } };
+		for (int i = 0; i < 2; i++)
+		{
+			handler.PlayAnim();
+			Assert.Same(last, anim.frames[0]);
+			Host.Run(1f); // the step runs through
+		}
+	}
+
+	[Fact]
 	public void ADestroyedLoadingScreenGoesAtTheEndOfTheFrameAndThenEqualsNull()
 	{
 		GameObject screen = new GameObject("LoadingQuestion");
