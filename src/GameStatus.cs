@@ -289,20 +289,20 @@ private static int _nbSlow = 0;
 
 	public static bool isBiggestLevelJustBeforeWall {
 		get {
-			// Recomputed only when biggestLevel has changed; otherwise the cached answer is
-			// returned without touching the database.
-			if (GameStatus.lastBiggestLevel != GameStatus.biggestLevel){
+			// Recomputed only when the pack's biggest level has changed; otherwise the cached
+			// answer is returned without touching the database.
+			if (GameStatus.lastBiggestLevel != GameStatus.biggestLevelInCurrentDLC){
 				// Looks up the wall of the universe after the one holding the furthest level in
 				// the current pack.
 				List<SQLiteAPIRow> wallResults = DatabaseHandler.database.SelectItemFromTable("Wall","nextLevel","universeID = '"+(GameStatus.lastStepReached+1)+"' AND DLCHash ='"+GameStatus.currentDLCHash+"'",-1);
-				// True when that wall opens onto the next level; with biggestLevel 12 it checks
-				// for a nextLevel of 13.
-				if (wallResults[0]["nextLevel"].AsInt == (GameStatus.biggestLevel+1)){
+				// True when that wall opens onto the next level; with biggestLevelInCurrentDLC 12 it
+				// checks for a nextLevel of 13. No wall (the last universe) gives false.
+				if (wallResults.Count > 0 && wallResults[0]["nextLevel"].AsInt == (GameStatus.biggestLevelInCurrentDLC+1)){
 					GameStatus._isBiggestLevelJustBeforeWall = true;
 				}else{
 					GameStatus._isBiggestLevelJustBeforeWall = false;
 				}
-			GameStatus.lastBiggestLevel = GameStatus.biggestLevel;
+			GameStatus.lastBiggestLevel = GameStatus.biggestLevelInCurrentDLC;
 			}
 			return GameStatus._isBiggestLevelJustBeforeWall;
 		}

@@ -72,6 +72,18 @@ public class DatabaseTests : GameTest
 		GameStatus.currentDecorLoadedID = -1;
 		Assert.Equal(5, DatabaseHandler.database.SelectAllFromTable("Levels", string.Empty, -1).Count);
 		Assert.Equal(4, DatabaseHandler.database.SelectItemFromTable("Levels", "numLevel", "1 ORDER BY numLevel DESC", 2)[1]["numLevel"].dataValue);
+
+		// No wall follows the furthest level's universe; a pack's wall goes by the pack's progress.
+		Assert.False(GameStatus.isBiggestLevelJustBeforeWall);
+		DatabaseHandler.database.InsertValues("Levels", Row("numLevel", 1, "universeID", 1, "version", "p1", "DLCHash", "pk", "unlocked", "true"));
+		DatabaseHandler.database.InsertValues("Levels", Row("numLevel", 2, "universeID", 1, "version", "p2", "DLCHash", "pk"));
+		DatabaseHandler.database.InsertValues("Wall", Row("nextLevel", 2, "universeID", 2, "DLCHash", "pk"));
+		GameStatus.currentDLCHash = "pk";
+		Assert.True(GameStatus.isBiggestLevelJustBeforeWall);
+		DatabaseHandler.database.UpdateTable("Levels", Row("unlocked", "true"), "version = 'p2'");
+		GameStatus.FetchBiggestLevel();
+		Assert.False(GameStatus.isBiggestLevelJustBeforeWall);
+		GameStatus.currentDLCHash = "0";
 	}
 
 	[Fact]
