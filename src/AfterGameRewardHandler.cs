@@ -117,7 +117,10 @@ public class AfterGameRewardHandler : MonoBehaviour
             // This branch is reached when StatsHandler is not waiting for an action. Any pending
             // amount is paid at once, with no video offer.
             if (pendingReward != 0)
+            {
                 GetReward(pendingReward);
+                CleanParams();
+            }
         }
     }
 

@@ -35,7 +35,7 @@ public class ChronoScript : MonoBehaviour {
 			return timeToReturn;
 		}
 		set{
-			timeInt = value;
+			endTime = startTime.AddMilliseconds(value);
 		}
 	}
 

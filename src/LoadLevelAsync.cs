@@ -119,7 +119,7 @@ public class LoadLevelAsync : MonoBehaviour {
         Debug.Log("Fading to plateau");
         // This PlayerPrefs flag is separate from the database firstLaunch value above, and the two
         // decisions can differ.
-        if (PlayerPrefs.HasKey("firstLaunch") && PlayerPrefs.GetInt("firstLaunch") != 1)
+        if (PlayerPrefs.HasKey("firstLaunch") && PlayerPrefs.GetInt("firstLaunch") != 0)
         {
             Debug.LogWarning("NOT FIRST LAUCH");
             HUDMajValue.UpdateTxtAll(null);
