@@ -151,6 +151,7 @@ public class DLCManager : MonoBehaviour
 			OnServerValidatedDLC += HandleOnServerValidatedDLC;
 			StartCoroutine (CheckDLCOwned (row ["universeHash"].AsString, false, row ["SKU"].AsString));
 		} else if (System.DateTime.Compare (row.FindData ("validityDate").AsDate, System.DateTime.Now) < 0) {
+			UnSubscribeDLCServerEvent ();
 			OnServerValidatedDLC += HandleOnServerValidatedDLC;
 			OnServerRejectedDLC += HandleOnServerRejectedDLC;
 			StartCoroutine (CheckDLCOwned (hash, (row.FindData ("owned").AsString == "true") ? true : false));
