@@ -12,7 +12,7 @@ public static class RegularLogin
          form.AddField("email", email);
          form.AddField("password", password);
 
-         WWW www = new WWW("http://dev.game-server.example/speedquizz/index.php/user/register",form);
+         WWW www = new WWW("https://dev.game-server.example/speedquizz/index.php/user/register",form);
 
          yield return www;
          
