@@ -262,6 +262,9 @@ public static class DatabaseHandler
 			}
 		}
 		
+		database.InsertValues("Themes", themes, 150);
+		database.InsertValues("Questions", questions, 150);
+		database.InsertValues("Levels", levels, 150);
 		PlayerPrefs.SetFloat("version", version["version"].AsFloat);
 		
 		LoadThemes();
@@ -318,7 +321,7 @@ public static class DatabaseHandler
 		string rootURL = (string)(object)(database.SelectAllFromTable("Parametres", "key = 'globalURLApi'")[0].FindData("value").dataValue);
 		
 		string url = rootURL + "checkDatabaseVersion.php";
-		www = new WWW(url);
+		WWW www = new WWW(url);
 		yield return www;
 		
 		Debug.Log("Finished loading version informations");
@@ -352,11 +355,11 @@ public static class DatabaseHandler
 					datas.Add(newVersionValue);
 					database.InsertValues("Parametres", datas);
 				}else{
-					float castedVersion = float.Parse(version);
+					float castedVersion = float.Parse(version, System.Globalization.CultureInfo.InvariantCulture);
 					
 					object localBDDVersion = (string)(object)(database.SelectItemFromTable("Parametres","value", " key = 'versionDatabase'")[0].FindData("value").dataValue);
 					
-					double bddVersion = double.Parse((string)localBDDVersion);
+					double bddVersion = double.Parse((string)localBDDVersion, System.Globalization.CultureInfo.InvariantCulture);
 					
 					if ((float)bddVersion < castedVersion){
 						updateDatabase = true;
