@@ -772,8 +772,8 @@ public class GeneralLoading : MonoBehaviour
     }
 
     /// <summary>
-    /// The Players table is emptied and then refilled with one row from the values now in memory.
-    /// Local columns not listed here are not carried over.
+    /// The Players table is emptied and then refilled with one row from the values now in memory
+    /// and the stored facebookID. Local columns not listed here are not carried over.
     /// </summary>
     private void MajPlayerLocalBDD()
     {
@@ -787,6 +787,7 @@ public class GeneralLoading : MonoBehaviour
         newDatas.Add(new SQLiteAPIData("slow", GameStatus.nbSlow));
         newDatas.Add(new SQLiteAPIData("gold", GameStatus.gold));
         newDatas.Add(new SQLiteAPIData("fuel", GameStatus.fuel));
+        newDatas.Add(new SQLiteAPIData("facebookID", DatabaseHandler.database.SelectItemFromTable("Players", "facebookID", string.Empty)[0].FindData("facebookID").dataValue));
         Debug.LogWarning("Deleting old Player in BDD");
         DatabaseHandler.database.ExecuteNonQuery("DELETE FROM Players");
         Debug.LogWarning("Recreating Player in BDD");
@@ -1155,8 +1156,8 @@ public class GeneralLoading : MonoBehaviour
                     }
 
 					// Perturbateurs are matched by themeID, not by hash, and updates use themeID
-					// as the key.
-					if(intermPerturbRow.Any(item => item["themeID"].AsInt == (int)themeNode[s_id]))
+					// as the key. A theme whose old row was just deleted gets the new one inserted.
+					if(rows.Count == 0 && intermPerturbRow.Any(item => item["themeID"].AsInt == (int)themeNode[s_id]))
 					{ 
 						listOfPerturbateursUpdate.Add(perturbateurDatas); 
 					}
