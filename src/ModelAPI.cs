@@ -254,6 +254,7 @@ public class SQ_API_ITEM_Gold : InAppPurchase
 		this.gold = row.FindData ("gold").AsInt;
 		this.sku = row.FindData ("sku").AsString;
 		this.price = (float)row.FindData ("price").AsDouble;
+		this.hashOffer = row.FindData ("hashOffer").AsString;
 		
 		this.itemType = InAppPurchase.ItemType.Consommable;
 	}
