@@ -158,9 +158,9 @@ public class SQ_API_GAME : MonoBehaviour
 
 			JsonReader reader = new JsonReader(www.text);
 
-			// Parsing happens before the error test, so a non-JSON error body can throw here and
-			// end the coroutine before RequestFailed or ValidateAPIResult run.
-			JsonData baseNode = JsonMapper.ToObject(reader);
+			// Only a reply without a transport error is parsed, so an error body reaches
+			// RequestFailed and ValidateAPIResult.
+			JsonData baseNode = (www.error == null) ? JsonMapper.ToObject(reader) : null;
 			if(www.error == null)
 			{
 				// A success response with status false reaches neither the listeners nor
@@ -758,10 +758,10 @@ public class SQ_API_GAME : MonoBehaviour
 
 			JsonReader reader = new JsonReader(www.text);
 
-			JsonData baseNode = JsonMapper.ToObject(reader);
-			// Anything other than the literal "false" counts as success, so a missing or
-			// non-boolean status still reaches the listeners.
-			if(www.error == null && baseNode["status"].ToString() != "false")
+			JsonData baseNode = (www.error == null) ? JsonMapper.ToObject(reader) : null;
+			// Anything other than false (LitJson prints a boolean as "False") counts as success,
+			// so a non-boolean status still reaches the listeners.
+			if(www.error == null && baseNode["status"].ToString().ToLower() != "false")
 			{
 				GetLevelsUpdateFinished(baseNode);
 			}
@@ -815,10 +815,10 @@ public class SQ_API_GAME : MonoBehaviour
             
             JsonReader reader = new JsonReader(www.text);
             
-            JsonData baseNode = JsonMapper.ToObject(reader);
+            JsonData baseNode = (www.error == null) ? JsonMapper.ToObject(reader) : null;
             // Same permissive status test as the levels update: only an explicit "false" is a
             // failure.
-            if (www.error == null && baseNode["status"].ToString() != "false")
+            if (www.error == null && baseNode["status"].ToString().ToLower() != "false")
             {
                 GetDLCUpdateFinished(baseNode, DLCHash);
             }
@@ -871,9 +871,9 @@ public class SQ_API_GAME : MonoBehaviour
 
             JsonReader reader = new JsonReader(www.text);
 
-            JsonData baseNode = JsonMapper.ToObject(reader);
+            JsonData baseNode = (www.error == null) ? JsonMapper.ToObject(reader) : null;
             // Same permissive status test: only an explicit "false" is treated as failure.
-            if (www.error == null && baseNode["status"].ToString() != "false")
+            if (www.error == null && baseNode["status"].ToString().ToLower() != "false")
             {
                 GetDLCProgressFinished(baseNode, DLCHash);
             }
