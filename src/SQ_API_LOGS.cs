@@ -28,12 +28,12 @@ public class SQ_API_LOGS : MonoBehaviour
 				}
 		}
 	
-		public void SaveAdsLog (string source, Time validatedAt, float profit)
+		public void SaveAdsLog (string source, System.DateTime validatedAt, float profit)
 		{
 				StartCoroutine (SaveAdsLogCR (source, validatedAt, profit));
 		}
 	
-		private IEnumerator SaveAdsLogCR (string source, Time validatedAt, float profit)
+		private IEnumerator SaveAdsLogCR (string source, System.DateTime validatedAt, float profit)
 		{
 				requestAdsLogTime = Time.time;
 		
@@ -50,8 +50,8 @@ public class SQ_API_LOGS : MonoBehaviour
 						WWWForm saveForm = new WWWForm ();
 			
 						saveForm.AddField ("source", source);
-						saveForm.AddField ("validatedAt", validatedAt.ToString ());
-						saveForm.AddField ("profit", profit.ToString ());
+						saveForm.AddField ("validatedAt", validatedAt.ToUniversalTime ().ToString ("yyyy-M-d HH:mm:ss"));
+						saveForm.AddField ("profit", profit.ToString (System.Globalization.CultureInfo.InvariantCulture));
 						
 						WWW www = new WWW (url, saveForm);
 						
