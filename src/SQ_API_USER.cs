@@ -125,13 +125,13 @@ public class SQ_API_USER : MonoBehaviour
             headers.Add("Cookie", SQ.API.Infos.Login_cookie);
             
             // Requests are stored by name, so starting the same request again replaces the stored
-            // one. Only the newest one is validated below.
-            SQ.API.Network.WWWsDico["GetUserDatas"] = new WWW(url, null, headers);
+            // one. Each coroutine reads and validates its own request.
+            WWW www = SQ.API.Network.WWWsDico["GetUserDatas"] = new WWW(url, null, headers);
             SQ.API.Network.isDownloading = true;
-            yield return SQ.API.Network.WWWsDico["GetUserDatas"];
+            yield return www;
                    
-            JSONNode node = JSONNode.Parse(SQ.API.Network.WWWsDico["GetUserDatas"].text);
-            if (SQ.API.Network.WWWsDico["GetUserDatas"].error == null && node["status"].AsBool)
+            JSONNode node = JSONNode.Parse(www.text);
+            if (www.error == null && node["status"].AsBool)
             {
                 // A request for "all" returns its payload under "datas". A single key returns it
                 // under "data".
@@ -176,12 +176,12 @@ public class SQ_API_USER : MonoBehaviour
             }
             else
             {
-                if (SQ.API.Network.WWWsDico["GetUserDatas"].error != null)
-                    Debug.LogError(SQ.API.Network.WWWsDico["GetUserDatas"].error);
-                SQ.API.EventManager.RequestFailed("USERDATAS", SQ.API.Network.WWWsDico["GetUserDatas"].error);
+                if (www.error != null)
+                    Debug.LogError(www.error);
+                SQ.API.EventManager.RequestFailed("USERDATAS", www.error);
             }
             // Validation runs after the events have fired, on both success and failure.
-            SQ.API.Network.ValidateAPIResult(SQ.API.Network.WWWsDico["GetUserDatas"]);
+            SQ.API.Network.ValidateAPIResult(www);
             SQ.API.Network.isDownloading = false;
         }
     }
@@ -1029,7 +1029,7 @@ public class SQ_API_USER : MonoBehaviour
     #region REPLENISH FUEL VIDEO
     private void ReplenishFuelVIDEOFinished(JSONNode node)
     {
-        SQ.API.Network.TimersDico["ReplenishFuel"] = 0;
+        SQ.API.Network.TimersDico["ReplenishFuelVIDEO"] = 0;
         if (OnReplenishFuelVIDEOFinished != null)
         {
             OnReplenishFuelVIDEOFinished(node);
