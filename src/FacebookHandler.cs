@@ -207,7 +207,7 @@ public static class FacebookHandler
 	public static void GetInvitableFriends(string fbID = "") 
 	{	
 		Debug.Log ("GetInvitableFriends");
-		FB.API("/v2.1/me?fields=friends", HttpMethod.GET, CallBackInvitableFriends);
+		FB.API("/v2.1/me?fields=friends{id,name,picture}", HttpMethod.GET, CallBackInvitableFriends);
 	}
 
 	static void CallBackInvitableFriends(FBResult result)

@@ -74,7 +74,8 @@ public static class FB
 
 	static string Session { get { return System.IO.Path.Combine(UnityEngine.Application.persistentDataPath, "facebook-session"); } }
 
-	// Answers /v2.1/<me|id>?fields=... (id, name, gender, email, picture..., friends) and /v2.1/fql?q=...limit+N.
+	// Answers /v2.1/<me|id>?fields=... (id, name, gender, email, picture..., friends or friends{fields},
+	// whose default fields are id and name, as the Graph API's) and /v2.1/fql?q=...limit+N.
 	public static void API(string query, HttpMethod method, FacebookDelegate callback = null, Dictionary<string, string> formData = null)
 	{
 		if (!IsLoggedIn) { NotLoggedIn(callback); return; }
@@ -104,20 +105,33 @@ public static class FB
 	static JSONNode User(Person p, string fields)
 	{
 		JSONNode node = JSON.Parse("{}");
-		foreach (string field in fields.Split(','))
+		foreach (string field in Fields(fields))
 		{
 			if (field == "name") node["name"] = p.name;
 			else if (field == "gender") node["gender"] = p.gender;
 			else if (field == "email" && p.email != null) node["email"] = p.email;
 			else if (field.StartsWith("picture")) node["picture"]["data"]["url"] = "https://graph.facebook.example/" + p.id + "/picture?width=128&height=128";
-			else if (field == "friends" && p == me)
+			else if ((field == "friends" || field.StartsWith("friends{")) && p == me)
 			{
 				node["friends"]["data"] = JSON.Parse("[]");
-				foreach (Person f in friends) node["friends"]["data"][node["friends"]["data"].Count] = User(f, "id,name,picture");
+				string inner = field == "friends" ? "id,name" : field.Substring(8, field.Length - 9);
+				foreach (Person f in friends) node["friends"]["data"][node["friends"]["data"].Count] = User(f, inner);
 			}
 			else if (field == "id") node["id"] = p.id;
 		}
 		return node;
+	}
+
+	// The top-level fields of a fields list: commas inside braces belong to a nested field.
+	static IEnumerable<string> Fields(string fields)
+	{
+		int depth = 0, start = 0;
+		for (int i = 0; i <= fields.Length; i++)
+		{
+			if (i == fields.Length || (fields[i] == ',' && depth == 0)) { yield return fields.Substring(start, i - start); start = i + 1; }
+			else if (fields[i] == '{') depth++;
+			else if (fields[i] == '}') depth--;
+		}
 	}
 
 	// The invitation goes to the friends named in `to`, or else to the first maxRecipients friends.
