@@ -8,8 +8,7 @@ public class InternetChecker : MonoBehaviour
 
     private string appID;
     /// <summary>
-    /// The builder is static and only ever appended to, so a second Start in the same session would
-    /// append the parameters a second time.
+    /// The builder is static; each Start clears it before building the URL again.
     /// </summary>
     private static System.Text.StringBuilder urlInternet = new System.Text.StringBuilder();
 
@@ -34,6 +33,7 @@ public class InternetChecker : MonoBehaviour
         }
 
         // Takes the first matching Parametres row and throws if the key is missing.
+        urlInternet.Length = 0;
         urlInternet.Append((string)DatabaseHandler.database.SelectItemFromTable("Parametres", "value", "key = 'internetCheckUrl'", 1)[0].FindData("value").dataValue);
         urlInternet.Append("?appid=");
         urlInternet.Append(SystemInfo.deviceUniqueIdentifier);
@@ -59,19 +59,20 @@ public class InternetChecker : MonoBehaviour
 
         if (www.error == null)
         {
-            // The server URL is stored only once. Later successful checks never overwrite it.
+            // The server URL is stored only once, and only when the reply holds one. Later
+            // successful checks never overwrite it.
             if (DatabaseHandler.database.CountLinesFromTable("Parametres", "key", "key = 'globalURLApi'", -1) == 0)
             {
                 //Sauvegarde de l'url global serveur
                 var dataKey = new SQLiteAPIData("key", "globalURLApi");
                 var node = JSON.Parse(www.text);
-                var urlAPI = node["url"].Value;
+                var urlAPI = node != null ? node["url"].Value : string.Empty;
                 var dataValue = new SQLiteAPIData("value", urlAPI);
                 var datas = new System.Collections.Generic.List<SQLiteAPIData>
                 {
                     dataKey,dataValue
                 };
-                DatabaseHandler.database.InsertValues(
+                if (urlAPI != string.Empty) DatabaseHandler.database.InsertValues(
                     "Parametres", datas);
             }
             // Any response without an error counts as online, whatever the body says.
