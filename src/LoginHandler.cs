@@ -42,6 +42,7 @@ public class LoginHandler : MonoBehaviour
     {
 		SQ.API.GAME.OnGetProgressFinished -= CheckFacebookProgress;
 		SQ.API.USER.OnCheckFacebookIDFinished -= CheckFacebookIDHandler;
+		GeneralLoading.OnUpateLDFinished -= HandleOnUpateLDFinished;
     }
     
 	private bool needToStopCoroutines = false;
@@ -257,6 +258,7 @@ public class LoginHandler : MonoBehaviour
 
 		List<SQLiteAPIRow> rowsDLC = DatabaseHandler.database.SelectItemFromTable("Universe","universeHash","owned = 'true' ");
 
+		GeneralLoading.OnUpateLDFinished -= HandleOnUpateLDFinished;
 		if(rowsDLC.Count > 0)
 			GeneralLoading.OnUpateLDFinished += HandleOnUpateLDFinished;
 
@@ -312,11 +314,12 @@ public class LoginHandler : MonoBehaviour
 				Debug.LogWarning("Level : " + int.Parse(levelList[i]["level"]["order"].ToString()) + " // Stars : " + int.Parse(levelList[i]["starsWon"].ToString()));
 			}
 
-			SQLiteAPIRow wallOfLastLevel = DatabaseHandler.database.SelectItemFromTable("Wall", "nextLevel, version", "DLCHash = '" + EscapeSqlString(DLCHash) + "' AND nextLevel > '" + lastLevel + "' ORDER BY nextLevel")[0];
+			List<SQLiteAPIRow> wallsAfter = DatabaseHandler.database.SelectItemFromTable("Wall", "nextLevel, version", "DLCHash = '" + EscapeSqlString(DLCHash) + "' AND nextLevel > '" + lastLevel + "' ORDER BY nextLevel");
+			SQLiteAPIRow wallOfLastLevel = wallsAfter.Count > 0 ? wallsAfter[0] : null;
 
 			if(node["stepHash"] != null && !string.IsNullOrEmpty(node["stepHash"].ToString()))
 			{
-				if(wallOfLastLevel["version"].AsString == node["stepHash"].ToString())
+				if(wallOfLastLevel != null && wallOfLastLevel["version"].AsString == node["stepHash"].ToString())
 				{
 					Debug.Log("need unlock next");
 					dataUnlock = new SQLiteAPIData("unlocked", "true");
@@ -328,7 +331,7 @@ public class LoginHandler : MonoBehaviour
 						);
 				}
 			}
-			else if(wallOfLastLevel["nextLevel"].AsInt > (lastLevel + 1) )
+			else if(wallOfLastLevel == null || wallOfLastLevel["nextLevel"].AsInt > (lastLevel + 1) )
 			{
 				Debug.Log("need unlock next");
 				dataUnlock = new SQLiteAPIData("unlocked", "true");
