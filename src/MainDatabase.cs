@@ -19,15 +19,11 @@ public class MainDatabase : MonoBehaviour {
         Application.targetFrameRate = 30;
         if (Application.platform == RuntimePlatform.Android)
         {
-            using (WWW www = new WWW("http://www.evmeria.fr/mdmdt/speedquizz/android"))
-            {
-            }
+            new WWW("http://www.evmeria.fr/mdmdt/speedquizz/android");
         }
         else if (Application.platform == RuntimePlatform.IPhonePlayer)
         {
-            using(WWW www = new WWW("http://www.evmeria.fr/mdmdt/speedquizz/ios"))
-            {
-            }
+            new WWW("http://www.evmeria.fr/mdmdt/speedquizz/ios");
         }
 
         Screen.sleepTimeout = SleepTimeout.NeverSleep;
