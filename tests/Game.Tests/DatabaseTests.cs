@@ -75,6 +75,18 @@ public class DatabaseTests : GameTest
 	}
 
 	[Fact]
+	public void AnUpdateFileWritesItsNewThemeQuestionAndLevel()
+	{
+		StartDatabase();
+		DatabaseHandler.Update("{\"version\": 2, \"datas\": {\"themes\": [{\"id\": 7, \"name\": \"Fruits\", \"choix1\": \"FRUIT\", \"choix2\": \"LEGUME\", \"version\": 1}], "
+			+ "\"questions\": [{\"id\": 70, \"text\": \"CERISE\", \"reponse\": 1, \"theme\": 7, \"version\": 1}], "
+			+ "\"levels\": [{\"id\": 9, \"theme\": 7, \"nbQuestions\": 3, \"numLevel\": 1, \"uneEtoile\": 60, \"deuxEtoile\": 40, \"troisEtoile\": 25, \"version\": 1}]}}", DatabaseHandler.database);
+		Assert.Equal("Fruits", Assert.Single(DatabaseHandler.themes).name);
+		Assert.Equal(7, DatabaseHandler.database.SelectItemFromTable("Questions", "questionTheme", "questionID = 70")[0]["questionTheme"].AsInt);
+		Assert.Equal("true", DatabaseHandler.database.SelectItemFromTable("Levels", "unlocked", "levelID = 9")[0]["unlocked"].AsString);
+	}
+
+	[Fact]
 	public void FailingStatementReadsAsNoRows()
 	{
 		SQLiteAPI db = new SQLiteAPI("empty.db");

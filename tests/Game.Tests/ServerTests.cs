@@ -78,6 +78,86 @@ public class ServerTests : PlayerTest
 		Assert.Equal("car", Cell("Wall", "rewardType", "nextLevel = 5"));
 		// The local data now has the server's version.
 		Assert.Equal("12", Cell("Parametres", "value", "key = 'distantID'"));
+
+		// A theme's disruptor whose hash the server changed: the old row goes, the new one comes in.
+		string theme = Cell("Perturbateurs", "themeID", "1 LIMIT 1"), disruptor = Cell("Perturbateurs", "hash", "themeID = " + theme);
+		DatabaseHandler.database.UpdateTable("Perturbateurs", new System.Collections.Generic.List<SQLiteAPIData> { new SQLiteAPIData("hash", "old") }, "themeID = " + theme);
+		GeneralLoading.LDUpdated = false;
+		SQ.API.GAME.GetLevelsUpdate("1");
+		Wait(() => GeneralLoading.LDUpdated);
+		Assert.Equal(1, Count("Perturbateurs", "themeID = " + theme));
+		Assert.Equal(disruptor, Cell("Perturbateurs", "hash", "themeID = " + theme));
+	}
+
+	[Fact]
+	public void TwoUserDatasRequestsInOneFrameEachApplyTheirOwnReply()
+	{
+		SQ.API.USER.Login(Register(), "pw", false);
+		Wait(() => SQ.API.Infos.Login_cookie != "");
+		GameStatus.gold = GameStatus.fuel = -1;
+		int got = 0;
+		SQ.API.USER.OnGetUserDatasFinished += n => got++;
+		SQ.API.USER.GetUserDatas("fuel");
+		SQ.API.USER.GetUserDatas("gold");
+		Wait(() => got == 2);
+		Assert.Equal((100, 10), (GameStatus.gold, GameStatus.fuel));
+	}
+
+	[Fact]
+	public void AGoldOfferReadFromTheLocalDatabaseIsBoughtWithItsOfferHash()
+	{
+		SQ.API.USER.Login(Register(), "pw", false);
+		Wait(() => SQ.API.Infos.Login_cookie != "");
+		SQ.API.SHOP.OnGetGoldOffersFinished += n => { for (int i = 0; i < n.Count; i++) new SQ_API_ITEM_Gold(n[i]); }; // stored as ShopHandler does
+		SQ.API.SHOP.GetGoldOffers();
+		Wait(() => SQ.API.SHOP.goldDownloaded);
+		SQ_API_ITEM_Gold offer = new SQ_API_ITEM_Gold(DatabaseHandler.database.SelectAllFromTable("GoldOffers")[0]);
+		bool bought = false;
+		SQ.API.SHOP.OnBuyGoldFinished += () => bought = true;
+		GoldHandler.BuyGold(offer, "order-1", offer.sku);
+		Wait(() => bought);
+		Assert.Equal(100 + offer.gold, (int)Ask("user/data/gold")["data"]["gold"]);
+	}
+
+	// Without a login the server answers status false: each update fails and reaches no listener.
+	[Fact]
+	public void AFalseStatusFailsTheLevelsAndPackUpdatesAndThePackProgress()
+	{
+		Register();
+		var failed = new System.Collections.Generic.List<string>();
+		int got = 0;
+		SQ.API.EventManager.OnRequestFailed += (type, message) => failed.Add(type);
+		SQ.API.GAME.OnGetLevelsUpdateFinished += n => got++;
+		SQ.API.GAME.OnGetDLCUpdateFinished += (n, h) => got++;
+		SQ.API.GAME.OnGetDLCProgressFinished += (n, h) => got++;
+		foreach (Func<Coroutine> update in new Func<Coroutine>[] { () => SQ.API.GAME.GetLevelsUpdate("1"), () => SQ.API.GAME.GetDLCUpdate("pack-decouverte"), () => SQ.API.GAME.GetDLCProgress("pack-decouverte") })
+		{
+			int before = failed.Count + got;
+			SQ.API.Infos.internetReachable = true; // a false status with login.required makes the game go offline
+			update();
+			Wait(() => failed.Count + got > before);
+		}
+		Assert.Equal(0, got);
+		Assert.Equal(new[] { "LevelsUpdate", "DLCUpdate", "DLCProgress" }, failed);
+	}
+
+	[Fact]
+	public void ALevelsRequestAnsweredByAGatewaysErrorPageFails()
+	{
+		SQ.API.USER.Login(Register(), "pw", false);
+		Wait(() => SQ.API.Infos.Login_cookie != "");
+		bool failed = false;
+		SQ.API.EventManager.OnRequestFailed += (type, message) => failed |= type == "LEVELS";
+		SQ.API.GAME.GetLevels();
+		Assert.Null(SQ.API.Network.WWWsDico["Ping"].error); // the ping has its answer; then a gateway answers instead of the server
+		Server.Stop();
+		using (var gateway = new System.Net.HttpListener())
+		{
+			gateway.Prefixes.Add(Server.Url + "/");
+			gateway.Start();
+			new System.Threading.Thread(() => { try { while (true) { var c = gateway.GetContext(); c.Response.StatusCode = 502; c.Response.OutputStream.Write(System.Text.Encoding.UTF8.GetBytes("<html>Bad Gateway</html>")); c.Response.Close(); } } catch (Exception) { } }) { IsBackground = true }.Start();
+			Wait(() => failed);
+		}
 	}
 
 	[Fact]

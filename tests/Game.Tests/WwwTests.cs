@@ -87,6 +87,54 @@ public class WwwTests : GameTest
 		Assert.Equal(1, server.Hits);
 	}
 
+	static void Parametre(string key, string value)
+	{
+		DatabaseHandler.database.ExecuteNonQuery("DELETE FROM Parametres WHERE key = '" + key + "'");
+		DatabaseHandler.database.InsertValues("Parametres", new System.Collections.Generic.List<SQLiteAPIData> { new SQLiteAPIData("key", key), new SQLiteAPIData("value", value) });
+	}
+
+	// The database version check, while the progression upload runs beside it, on a device whose
+	// locale writes decimals with a comma.
+	[Fact]
+	public void TheDatabaseVersionCheckTakesItsOwnReplyInACommaLocale()
+	{
+		server = new Server(System.Text.Encoding.UTF8.GetBytes("2.5"));
+		Host.MapHost("version.example", server.Url);
+		StartDatabase();
+		Parametre("globalURLApi", "http://version.example/");
+		Parametre("appID", "1");
+		Parametre("versionDatabase", "1.5");
+		DatabaseHandler.database.UpdateTable("Players", new System.Collections.Generic.List<SQLiteAPIData> { new SQLiteAPIData("playerEmail", "player@mail.example") }, "1");
+		DatabaseHandler.database.InsertValues("Levels", new System.Collections.Generic.List<SQLiteAPIData> { new SQLiteAPIData("levelID", 1), new SQLiteAPIData("numLevel", 1), new SQLiteAPIData("unlocked", "true") });
+		GameStatus.haveInternetConnection = true;
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fr-FR");
+		try
+		{
+			MonoBehaviour runner = new GameObject("Runner").AddComponent<CoroutineHelper>();
+			runner.StartCoroutine(DatabaseHandler.CheckDatabaseVersion(DatabaseHandler.database));
+			runner.StartCoroutine(DatabaseHandler.UploadProgressionInfo());
+			Host.Run(2f);
+		}
+		finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+		Assert.Equal("2.5", DatabaseHandler.database.SelectItemFromTable("Parametres", "value", "key = 'versionDatabase'")[0]["value"].AsString);
+	}
+
+	// The start's internet check answered by a captive portal's page: the check ends, no server URL is kept.
+	[Fact]
+	public void AnInternetCheckAnsweredByAPortalsPageEndsAndKeepsNoServerUrl()
+	{
+		server = new Server(System.Text.Encoding.UTF8.GetBytes("<html>Wi-Fi</html>"));
+		Host.MapHost("portal.example", server.Url);
+		StartDatabase();
+		Parametre("internetCheckUrl", "http://portal.example/check");
+		GameStatus.internetChecked = false;
+		new GameObject("Checker").AddComponent<InternetChecker>();
+		Assert.True(Host.RunUntil(() => GameStatus.internetChecked, 5f));
+		Assert.Equal(1, server.Hits);
+		Assert.Equal(0, DatabaseHandler.database.CountLinesFromTable("Parametres", "key", "key = 'globalURLApi'"));
+	}
+
 	[Fact]
 	public void ARequestToAnUnmappedHostFailsAsOfflineAndIsNeverSent()
 	{
