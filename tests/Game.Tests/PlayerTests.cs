@@ -26,6 +26,8 @@ public class PlayerTests : PlayerTest
 		Assert.All(GameStatus.levelHandlers, h => Assert.Equal(h.numLvl.ToString(), h.labelLevel.text));
 		// A new player may only open the first level.
 		Assert.Equal(new[] { 1 }, GameStatus.levelHandlers.Where(h => h.isUnlocked).Select(h => h.numLvl));
+		// The player row rebuilt after the level update is still marked anonymous.
+		Assert.Equal("0", DatabaseHandler.database.SelectItemFromTable("Players", "facebookID", "1")[0]["facebookID"].AsString);
 	}
 
 	// Started again on the same data folder as the player starts it (a server of its own each time,

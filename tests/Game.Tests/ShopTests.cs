@@ -127,6 +127,7 @@ public class ShopTests : PlayerTest
 		Assert.Equal("ATTENTION !\nVOUS N'AVEZ PLUS\nQUE 3 LITRES !", Text(Alert + "StandardText"));
 		Tap(Alert + "Video", 3f);
 		Assert.Equal((6, 6, 6), (GameStatus.fuel, Db("fuel"), (int)ServerData()["fuel"]));
+		Assert.Equal(0f, SQ.API.Network.TimersDico["ReplenishFuelVIDEO"]); // the video request is no longer pending
 		Assert.True(GameStatus.isInPregame);
 	}
 

@@ -38,6 +38,7 @@ public class SocialTests : PlayerTest
 		Assert.Equal("CONNECTÉE À FACEBOOK", Text(Facebook + "/Label"));
 		Assert.Equal(new[] { "EMMA PETIT", "LUCAS BERNARD" }, UnityEngine.Object.FindObjectsOfType<FriendCarMap>().Select(c => c.userName).OrderBy(n => n));
 		Assert.Equal(2, GameStatus.carHandler.FBpp.GetComponent<UITexture>().mainTexture.width); // the server's picture
+		Assert.All(FacebookHandler.facebookFriends, f => Assert.StartsWith("https://graph.facebook.example/" + f.id + "/picture", f.profilePictureURL));
 	}
 
 	[Fact]
