@@ -161,4 +161,27 @@ public class SocialTests : PlayerTest
 		Assert.True(PartialLevelBuilder.LDbuilded);
 		Assert.Equal(new[] { "lv-101", "lv-102" }, GameStatus.levelHandlers.Select(h => h.GetLevel().hash));
 	}
+
+	// Progress syncs (as when a Facebook account already known logs in) update the owned pack from
+	// its progress on the server, here up to its last level, past its last wall; the second sync
+	// updates it once more, once.
+	[Fact]
+	public void ProgressSyncsTakeAPacksProgressPastItsLastWall()
+	{
+		ToMap();
+		Tap("DLC/Camera/Anchor/WindowButton", 2f);
+		Ask("dlc/buy", "dlcHash=pack-decouverte");
+		Tap(Entry, 5f);
+		Tap(Entry, 5f);
+		foreach (string level in new[] { "lv-101", "lv-102" })
+			SQ.API.GAME.Save(SimpleJSON.JSON.Parse("{levelHash: " + level + ", playDate: \"2024-1-2 10:00:00\", success: 1, finished: 1, totalRealTime: 20000, answers: []}"));
+		Host.Run(2f);
+		TextWriter log = Console.Error, captured = new StringWriter();
+		Console.SetError(captured);
+		try { SQ.API.GAME.GetProgress(); Host.Run(20f); SQ.API.GAME.GetProgress(); Host.Run(20f); }
+		finally { Console.SetError(log); }
+		Assert.Contains("OnUpdateDLCProgressToLocalBDD for DLC : pack-decouverte", captured.ToString());
+		Assert.DoesNotContain("[Exception]", captured.ToString());
+		Assert.Equal(3, DatabaseHandler.database.SelectItemFromTable("Levels", "stars", "numLevel = 2 AND DLCHash = 'pack-decouverte'")[0]["stars"].AsInt);
+	}
 }
