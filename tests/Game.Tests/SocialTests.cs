@@ -169,10 +169,7 @@ public class SocialTests : PlayerTest
 	public void ProgressSyncsTakeAPacksProgressPastItsLastWall()
 	{
 		ToMap();
-		Tap("DLC/Camera/Anchor/WindowButton", 2f);
-		Ask("dlc/buy", "dlcHash=pack-decouverte");
-		Tap(Entry, 5f);
-		Tap(Entry, 5f);
+		Ask("dlc/buy", "dlcHash=pack-decouverte"); // bought on another device: the sync's pack list has it owned
 		foreach (string level in new[] { "lv-101", "lv-102" })
 			SQ.API.GAME.Save(SimpleJSON.JSON.Parse("{levelHash: " + level + ", playDate: \"2024-1-2 10:00:00\", success: 1, finished: 1, totalRealTime: 20000, answers: []}"));
 		Host.Run(2f);
