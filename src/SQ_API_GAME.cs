@@ -577,9 +577,9 @@ public class SQ_API_GAME : MonoBehaviour
 
 				EventManager.RequestFailed("StepUnlock",www.error);
 
-				// The row is queued here before the branch below runs, so on a transport error
-				// with delayed false it is inserted twice.
-				if(!delayed)
+				// A rejected row is queued here so that the branch below marks it sent; on a
+				// transport error the branch below queues it.
+				if(!delayed && string.IsNullOrEmpty(www.error))
 				{
 					DatabaseHandler.database.InsertValues("StepUnlock",stepUnlockDatas);
 				}

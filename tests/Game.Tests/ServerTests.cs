@@ -161,6 +161,19 @@ public class ServerTests : PlayerTest
 	}
 
 	[Fact]
+	public void AStepUnlockLostInTransportIsQueuedOnce()
+	{
+		SQ.API.USER.Login(Register(), "pw", false);
+		Wait(() => SQ.API.Infos.Login_cookie != "");
+		bool failed = false;
+		SQ.API.EventManager.OnRequestFailed += (type, message) => failed |= type == "StepUnlock";
+		Server.Stop();
+		SQ.API.GAME.StepUnlockRaw("step-1", "stars");
+		Wait(() => failed);
+		Assert.Equal(1, DatabaseHandler.database.CountLinesFromTable("StepUnlock", "hash", "hash = 'step-1'"));
+	}
+
+	[Fact]
 	public void WithoutTheLoginCookieTheServerAsksForALoginAndTheGameGoesOffline()
 	{
 		GameStatus.gold = -1;
