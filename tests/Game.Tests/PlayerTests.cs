@@ -69,13 +69,22 @@ public class PlayerTests : PlayerTest
 	public void AReloadedStartLeavesNoDestroyedHandlerListening()
 	{
 		Startup();
+		var deadBefore = DeadHandlers().ToList(); // those of objects that earlier tests' engines dropped
 		Startup();
+		Assert.Empty(DeadHandlers().Except(deadBefore, ReferenceEqualityComparer.Instance));
+	}
+
+	// The destroyed map handlers that the static events still call.
+	static IEnumerable<object> DeadHandlers()
+	{
 		var events = new (Type, object, string)[] { (typeof(PartialLevelBuilder), null, "OnGenerationFinished"), (typeof(CarHandler), null, "OnForcePosition"),
 			(typeof(SQ_API_GAME), SQ.API.GAME, "OnGetFriendsProgressFinished"), (typeof(SQ_API_GAME), SQ.API.GAME, "OnGetFriendsRankingFinished") };
 		foreach (var (type, owner, name) in events)
 		{
 			Delegate handlers = (Delegate)type.GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
-			Assert.DoesNotContain(handlers == null ? new Delegate[0] : handlers.GetInvocationList(), h => h.Target is VisibilityHandler || h.Target is FriendCarMapHandler || h.Target is FriendCarHandler || h.Target is DraggablePanelAdjust ? (UnityEngine.Object)h.Target == null : false);
+			foreach (Delegate h in handlers == null ? new Delegate[0] : handlers.GetInvocationList())
+				if ((h.Target is VisibilityHandler || h.Target is FriendCarMapHandler || h.Target is FriendCarHandler || h.Target is DraggablePanelAdjust) && (UnityEngine.Object)h.Target == null)
+					yield return h.Target;
 		}
 	}
 
