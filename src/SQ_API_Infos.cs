@@ -12,7 +12,7 @@ public class SQ_API_Infos : MonoBehaviour
 
 		public string baseUrl {
 				get {
-						return "http://api.quizgame.example/index.php/" + myAppHash;
+						return "https://api.quizgame.example/index.php/" + myAppHash;
 				}
 		}
 		public string secretKey {
