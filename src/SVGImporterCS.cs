@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// Runs in edit mode too, so the import can build and rebuild children without entering play mode.
@@ -110,7 +111,7 @@ public class SVGImporterCS : MonoBehaviour
 			if(opacityIdentifier != -1) {
 				// Skips opacity=" so the whole value is read: "1", "0.5" and ".5" all parse.
 				opacityIdentifier += 9;
-				colorOpacity = float.Parse(tempSplitted[i].Substring(opacityIdentifier).Split("\""[0])[0]);
+				colorOpacity = float.Parse(tempSplitted[i].Substring(opacityIdentifier).Split("\""[0])[0], CultureInfo.InvariantCulture);
 				color_shape.a = colorOpacity;
 			}
 			if(tempSplitted[i].IndexOf("fill=\"none\"") != -1)color_shape.a = 0f;
@@ -313,8 +314,8 @@ public class SVGImporterCS : MonoBehaviour
 		for(int i=0; i<(points.Length);i++){
 			
 			string[] xy = points[i].Split(","[0]);
-			float tempX = float.Parse(xy[0]);
-			float tempY = float.Parse(xy[1]);
+			float tempX = float.Parse(xy[0], CultureInfo.InvariantCulture);
+			float tempY = float.Parse(xy[1], CultureInfo.InvariantCulture);
 
 			p[i] = new Vector2(tempX, tempY);
 		}
@@ -328,11 +329,11 @@ public class SVGImporterCS : MonoBehaviour
 		// +8 and +9 skip the attribute name, its leading space and the opening quote.
 		int inx = str.IndexOf(" width=")+8;
 		string txtw = str.Substring(inx).Split("\""[0])[0];
-		tempw = float.Parse(txtw);
+		tempw = float.Parse(txtw, CultureInfo.InvariantCulture);
 		
 		int inh = str.IndexOf(" height=")+9;
 		string txth = str.Substring(inh).Split("\""[0])[0];
-		temph = float.Parse(txth);
+		temph = float.Parse(txth, CultureInfo.InvariantCulture);
 
 		Vector2[] p = new Vector2[4];
 
@@ -341,14 +342,14 @@ public class SVGImporterCS : MonoBehaviour
 		if(idnx != -1){
 			idnx+=3;
 			string txtdnx = str.Substring(idnx).Split("\""[0])[0];
-			rx = float.Parse(txtdnx);
+			rx = float.Parse(txtdnx, CultureInfo.InvariantCulture);
 		}
 			
 		int idny1 = str.IndexOf("y=");
 		if(idny1 != -1){
 			idny1+=3;
 			string txtdny1 = str.Substring(idny1).Split("\""[0])[0];
-			ry = float.Parse(txtdny1);
+			ry = float.Parse(txtdny1, CultureInfo.InvariantCulture);
 		}
 			
 		// Corner order: (x,y), (x,y+h), (x+w,y+h), (x+w,y).
@@ -365,12 +366,12 @@ public class SVGImporterCS : MonoBehaviour
 			txttransform = txttransform.Split("("[0])[1];
 			txttransform = txttransform.Split(")"[0])[0];
 			string[] txtarray = txttransform.Split(" "[0]);
-			float tran1 = float.Parse(txtarray[0]);
-			float tran2 = float.Parse(txtarray[1]);
-			float tran3 = float.Parse(txtarray[2]);
-			float tran4 = float.Parse(txtarray[3]);
-			float tran5 = float.Parse(txtarray[4]);
-			float tran6 = float.Parse(txtarray[5]);
+			float tran1 = float.Parse(txtarray[0], CultureInfo.InvariantCulture);
+			float tran2 = float.Parse(txtarray[1], CultureInfo.InvariantCulture);
+			float tran3 = float.Parse(txtarray[2], CultureInfo.InvariantCulture);
+			float tran4 = float.Parse(txtarray[3], CultureInfo.InvariantCulture);
+			float tran5 = float.Parse(txtarray[4], CultureInfo.InvariantCulture);
+			float tran6 = float.Parse(txtarray[5], CultureInfo.InvariantCulture);
 
 			// Affine map x' = a·x + c·y + e, y' = b·x + d·y + f. For example matrix(1 0 0 1 5 0)
 			// moves every corner 5 to the right.
@@ -435,8 +436,8 @@ public class SVGImporterCS : MonoBehaviour
 				if(coord.Substring(0,1) == ","){
 					coord = coord.Substring(1);
 				}
-				curvx = float.Parse(coord.Split(","[0])[0]);
-				curvy = float.Parse(coord.Split(","[0])[1]);
+				curvx = float.Parse(coord.Split(","[0])[0], CultureInfo.InvariantCulture);
+				curvy = float.Parse(coord.Split(","[0])[1], CultureInfo.InvariantCulture);
 				tempx = curvx;
 				tempy = curvy;
 				varray.Add(new Vector2(curvx, curvy));			
@@ -451,8 +452,8 @@ public class SVGImporterCS : MonoBehaviour
 				if(indexl != -1)coord = coord.Split("l"[0])[0];
 				string[] xyl = coord.Split(","[0]);
 				for(int j=0; j<xyl.Length; j+=2){
-	                tempx = tempx + float.Parse(xyl[j]);
-	                tempy = tempy + float.Parse(xyl[j+1]);
+	                tempx = tempx + float.Parse(xyl[j], CultureInfo.InvariantCulture);
+	                tempy = tempy + float.Parse(xyl[j+1], CultureInfo.InvariantCulture);
 	                varray.Add (new Vector2(tempx, tempy));
 				}
 				break;
@@ -468,10 +469,10 @@ public class SVGImporterCS : MonoBehaviour
 				// adds cdiv interior points plus its end point.
 				for(int j=0; j<xyc.Length; j+=6){
 					Vector2 P1 = new Vector2(tempx,tempy);
-					Vector2 P2 = new Vector2(tempx + float.Parse(xyc[j]), tempy + float.Parse(xyc[j+1]));
-					Vector2 P3 = new Vector2(tempx + float.Parse(xyc[j+2]), tempy + float.Parse(xyc[j+3]));
-					tempx = tempx + float.Parse(xyc[j+4]);
-					tempy = tempy + float.Parse(xyc[j+5]);
+					Vector2 P2 = new Vector2(tempx + float.Parse(xyc[j], CultureInfo.InvariantCulture), tempy + float.Parse(xyc[j+1], CultureInfo.InvariantCulture));
+					Vector2 P3 = new Vector2(tempx + float.Parse(xyc[j+2], CultureInfo.InvariantCulture), tempy + float.Parse(xyc[j+3], CultureInfo.InvariantCulture));
+					tempx = tempx + float.Parse(xyc[j+4], CultureInfo.InvariantCulture);
+					tempy = tempy + float.Parse(xyc[j+5], CultureInfo.InvariantCulture);
 					Vector2 P4 = new Vector2(tempx,tempy);
 					Vector2[] cP = {P1, P2, P3, P4};
 					Vector2[] bezier = cubicBezier(cP,cdiv);
@@ -492,8 +493,8 @@ public class SVGImporterCS : MonoBehaviour
 				if(indexL != -1)coord = coord.Split("L"[0])[0];
 				string[] xyL = coord.Split(","[0]);
 				for(int j=0; j<xyL.Length; j+=2){
-					tempx = float.Parse(xyL[j]);
-					tempy = float.Parse(xyL[j+1]);
+					tempx = float.Parse(xyL[j], CultureInfo.InvariantCulture);
+					tempy = float.Parse(xyL[j+1], CultureInfo.InvariantCulture);
 					varray.Add (new Vector2(tempx, tempy));
 				}
 				break;
@@ -506,7 +507,7 @@ public class SVGImporterCS : MonoBehaviour
 				if(indexv != -1)coord = coord.Split("v"[0])[0];
 				string[] xyv = coord.Split(","[0]);
 				for(int j=0; j<xyv.Length; j++){
-					tempy = tempy + float.Parse(xyv[j]);
+					tempy = tempy + float.Parse(xyv[j], CultureInfo.InvariantCulture);
 					varray.Add (new Vector2(tempx, tempy));
 				}
 				break;
@@ -519,7 +520,7 @@ public class SVGImporterCS : MonoBehaviour
 				if(indexV != -1)coord = coord.Split("V"[0])[0];
 				string[] xyV = coord.Split(","[0]);
 				for(int j=0; j<xyV.Length; j++){
-					tempy = float.Parse(xyV[j]);
+					tempy = float.Parse(xyV[j], CultureInfo.InvariantCulture);
 					varray.Add (new Vector2(tempx, tempy));
 				}
 				break;
@@ -532,7 +533,7 @@ public class SVGImporterCS : MonoBehaviour
 				if(indexh != -1)coord = coord.Split("h"[0])[0];
 				string[] xyh = coord.Split(","[0]);
 				for(int j=0; j<xyh.Length; j++){
-					tempx = tempx + float.Parse(xyh[j]);
+					tempx = tempx + float.Parse(xyh[j], CultureInfo.InvariantCulture);
 					varray.Add (new Vector2(tempx, tempy));
 				}
 				break;
@@ -545,7 +546,7 @@ public class SVGImporterCS : MonoBehaviour
 				if(indexH != -1)coord = coord.Split("H"[0])[0];
 				string[] xyH = coord.Split(","[0]);
 				for(int j=0; j<xyH.Length; j++){
-					tempx = float.Parse(xyH[j]);
+					tempx = float.Parse(xyH[j], CultureInfo.InvariantCulture);
 					varray.Add (new Vector2(tempx, tempy));
 				}
 				break;
@@ -560,8 +561,8 @@ public class SVGImporterCS : MonoBehaviour
 				// Only the end point of each smooth curve is kept, so it becomes a straight
 				// segment.
 				for(int j=0; j<xyS.Length; j+=4){
-					tempx = float.Parse(xyS[j+2]);
-					tempy = float.Parse(xyS[j+3]);
+					tempx = float.Parse(xyS[j+2], CultureInfo.InvariantCulture);
+					tempy = float.Parse(xyS[j+3], CultureInfo.InvariantCulture);
 					varray.Add (new Vector2(tempx, tempy));
 				}
 				break;
@@ -574,8 +575,8 @@ public class SVGImporterCS : MonoBehaviour
 				}
 				string[] xys = coord.Split(","[0]);
 				for(int j=0; j<xys.Length; j+=4){
-					tempx = tempx + float.Parse(xys[j+2]);
-					tempy = tempy + float.Parse(xys[j+3]);
+					tempx = tempx + float.Parse(xys[j+2], CultureInfo.InvariantCulture);
+					tempy = tempy + float.Parse(xys[j+3], CultureInfo.InvariantCulture);
 					varray.Add (new Vector2(tempx, tempy));
 				}
 				break;
@@ -589,10 +590,10 @@ public class SVGImporterCS : MonoBehaviour
 				string[] xyCC = coord.Split(","[0]);
 				for(int j=0; j<xyCC.Length; j+=6){
 					Vector2 P1 = new Vector2(tempx,tempy);
-					Vector2 P2 = new Vector2(float.Parse(xyCC[j]), float.Parse(xyCC[j+1]));
-					Vector2 P3 = new Vector2(float.Parse(xyCC[j+2]), float.Parse(xyCC[j+3]));
-					tempx = float.Parse(xyCC[j+4]);
-					tempy = float.Parse(xyCC[j+5]);
+					Vector2 P2 = new Vector2(float.Parse(xyCC[j], CultureInfo.InvariantCulture), float.Parse(xyCC[j+1], CultureInfo.InvariantCulture));
+					Vector2 P3 = new Vector2(float.Parse(xyCC[j+2], CultureInfo.InvariantCulture), float.Parse(xyCC[j+3], CultureInfo.InvariantCulture));
+					tempx = float.Parse(xyCC[j+4], CultureInfo.InvariantCulture);
+					tempy = float.Parse(xyCC[j+5], CultureInfo.InvariantCulture);
 					Vector2 P4 = new Vector2(tempx,tempy);
 					Vector2[] cP = {P1, P2, P3, P4};
 					Vector2[] bezier = cubicBezier(cP,cdiv);

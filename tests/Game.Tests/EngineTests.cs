@@ -210,13 +210,20 @@ public class EngineTests : GameTest
 	[Fact]
 	public void AnSvgShapeKeepsEveryCornerItsTextGives()
 	{
-		Transform board = ImportSvg("<polygon fill=\"#FF0000\" points=\"0,0 10,0 10,10\"/>\n" +
-			"<rect y=\"20\" fill=\"#00FF00\" width=\"10\" height=\"5\"/>\n" +
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fr-FR"); // a decimal comma
+		Transform board;
+		try
+		{
+			board = ImportSvg("<polygon fill=\"#FF0000\" points=\"0,0 10,0 10,10\"/>\n" +
+			"<rect y=\"20\" fill=\"#00FF00\" width=\"10\" height=\"5.5\"/>\n" +
 			"<path fill=\"#0000FF\" d=\"m20,0l10,0s5,5,0,10l-10,0z\"/>\n" +
 			"<polygon fill=\"#FF0000\"\n\tpoints=\"0,0 10,0 \n\t10,10\"/>\n");
+		}
+		finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
 		Vector3[][] corners = {
 			new[] { new Vector3(0, 0), new Vector3(10, 0), new Vector3(10, 10) },
-			new[] { new Vector3(0, 20), new Vector3(0, 25), new Vector3(10, 25), new Vector3(10, 20) },
+			new[] { new Vector3(0, 20), new Vector3(0, 25.5f), new Vector3(10, 25.5f), new Vector3(10, 20) },
 			new[] { new Vector3(20, 0), new Vector3(30, 0), new Vector3(30, 10), new Vector3(20, 10) },
 			new[] { new Vector3(0, 0), new Vector3(10, 0), new Vector3(10, 10) } };
 		for (int i = 0; i < 4; i++)
