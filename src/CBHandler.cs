@@ -23,14 +23,14 @@ public class CBHandler : MonoBehaviour
 		Chartboost.didCacheRewardedVideo += HandledidCacheRewardedVideo;
 	}
 	
-	void HandledidCacheInterstitial (CBLocation obj)
+	void HandledidCacheInterstitial (CBLocation location)
 	{
-		Debug.Log("Cached interstitial for location:" + obj);
+		Debug.Log("Cached interstitial for location:" + location);
 	}
 
-	void HandledidCacheRewardedVideo (CBLocation obj)
+	void HandledidCacheRewardedVideo (CBLocation location)
 	{
-		Debug.Log("Cached video for location:" + obj);
+		Debug.Log("Cached video for location:" + location);
 	}
 
 	public static void ShowAd(CBLocation location){

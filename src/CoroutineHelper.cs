@@ -93,7 +93,7 @@ public class CoroutineHelper : MonoBehaviour
 		if(PlayerPrefs.HasKey(SQ.API.Infos.User_hash+"_url") && PlayerPrefs.GetString(SQ.API.Infos.User_hash+"_url") == profilePicURL)
 		{
 			Debug.LogWarning("Load FB Picture from Local "+profilePicURL);
-			tex.mainTexture  = (Texture2D)RetriveTexture(SQ.API.Infos.User_hash);
+			tex.mainTexture  = RetriveTexture(SQ.API.Infos.User_hash);
 			OnGetTextureSuccesFinished(profilePicURL, (Texture2D)tex.mainTexture );
 			yield break;
 		}
@@ -129,10 +129,10 @@ public class CoroutineHelper : MonoBehaviour
 	{
 		// PlayerPrefs holds only strings and numbers, so the PNG bytes are stored as Base64.
 		byte[] byteArray = tex.EncodeToPNG();
-		string temp = System.Convert.ToBase64String(byteArray);
+		string encodedPicture = System.Convert.ToBase64String(byteArray);
 		
 		
-		PlayerPrefs.SetString (saveAs + "_pic", temp);
+		PlayerPrefs.SetString (saveAs + "_pic", encodedPicture);
 		// The URL is stored with the picture so SetPicture_CR can check for a cache hit.
 		PlayerPrefs.SetString (saveAs + "_url", url);
 		PlayerPrefs.SetInt (saveAs + "_w", tex.width );
@@ -144,13 +144,13 @@ public class CoroutineHelper : MonoBehaviour
 	
 	public Texture2D RetriveTexture(string savedImageName)
 	{
-		string temp = PlayerPrefs.GetString(savedImageName + "_pic");
+		string encodedPicture = PlayerPrefs.GetString(savedImageName + "_pic");
 		int width = PlayerPrefs.GetInt(savedImageName + "_w");
 		int height = PlayerPrefs.GetInt(savedImageName + "_h");
 		
 		
 		
-		byte[] decodedBytes = System.Convert.FromBase64String(temp);
+		byte[] decodedBytes = System.Convert.FromBase64String(encodedPicture);
 		
 		// The stored size is only the starting size; LoadImage resizes the texture to the decoded
 		// image.
