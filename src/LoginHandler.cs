@@ -359,9 +359,9 @@ public class LoginHandler : MonoBehaviour
 
 	public void OpenPopUp()
 	{
-		Debug.LogWarning("Open PopUp " + (transform).name);
+		Debug.LogWarning("Open PopUp " + transform.name);
 
-		foreach(UITweener u in (transform.parent).GetComponents<UITweener>())
+		foreach(UITweener u in transform.parent.GetComponents<UITweener>())
 		{
 			if(u.tweenGroup == 0)
 			{
