@@ -897,7 +897,7 @@ public class SQ_API_USER : MonoBehaviour
             headers.Add("Cookie", SQ.API.Infos.Login_cookie);
 
             // Waits for a WinFuel request still stored from an earlier call before replacing it,
-            // so two fuel gains don't race. Line 855 sets the entry to null afterwards, so the
+            // so two fuel gains don't race. The end of this coroutine sets the entry to null, so the
             // next call doesn't wait on a request that has already finished.
             if (SQ.API.Network.WWWsDico.ContainsKey("WinFuel") && SQ.API.Network.WWWsDico["WinFuel"] != null)
                 yield return SQ.API.Network.WWWsDico["WinFuel"];
