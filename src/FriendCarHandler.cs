@@ -120,91 +120,91 @@ public class FriendCarHandler : MonoBehaviour
 
         FriendCar previous = null;
         int currentDepth = 100;
-        foreach (FriendCar s in listCars)
+        foreach (FriendCar car in listCars)
         {
-            Transform act = s.transform;
-            bool parentActive = act.gameObject.activeSelf;
-            act.gameObject.SetActive(true);
+            Transform carTransform = car.transform;
+            bool parentActive = carTransform.gameObject.activeSelf;
+            carTransform.gameObject.SetActive(true);
 
             // Target x is ranking_ratio scaled across maxLocalX, doubled on HD like originalPos.
             // For example, a ratio of 0.5 with maxLocalX 400 gives x = 200 (400 on HD).
-            Vector3 endPos = new Vector3(AMTools.isHD ? s.ranking_ratio * range * 2f : s.ranking_ratio * range, originalPos.y, 1);
+            Vector3 endPos = new Vector3(AMTools.isHD ? car.ranking_ratio * range * 2f : car.ranking_ratio * range, originalPos.y, 1);
             // The world position of the old graphic is kept so the replacement can be put back in
             // the same place.
-            Vector3 Posi0 = act.GetChild(1).transform.position;
-            Vector3 scaleP1 = AMTools.isHD ? new Vector3(1, 1, 1) : new Vector3(0.5f, 0.5f, 0.5f);
+            Vector3 graphicPosition = carTransform.GetChild(1).transform.position;
+            Vector3 graphicScale = AMTools.isHD ? new Vector3(1, 1, 1) : new Vector3(0.5f, 0.5f, 0.5f);
 
             // DestroyImmediate rather than Destroy: the old car graphic must leave the hierarchy
             // now, so that the child added below becomes index 1 again within this frame.
-            DestroyImmediate(act.GetChild(1).gameObject);
+            DestroyImmediate(carTransform.GetChild(1).gameObject);
 
             if (FB.IsLoggedIn)
             {
                 Debug.Log("Connecté à facebook, pret à mettre à jour les voitures");
-                if (s.FBID == FB.UserId)
+                if (car.FBID == FB.UserId)
                 {
                     Debug.Log("C'est la voiture du joueur, on lui affecte le prefab stocké dans playerPrefCar");
-                    NGUITools.AddChild(act.gameObject, GameStatus.carHandler.carsPrefabs[GameStatus.carHandler.playerPrefCar]);
+                    NGUITools.AddChild(carTransform.gameObject, GameStatus.carHandler.carsPrefabs[GameStatus.carHandler.playerPrefCar]);
                 }
                 else
                 {
-                    Debug.Log("Choosen car :" + s.carChoosed);
-                    if (!string.IsNullOrEmpty(s.carChoosed))
+                    Debug.Log("Choosen car :" + car.carChoosed);
+                    if (!string.IsNullOrEmpty(car.carChoosed))
                     {
-                        Debug.Log("La voiture choisie par l'adversaire n'est pas null:" + s.carChoosed);
-                        NGUITools.AddChild(act.gameObject, GameStatus.carHandler.carsPrefabs[s.carChoosed]);
+                        Debug.Log("La voiture choisie par l'adversaire n'est pas null:" + car.carChoosed);
+                        NGUITools.AddChild(carTransform.gameObject, GameStatus.carHandler.carsPrefabs[car.carChoosed]);
                     }
                     else
                     {
                         Debug.Log("Application de la voiture par défaut");
-                        NGUITools.AddChild(act.gameObject, GameStatus.carHandler.carsPrefabs["VOITURE BONBON"]);
+                        NGUITools.AddChild(carTransform.gameObject, GameStatus.carHandler.carsPrefabs["VOITURE BONBON"]);
                     }
                 }
             }
             else
             {
-                NGUITools.AddChild(act.gameObject, GameStatus.carHandler.carsPrefabs[GameStatus.carHandler.playerPrefCar]);
+                NGUITools.AddChild(carTransform.gameObject, GameStatus.carHandler.carsPrefabs[GameStatus.carHandler.playerPrefCar]);
             }
-            s.MajName();
-            act.GetChild(1).transform.position = Posi0;
-            act.GetChild(1).transform.localScale = scaleP1;
-            UISprite test = act.GetChild(1).GetComponent<UISprite>();
-            UISprite bg = act.GetChild(0).GetChild(1).GetComponent<UISprite>();
-            UILabel sname = act.GetChild(0).GetChild(0).GetComponent<UILabel>();
+            car.MajName();
+            carTransform.GetChild(1).transform.position = graphicPosition;
+            carTransform.GetChild(1).transform.localScale = graphicScale;
+            UISprite carSprite = carTransform.GetChild(1).GetComponent<UISprite>();
+            UISprite bg = carTransform.GetChild(0).GetChild(1).GetComponent<UISprite>();
+            UILabel timeLabel = carTransform.GetChild(0).GetChild(0).GetComponent<UILabel>();
             
             // The player's car takes fixed depths 125 to 127, so it draws above every friend car.
             // Friends start at 100 and go down by 6 each.
-            if (s.FBID == FB.UserId)
+            if (car.FBID == FB.UserId)
             {
-                test.depth = 125;
+                carSprite.depth = 125;
                 bg.depth = 126;
-                sname.depth = 127;
-                myCarInfos = s;
+                timeLabel.depth = 127;
+                myCarInfos = car;
             }
             else
             {
-                test.depth = currentDepth;
+                carSprite.depth = currentDepth;
 
                 bg.depth = currentDepth + 1;
 
-                sname.depth = currentDepth + 2;
+                timeLabel.depth = currentDepth + 2;
 
                 currentDepth -= 6;
             }
 
-            TweenPosition t = act.GetComponent<TweenPosition>();
+            TweenPosition tween = carTransform.GetComponent<TweenPosition>();
 
-            Debug.LogWarning("ranking ratio : " + s.ranking_ratio);
+            Debug.LogWarning("ranking ratio : " + car.ranking_ratio);
             Debug.LogWarning("range : " + range);
 
-            t.to = endPos;
+            tween.to = endPos;
             Debug.LogError(endPos.x);
-            t.from = originalPos;
+            tween.from = originalPos;
             // Duration grows with the ratio, so every car moves at the same speed. For example, a
             // ratio of 0.5 with maxDuration 1 gives 0.5 s.
-            t.duration = s.ranking_ratio * maxDuration;
-            act.GetChild(0).GetChild(0).GetComponent<UILabel>().text = s.time_str;
-            s.MajName();
+            tween.duration = car.ranking_ratio * maxDuration;
+            carTransform.GetChild(0).GetChild(0).GetComponent<UILabel>().text = car.time_str;
+            car.MajName();
 
             // This keeps cars at least MinDistanceBetweenCars apart. The car further right is
             // pushed right, and an earlier car's target may move after its own pass. For example,
@@ -212,7 +212,7 @@ public class FriendCarHandler : MonoBehaviour
             if (previous != null)
             {
                 TweenPosition prev = previous.GetComponent<TweenPosition>();
-                TweenPosition cur = s.GetComponent<TweenPosition>();
+                TweenPosition cur = car.GetComponent<TweenPosition>();
                 if (cur.to.x > prev.to.x)
                 {
                     if (cur.to.x - MinDistanceBetweenCars < prev.to.x)
@@ -228,15 +228,15 @@ public class FriendCarHandler : MonoBehaviour
                     }
                 }
             }
-            previous = s;
+            previous = car;
         }
 
-        Vector3 endPos2 = new Vector3(AMTools.isHD ? rivalScript.ranking_ratio * range * 2f : rivalScript.ranking_ratio * range, originalPos.y, 1);
+        Vector3 rivalEndPos = new Vector3(AMTools.isHD ? rivalScript.ranking_ratio * range * 2f : rivalScript.ranking_ratio * range, originalPos.y, 1);
 
-        TweenPosition t2 = rival.GetComponent<TweenPosition>();
-        t2.to = endPos2;
-        t2.from = originalPos;
-        t2.duration = rivalScript.ranking_ratio * maxDuration;
+        TweenPosition rivalTween = rival.GetComponent<TweenPosition>();
+        rivalTween.to = rivalEndPos;
+        rivalTween.from = originalPos;
+        rivalTween.duration = rivalScript.ranking_ratio * maxDuration;
         rival.GetChild(0).GetChild(0).GetComponent<UILabel>().text = rivalScript.time_str;
 
         // This applies the same spacing between the rival and the first car in the list, but only
@@ -244,18 +244,18 @@ public class FriendCarHandler : MonoBehaviour
         if (rivalScript.needToRun && listCars[0].needToRun)
         {
             TweenPosition cur = listCars[0].GetComponent<TweenPosition>();
-            if (t2.to.x > cur.to.x)
+            if (rivalTween.to.x > cur.to.x)
             {
-                if (t2.to.x - MinDistanceBetweenCars < cur.to.x)
+                if (rivalTween.to.x - MinDistanceBetweenCars < cur.to.x)
                 {
-                    t2.to.x = cur.to.x + MinDistanceBetweenCars;
+                    rivalTween.to.x = cur.to.x + MinDistanceBetweenCars;
                 }
             }
             else
             {
-                if (t2.to.x + MinDistanceBetweenCars > cur.to.x)
+                if (rivalTween.to.x + MinDistanceBetweenCars > cur.to.x)
                 {
-                    cur.to.x = t2.to.x + MinDistanceBetweenCars;
+                    cur.to.x = rivalTween.to.x + MinDistanceBetweenCars;
                 }
             }
         }
@@ -349,13 +349,13 @@ public class FriendCarHandler : MonoBehaviour
             int myBest = 999999;
             int countNode = 0;
 
-            foreach (Transform a in carsNode)
+            foreach (Transform carTransform in carsNode)
             {
-                FriendCar s = a.GetComponent<FriendCar>();
-                s.ranking_ratio = -1;
-                s.needToRun = false;
-                s.SetDefaultPictureProfile(defaultTexture);
-                listCars.Add(s);
+                FriendCar car = carTransform.GetComponent<FriendCar>();
+                car.ranking_ratio = -1;
+                car.needToRun = false;
+                car.SetDefaultPictureProfile(defaultTexture);
+                listCars.Add(car);
             }
 
             if (lastNode.Count <= listCars.Count)
@@ -444,13 +444,13 @@ public class FriendCarHandler : MonoBehaviour
 
 
             // Cars whose time is 0 are parked and do not run, even if they were set to run above.
-            foreach (Transform a in carsNode)
+            foreach (Transform carTransform in carsNode)
             {
-                FriendCar s = a.GetComponent<FriendCar>();
-                if (s.time_int == 0)
+                FriendCar car = carTransform.GetComponent<FriendCar>();
+                if (car.time_int == 0)
                 {
-                    s.ranking_ratio = -1;
-                    s.needToRun = false;
+                    car.ranking_ratio = -1;
+                    car.needToRun = false;
                 }
             }
 
@@ -496,13 +496,13 @@ public class FriendCarHandler : MonoBehaviour
             rivalScript.needToRun = false;
             int countNode = 0;
 
-            foreach (Transform a in carsNode)
+            foreach (Transform carTransform in carsNode)
             {
-                FriendCar s = a.GetComponent<FriendCar>();
-                s.ranking_ratio = -1;
-                s.needToRun = false;
-                s.SetDefaultPictureProfile(defaultTexture);
-                listCars.Add(s);
+                FriendCar car = carTransform.GetComponent<FriendCar>();
+                car.ranking_ratio = -1;
+                car.needToRun = false;
+                car.SetDefaultPictureProfile(defaultTexture);
+                listCars.Add(car);
             }
             if (lastNode.Count == 1 && lastNode[0]["email"].Value != SQ.API.Infos.userEmail)
             {
@@ -518,7 +518,7 @@ public class FriendCarHandler : MonoBehaviour
                 Debug.Log("Last Node count < listCars count");
                 for (int i = 0; i < lastNode.Count; i++)
                 {
-                    listCars[i].time_int = (int)lastNode[i]["best_time"].AsInt;
+                    listCars[i].time_int = lastNode[i]["best_time"].AsInt;
                     listCars[i].FBID = lastNode[i]["facebookId"].Value;
                     listCars[i].carChoosed = lastNode[i]["car"]["label"].Value.ToUpper();
                     listCars[i].userName = lastNode[i]["username"].Value.ToUpperInvariant();
@@ -674,13 +674,13 @@ public class FriendCarHandler : MonoBehaviour
 
 
 
-        foreach (Transform a in carsNode)
+        foreach (Transform carTransform in carsNode)
         {
-            FriendCar s = a.GetComponent<FriendCar>();
-            s.ranking_ratio = -1;
-            s.needToRun = false;
-            s.SetDefaultPictureProfile(defaultTexture);
-            listCars.Add(s);
+            FriendCar car = carTransform.GetComponent<FriendCar>();
+            car.ranking_ratio = -1;
+            car.needToRun = false;
+            car.SetDefaultPictureProfile(defaultTexture);
+            listCars.Add(car);
         }
 
         // Only the last car under carsNode is kept; it stands for the player.
@@ -713,7 +713,7 @@ public class FriendCarHandler : MonoBehaviour
         float range = worstTime - myBestTime;
 
         // When biggestLevel is 1 the divisor would be zero, so a fixed 2 is used instead.
-        float totalTimeRateRange = ((float)StarsHandler.totalStars / (float)(GameStatus.biggestLevel - 1));
+        float totalTimeRateRange = ((float)StarsHandler.totalStars / (GameStatus.biggestLevel - 1));
 
         if (GameStatus.biggestLevel == 1)
         {
