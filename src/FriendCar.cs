@@ -71,8 +71,8 @@ public class FriendCar : MonoBehaviour {
 
     public void MajName()
     {
-        UILabel _textMaj = transform.GetChild(1).GetChild(0).GetChild(1).GetComponent<UILabel>();
-        if (_textMaj != null)
+        UILabel nameLabel = transform.GetChild(1).GetChild(0).GetChild(1).GetComponent<UILabel>();
+        if (nameLabel != null)
         {
             if (FB.IsLoggedIn)
             {
@@ -80,20 +80,20 @@ public class FriendCar : MonoBehaviour {
                 {
                     // Split() with no arguments splits on whitespace, so only the first word of
                     // the name is shown.
-                    _textMaj.text = SQ.API.Infos.userName.ToUpper().Split()[0] ;
+                    nameLabel.text = SQ.API.Infos.userName.ToUpper().Split()[0] ;
                 }
                 else
                 {
-                    _textMaj.text = userName.ToUpper().Split()[0];
+                    nameLabel.text = userName.ToUpper().Split()[0];
                 }
 
             }
             else
             {
-                _textMaj.text = userName.ToUpper().Split()[0];
+                nameLabel.text = userName.ToUpper().Split()[0];
             }
             
-            _textMaj.effectDistance = new Vector2(-2.68f, 2.32f);
+            nameLabel.effectDistance = new Vector2(-2.68f, 2.32f);
         }
     }
 
@@ -112,10 +112,10 @@ public class FriendCar : MonoBehaviour {
         if (FB.IsLoggedIn)
         {
             // The argument takes priority, then the FBID field, then the logged-in user's own id.
-            var _id = string.IsNullOrEmpty(fbID) ? string.IsNullOrEmpty(FBID) ? FB.UserId : FBID : fbID;
+            var id = string.IsNullOrEmpty(fbID) ? string.IsNullOrEmpty(FBID) ? FB.UserId : FBID : fbID;
             // Asks for a 128x128 picture. The response is handled in CallBackPicture, and errors
             // are ignored.
-            FB.API("/v2.1/" + _id + "?fields=picture.width(128).height(128)", Facebook.HttpMethod.GET, CallBackPicture);
+            FB.API("/v2.1/" + id + "?fields=picture.width(128).height(128)", Facebook.HttpMethod.GET, CallBackPicture);
         }
 
     }
@@ -123,8 +123,8 @@ public class FriendCar : MonoBehaviour {
     {
         if (string.IsNullOrEmpty(result.Error))
         {
-            JSONNode N = JSON.Parse(result.Text);
-            profilePicURL = N["picture"]["data"]["url"].Value;
+            JSONNode json = JSON.Parse(result.Text);
+            profilePicURL = json["picture"]["data"]["url"].Value;
 
             CoroutineHelper.SetPicture(profilePicURL, picture.GetComponent<UITexture>());
         }

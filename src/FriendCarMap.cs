@@ -158,9 +158,9 @@ public class FriendCarMap : MonoBehaviour
 
     void CallBackPicture(FBResult result)
     {
-        JSONNode obj = JSON.Parse(result.Text);
+        JSONNode json = JSON.Parse(result.Text);
         Debug.LogError("CallBackPictureCar : " + result.Text);
-        profilePicURL = obj["picture"]["data"]["url"].Value;
+        profilePicURL = json["picture"]["data"]["url"].Value;
         // These events are static and shared, so each handler checks that the URL is its own.
         CoroutineHelper.OnGetTextureFail += HandleOnGetTextureFail;
         CoroutineHelper.OnGetTextureSucces += HandleOnGetTextureSucces;

@@ -36,26 +36,26 @@ public class MajOnFBConnect : MonoBehaviour {
 
 	public static void GeneralOnFBConnect()
 	{
-		GameObject p = GameObject.FindGameObjectWithTag("UIPopup");
-		PopupHandler g = p.GetComponent<PopupHandler> ();
-		if(g != null) {
-			g.ClosePopUp();
+		GameObject popup = GameObject.FindGameObjectWithTag("UIPopup");
+		PopupHandler popupHandler = popup.GetComponent<PopupHandler> ();
+		if(popupHandler != null) {
+			popupHandler.ClosePopUp();
 		}
 
-		MajOnFBConnect[] dataCollectPoints = FindObjectsOfType(typeof(MajOnFBConnect)) as MajOnFBConnect[];
-		foreach (MajOnFBConnect dataPoint in dataCollectPoints) 
+		MajOnFBConnect[] labelUpdaters = FindObjectsOfType(typeof(MajOnFBConnect)) as MajOnFBConnect[];
+		foreach (MajOnFBConnect labelUpdater in labelUpdaters) 
 		{	
-			dataPoint.OnFBConnect ();
+			labelUpdater.OnFBConnect ();
 		}
 	}
 	public static void GeneralOnFBDisconnect()
 	{
-		FacebookProfilePicture Obj = FindObjectOfType<FacebookProfilePicture>();
-		Obj.Reset();
-		MajOnFBConnect[] dataCollectPoints = FindObjectsOfType(typeof(MajOnFBConnect)) as MajOnFBConnect[];
-		foreach (MajOnFBConnect dataPoint in dataCollectPoints) 
+		FacebookProfilePicture profilePicture = FindObjectOfType<FacebookProfilePicture>();
+		profilePicture.Reset();
+		MajOnFBConnect[] labelUpdaters = FindObjectsOfType(typeof(MajOnFBConnect)) as MajOnFBConnect[];
+		foreach (MajOnFBConnect labelUpdater in labelUpdaters) 
 		{	
-			dataPoint.OnFBDisconnect ();
+			labelUpdater.OnFBDisconnect ();
 		}
 	}
 
