@@ -12,22 +12,22 @@ public static class QuestionBuilder
 	/// </summary>
 	public static List<Question> CreateQuestions(int theme, int count)
 	{
-		List<SQLiteAPIRow> mQLiteAPIRows = MainDatabase.mainDatabase.SelectItemFromTable("Questions", "questionID,questionTheme,questionText,reponseQuestion,version", string.Concat("questionTheme = ", theme), -1);
+		List<SQLiteAPIRow> rows = MainDatabase.mainDatabase.SelectItemFromTable("Questions", "questionID,questionTheme,questionText,reponseQuestion,version", string.Concat("questionTheme = ", theme), -1);
 		List<Question> questions = new List<Question>();
 		for (int i = 0; i < count; i++)
 		{
-			int num = UnityEngine.Random.Range(0, mQLiteAPIRows.Count);
-			SQLiteAPIRow item = mQLiteAPIRows[num];
-			int dataValue = (int)item.FindData("questionID").dataValue;
-			int num1 = (int)item.FindData("questionTheme").dataValue;
-			string str = AMTools.UnEscapeCharacters((string)item.FindData("questionText").dataValue);
-			int num2 = (int)item.FindData("reponseQuestion").dataValue;
-			double dataValue1 = (double)item.FindData("version").dataValue;
-			Question question = new Question(dataValue, num1, str, num2, "version");
+			int index = UnityEngine.Random.Range(0, rows.Count);
+			SQLiteAPIRow row = rows[index];
+			int questionID = (int)row.FindData("questionID").dataValue;
+			int questionTheme = (int)row.FindData("questionTheme").dataValue;
+			string questionText = AMTools.UnEscapeCharacters((string)row.FindData("questionText").dataValue);
+			int reponseQuestion = (int)row.FindData("reponseQuestion").dataValue;
+			double version = (double)row.FindData("version").dataValue;
+			Question question = new Question(questionID, questionTheme, questionText, reponseQuestion, "version");
 			questions.Add(question);
 			// Removing the row keeps later draws unique; the version value read above is not
 			// passed on.
-			mQLiteAPIRows.Remove(item);
+			rows.Remove(row);
 		}
 		return questions;
 	}
