@@ -190,10 +190,10 @@ public class GamePlay : MonoBehaviour
         // matters is overwritten below or later in play, and "answers" starts as an empty array
         // that HandleAnswer appends to.
         Debug.LogWarning("CREATE DATA JSON");
-        string arrrrr = "{levelHash: \" Identifiant du level \", themeHash: \" Identifiant du thème \", versionHash: \" Identifiant de la version \", playDate: \" Date de la partie \", success: \" 1 ou 0 \", finished: \" 1 ou 0 \", totalRealTime: \" Temps total de la partie en miliseconde \",totalBonusTime: \" Temps total de la partie en miliseconde avec les bonus\", answers:[    }";
+        string template = "{levelHash: \" Identifiant du level \", themeHash: \" Identifiant du thème \", versionHash: \" Identifiant de la version \", playDate: \" Date de la partie \", success: \" 1 ou 0 \", finished: \" 1 ou 0 \", totalRealTime: \" Temps total de la partie en miliseconde \",totalBonusTime: \" Temps total de la partie en miliseconde avec les bonus\", answers:[    }";
         // originalJSON and tempJSON point at the same node, so writes through tempJSON are visible
         // through originalJSON too.
-        originalJSON = tempJSON = JSONNode.Parse(arrrrr);
+        originalJSON = tempJSON = JSONNode.Parse(template);
 
         // Bonus and disruptor arrays are per answer: HandleAnswer attaches them to the answer
         // entry and then replaces them with fresh empty arrays.
@@ -582,8 +582,8 @@ public class GamePlay : MonoBehaviour
                     DatabaseHandler.database.InsertValues("Transactions", lastRequest);
             }
             GameStatus.fuel = currentFuel;
-            FuelBackgroundCalculator matador = FindObjectOfType<FuelBackgroundCalculator>();
-            matador.ComputeAndStartRenderTime();
+            FuelBackgroundCalculator fuelCalculator = FindObjectOfType<FuelBackgroundCalculator>();
+            fuelCalculator.ComputeAndStartRenderTime();
 
             nbFailed++;
             // failLimitQuit below zero disables the limit; otherwise the round is abandoned on the
@@ -839,14 +839,14 @@ public class GamePlay : MonoBehaviour
             fontResized = true;
             if (choix[0].width > (AMTools.isHD ? 800 : 400) || choix[1].width > (AMTools.isHD ? 800 : 400))
             {
-                choix[0].fontSize = Mathf.RoundToInt((float)choix[0].fontSize * 0.6f);
-                choix[1].fontSize = Mathf.RoundToInt((float)choix[1].fontSize * 0.6f);
+                choix[0].fontSize = Mathf.RoundToInt(choix[0].fontSize * 0.6f);
+                choix[1].fontSize = Mathf.RoundToInt(choix[1].fontSize * 0.6f);
                 fullResized = true;
             }
             else
             {
-                choix[0].fontSize = Mathf.RoundToInt((float)choix[0].fontSize * 0.7f);
-                choix[1].fontSize = Mathf.RoundToInt((float)choix[1].fontSize * 0.7f);
+                choix[0].fontSize = Mathf.RoundToInt(choix[0].fontSize * 0.7f);
+                choix[1].fontSize = Mathf.RoundToInt(choix[1].fontSize * 0.7f);
                 fullResized = false;
             }
         }
@@ -857,13 +857,13 @@ public class GamePlay : MonoBehaviour
                 fontResized = false;
                 if (fullResized)
                 {
-                    choix[0].fontSize = Mathf.RoundToInt((float)choix[0].fontSize * 1.6666666f);
-                    choix[1].fontSize = Mathf.RoundToInt((float)choix[1].fontSize * 1.6666666f);
+                    choix[0].fontSize = Mathf.RoundToInt(choix[0].fontSize * 1.6666666f);
+                    choix[1].fontSize = Mathf.RoundToInt(choix[1].fontSize * 1.6666666f);
                 }
                 else
                 {
-                    choix[0].fontSize = Mathf.RoundToInt((float)choix[0].fontSize * 1.4285715f);
-                    choix[1].fontSize = Mathf.RoundToInt((float)choix[1].fontSize * 1.4285715f);
+                    choix[0].fontSize = Mathf.RoundToInt(choix[0].fontSize * 1.4285715f);
+                    choix[1].fontSize = Mathf.RoundToInt(choix[1].fontSize * 1.4285715f);
                 }
             }
         }
