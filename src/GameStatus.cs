@@ -335,10 +335,10 @@ private static int _nbSlow = 0;
 			// of its highest unlocked one.
 			if (DatabaseHandler.database.CountLinesFromTable("Levels","numLevel","unlocked = 'true' AND decorID = '"+currentDecorLoadedID+"' AND DLCHash = '" +GameStatus.currentDLCHash+ "'",-1) > 0) {
 				List<SQLiteAPIRow> results = DatabaseHandler.database.SelectItemFromTable("Levels","MAX(numLevel)","unlocked = 'true' AND decorID = '"+currentDecorLoadedID+"' AND DLCHash = '" +GameStatus.currentDLCHash+ "'",-1);
-				return GameStatus.GetLevelHandler((int)results[0]["MAX(numLevel)"].AsInt);
+				return GameStatus.GetLevelHandler(results[0]["MAX(numLevel)"].AsInt);
 			}else{
 				List<SQLiteAPIRow> results = DatabaseHandler.database.SelectItemFromTable("Levels","MIN(numLevel)","decorID = '"+currentDecorLoadedID+"' AND DLCHash = '" +GameStatus.currentDLCHash+ "'",-1);
-				return GameStatus.GetLevelHandler((int)results[0]["MIN(numLevel)"].AsInt);
+				return GameStatus.GetLevelHandler(results[0]["MIN(numLevel)"].AsInt);
 			}
 		}
 	}
@@ -351,10 +351,10 @@ private static int _nbSlow = 0;
 		get {
 			if (DatabaseHandler.database.CountLinesFromTable("Levels","numLevel","unlocked = 'true' AND decorID = '"+currentDecorLoadedID+"' AND DLCHash = '" +GameStatus.currentDLCHash+ "'",-1) > 0) {
 				List<SQLiteAPIRow> results = DatabaseHandler.database.SelectItemFromTable("Levels","MAX(numLevel)","unlocked = 'true' AND decorID = '"+currentDecorLoadedID+"' AND DLCHash = '" +GameStatus.currentDLCHash+ "'",-1);
-				return GameStatus.GetLevel((int)results[0]["MAX(numLevel)"].AsInt);
+				return GameStatus.GetLevel(results[0]["MAX(numLevel)"].AsInt);
 			}else{
 				List<SQLiteAPIRow> results = DatabaseHandler.database.SelectItemFromTable("Levels","MIN(numLevel)","decorID = '"+currentDecorLoadedID+"' AND DLCHash = '" +GameStatus.currentDLCHash+ "'",-1);
-				return GameStatus.GetLevel((int)results[0]["MIN(numLevel)"].AsInt);
+				return GameStatus.GetLevel(results[0]["MIN(numLevel)"].AsInt);
 			}
 		}
 	}
@@ -452,7 +452,7 @@ private static int _nbSlow = 0;
 		get {
 			// True when the loaded decor has the highest decorID across all rows of the Levels
 			// table.
-			return GameStatus.currentDecorLoadedID == (int)(DatabaseHandler.database.SelectItemFromTable("Levels","MAX(decorID)",string.Empty,-1)[0].FindData("MAX(decorID)").AsInt);
+			return GameStatus.currentDecorLoadedID == DatabaseHandler.database.SelectItemFromTable("Levels","MAX(decorID)",string.Empty,-1)[0].FindData("MAX(decorID)").AsInt;
 		}
 	}
 	
