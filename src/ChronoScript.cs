@@ -31,8 +31,7 @@ public class ChronoScript : MonoBehaviour {
 	/// </summary>
 	public int timeInt {
 		get {
-			int timeToReturn = (int) (endTime - startTime).TotalMilliseconds;
-			return timeToReturn;
+			return (int) (endTime - startTime).TotalMilliseconds;
 		}
 		set{
 			endTime = startTime.AddMilliseconds(value);
@@ -57,8 +56,8 @@ public class ChronoScript : MonoBehaviour {
                 now = now.AddSeconds(Time.deltaTime * scaleTime);
 				score = (now-time).TotalMilliseconds;
                 // Minutes are folded into seconds, so 1 min 5 s shows as 65.
-                second = 60 * (now-time).Minutes + Convert.ToInt32((now-time).Seconds);
-                mill = Convert.ToInt32 ((now - time).Milliseconds);
+                second = 60 * (now-time).Minutes + (now-time).Seconds;
+                mill = (now - time).Milliseconds;
 
 
 

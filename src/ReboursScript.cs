@@ -42,8 +42,7 @@ public class ReboursScript : MonoBehaviour
 	/// </summary>
 	private void EndEvent()
 	{
-		ReboursScript reboursScript = this;
-		reboursScript.startRebour = reboursScript.startRebour - 1;
+		this.startRebour = this.startRebour - 1;
 		if (this.startRebour >= 0)
 		{
 			if (this.startRebour <= 0)
