@@ -46,13 +46,13 @@ public class MinTime : MonoBehaviour
 				this.sb.Append ("NIVEAU ");
 				this.sb.Append (this.level.numLvl + 1);
 				this.sb.Append (" : ");
-				this.sb.Append (Mathf.FloorToInt ((float)this.scoreEtoile1 * 0.001f).ToString ("00"));
+				this.sb.Append (Mathf.FloorToInt (this.scoreEtoile1 * 0.001f).ToString ("00"));
 				this.sb.Append (":");
-				this.sb.Append ((Mathf.FloorToInt ((float)(this.scoreEtoile1 - Mathf.FloorToInt ((float)this.scoreEtoile1 * 0.001f) * 1000)) * 0.1f).ToString ("00"));
+				this.sb.Append ((Mathf.FloorToInt (this.scoreEtoile1 - Mathf.FloorToInt (this.scoreEtoile1 * 0.001f) * 1000) * 0.1f).ToString ("00"));
 				this.sb.Append (" MAX \n 3 ETOILES : ");
-				this.sb.Append (Mathf.FloorToInt ((float)this.scoreEtoile3 * 0.001f).ToString ("00"));
+				this.sb.Append (Mathf.FloorToInt (this.scoreEtoile3 * 0.001f).ToString ("00"));
 				this.sb.Append (":");
-				this.sb.Append ((Mathf.FloorToInt ((float)(this.scoreEtoile3 - Mathf.FloorToInt ((float)this.scoreEtoile3 * 0.001f) * 1000)) * 0.1f).ToString ("00"));
+				this.sb.Append ((Mathf.FloorToInt (this.scoreEtoile3 - Mathf.FloorToInt (this.scoreEtoile3 * 0.001f) * 1000) * 0.1f).ToString ("00"));
 				this.label.text = this.sb.ToString ();
 			}
 		} else if (GameStatus.level != null) {
@@ -60,13 +60,13 @@ public class MinTime : MonoBehaviour
 			this.sb.Append ("NIVEAU ");
 			this.sb.Append (GameStatus.level.numLvl + 1);
 			this.sb.Append (" : ");
-			this.sb.Append (Mathf.FloorToInt ((float)this.scoreEtoile1 * 0.001f).ToString ("00"));
+			this.sb.Append (Mathf.FloorToInt (this.scoreEtoile1 * 0.001f).ToString ("00"));
 			this.sb.Append (":");
-			this.sb.Append ((Mathf.FloorToInt ((float)(this.scoreEtoile1 - Mathf.FloorToInt ((float)this.scoreEtoile1 * 0.001f) * 1000)) * 0.1f).ToString ("00"));
+			this.sb.Append ((Mathf.FloorToInt (this.scoreEtoile1 - Mathf.FloorToInt (this.scoreEtoile1 * 0.001f) * 1000) * 0.1f).ToString ("00"));
 			this.sb.Append (" MAX \n 3 ETOILES : ");
-			this.sb.Append (Mathf.FloorToInt ((float)this.scoreEtoile3 * 0.001f).ToString ("00"));
+			this.sb.Append (Mathf.FloorToInt (this.scoreEtoile3 * 0.001f).ToString ("00"));
 			this.sb.Append (":");
-			this.sb.Append ((Mathf.FloorToInt ((float)(this.scoreEtoile3 - Mathf.FloorToInt ((float)this.scoreEtoile3 * 0.001f) * 1000)) * 0.1f).ToString ("00"));
+			this.sb.Append ((Mathf.FloorToInt (this.scoreEtoile3 - Mathf.FloorToInt (this.scoreEtoile3 * 0.001f) * 1000) * 0.1f).ToString ("00"));
 			this.sb.Append (" MAX");
 			this.label.text = this.sb.ToString ();
 		}

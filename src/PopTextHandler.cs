@@ -36,11 +36,11 @@ public class PopTextHandler : MonoBehaviour
 		UITweener[] components = base.GetComponents<UITweener>();
 		// Every tweener on the object is rewound before it plays, so a reused label replays each
 		// animation from its start.
-		for (int i = 0; i < (int)components.Length; i++)
+		for (int i = 0; i < components.Length; i++)
 		{
-			UITweener uITweener = components[i];
-			uITweener.ResetToBeginning();
-			uITweener.PlayForward();
+			UITweener tweener = components[i];
+			tweener.ResetToBeginning();
+			tweener.PlayForward();
 		}
 	}
 

@@ -42,28 +42,28 @@ public class QuestionProperty : MonoBehaviour
 		Debug.LogError(string.Concat("Calculating position for : ", base.name));
 		if (base.GetComponentInParent<Camera>().aspect <= 1.5f)
 		{
-			Vector3 num = base.transform.localPosition;
+			Vector3 position = base.transform.localPosition;
 			// HD raises the offset by 1.6 times, so 50 becomes 80 units.
-			num.y = num.y + (!AMTools.isHD ? this.offsetY : this.offsetY * 1.6f);
-			base.transform.localPosition = num;
+			position.y = position.y + (!AMTools.isHD ? this.offsetY : this.offsetY * 1.6f);
+			base.transform.localPosition = position;
 			this.label = base.GetComponent<UILabel>();
 			if (!AMTools.isHD)
 			{
 				this.label.fontSize = 65;
-				this.label.width = Mathf.RoundToInt((float)((float)this.label.width * 1.1f));
-				this.label.height = Mathf.RoundToInt((float)((float)this.label.height * 1.3f));
+				this.label.width = Mathf.RoundToInt(this.label.width * 1.1f);
+				this.label.height = Mathf.RoundToInt(this.label.height * 1.3f);
 			}
 			else
 			{
 				this.label.fontSize = 120;
-				this.label.height = Mathf.RoundToInt((float)((float)this.label.height * 2.6f));
+				this.label.height = Mathf.RoundToInt(this.label.height * 2.6f);
 			}
 			this.label.pivot = UIWidget.Pivot.Center;
 			this.tween = base.GetComponent<TweenPosition>();
 			// The tween keeps the new height in both ends, so playing it does not pull the label
 			// back to the old y.
-			this.tween.from.y = num.y;
-			this.tween.to.y = num.y;
+			this.tween.from.y = position.y;
+			this.tween.to.y = position.y;
 		}
 	}
 }
