@@ -19,19 +19,19 @@ public static class PerturbateurPermutation {
 					quantity--;
 					PerturbateurHandler.PerturbateurFire();
 					// The routine removes itself when done, so a new one is added for each swap.
-					PermutationRoutine a = gp.choix[0].gameObject.AddComponent<PermutationRoutine>();
+					PermutationRoutine routine = gp.choix[0].gameObject.AddComponent<PermutationRoutine>();
 					foreach(TweenScale tween in gp.choix[0].GetComponents<TweenScale>()){
-						if(tween.tweenGroup == 0){ a.Process(tween.duration); }
+						if(tween.tweenGroup == 0){ routine.Process(tween.duration); }
 					}
 				}
 			}else{
 				quantity--;
 				PerturbateurHandler.PerturbateurFire();
 				
-				PermutationRoutine a = gp.choix[0].gameObject.AddComponent<PermutationRoutine>();
+				PermutationRoutine routine = gp.choix[0].gameObject.AddComponent<PermutationRoutine>();
 				foreach(TweenScale tween in gp.choix[0].GetComponents<TweenScale>()){
 					if(tween.tweenGroup == 0){
-					a.Process(tween.duration);
+					routine.Process(tween.duration);
 					}
 				}
 			}

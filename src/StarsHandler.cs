@@ -58,11 +58,11 @@ public class StarsHandler : MonoBehaviour {
 			// Only the gain is added, so going from 1 to 3 stars adds 2.
 			AddToTotalStars(score-nbStars);
 			
-			SQLiteAPIData starsHandler = new SQLiteAPIData("stars", score);
+			SQLiteAPIData starsData = new SQLiteAPIData("stars", score);
 			SQLiteAPI database = DatabaseHandler.database;
 			string tableToUpdate = "Levels";
 			var updateArgs = new System.Collections.Generic.List<SQLiteAPIData>();
-			updateArgs.Add(starsHandler);
+			updateArgs.Add(starsData);
 			string whereClause = "numLevel = '" + lvl + "' AND DLCHash = '" + EscapeSql(dlcHash) + "'";
 			database.UpdateTable(tableToUpdate, updateArgs, whereClause);
 		}
