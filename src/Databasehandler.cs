@@ -112,7 +112,7 @@ public static class DatabaseHandler
 		Debug.Log("New Version");
 		
 		List<List<SQLiteAPIData>> themes = new List<List<SQLiteAPIData>>();
-		List<SQLiteAPIRow> selectedThemes = database.SelectAllFromTable("Themes");
+		List<SQLiteAPIRow> selectedRows = database.SelectAllFromTable("Themes");
 		
 		//Update table themes
 		for(int i = 0; i < version["datas"]["themes"].Count; i++)
@@ -138,19 +138,19 @@ public static class DatabaseHandler
 			theme.Add(themeVersion);
 			
 			//Check if an update is needed
-			int key = -1;
+			int rowIndex = -1;
 			SQLiteAPIRow row;
-			for(int a = 0; a < selectedThemes.Count; a++){
-				row = selectedThemes[a];
-				if((int)(object)(row.FindData("themeID").dataValue) == id){
-					key = a;
+			for(int a = 0; a < selectedRows.Count; a++){
+				row = selectedRows[a];
+				if((int)row.FindData("themeID").dataValue == id){
+					rowIndex = a;
 				}
 			}
 			
-			if(key > -1 && (int)(object)(selectedThemes[key].FindData("themeID").dataValue) == id
-				&& (double)(object)(selectedThemes[key].FindData("version").dataValue) < v){
+			if(rowIndex > -1 && (int)selectedRows[rowIndex].FindData("themeID").dataValue == id
+				&& (double)selectedRows[rowIndex].FindData("version").dataValue < v){
 				database.UpdateTable("Themes", theme, "themeID = " + id);
-			}else if(key > -1 && (int)(object)(selectedThemes[key].FindData("themeID").dataValue) == id){
+			}else if(rowIndex > -1 && (int)selectedRows[rowIndex].FindData("themeID").dataValue == id){
 				Debug.Log("ThemeID : " + id + " need no update");
 			}else{
 				themes.Add(theme);
@@ -158,7 +158,7 @@ public static class DatabaseHandler
 		}
 		
 		List<List<SQLiteAPIData>> questions = new List<List<SQLiteAPIData>>();
-		selectedThemes = database.SelectAllFromTable("Questions");
+		selectedRows = database.SelectAllFromTable("Questions");
 		
 		//Update table questions
 		for(int i = 0; i < version["datas"]["questions"].Count; i++)
@@ -184,19 +184,19 @@ public static class DatabaseHandler
 			question.Add(questionVersion);
 			
 			//Check if an update is needed
-			int key = -1;
+			int rowIndex = -1;
 			SQLiteAPIRow row;
-			for(int a = 0; a < selectedThemes.Count; a++){
-				row = selectedThemes[a];
-				if((int)(object)(row.FindData("questionID").dataValue) == id){
-					key = a;
+			for(int a = 0; a < selectedRows.Count; a++){
+				row = selectedRows[a];
+				if((int)row.FindData("questionID").dataValue == id){
+					rowIndex = a;
 				}
 			}
 			
-			if(key > -1 && (int)(object)(selectedThemes[key].FindData("questionID").dataValue) == id
-				&& (double)(object)(selectedThemes[key].FindData("version").dataValue) < v){
+			if(rowIndex > -1 && (int)selectedRows[rowIndex].FindData("questionID").dataValue == id
+				&& (double)selectedRows[rowIndex].FindData("version").dataValue < v){
 				database.UpdateTable("Questions", question, "questionID = " + id);
-			}else if(key > -1 && (int)(object)(selectedThemes[key].FindData("questionID").dataValue) == id){
+			}else if(rowIndex > -1 && (int)selectedRows[rowIndex].FindData("questionID").dataValue == id){
 				Debug.Log("QuestionID : " + id + " need no update");
 			}else{
 				questions.Add(question);
@@ -204,7 +204,7 @@ public static class DatabaseHandler
 		}
 		
 		//Update table levels
-		selectedThemes = database.SelectAllFromTable("Levels");
+		selectedRows = database.SelectAllFromTable("Levels");
 		List<List<SQLiteAPIData>> levels = new List<List<SQLiteAPIData>>();
 		for(int i = 0; i < version["datas"]["levels"].Count; i++)
 		{
@@ -243,19 +243,19 @@ public static class DatabaseHandler
 				level.Add(unlocked);
 			}
 			
-			int key = -1;
+			int rowIndex = -1;
 			SQLiteAPIRow row;
-			for(int a = 0; a < selectedThemes.Count; a++){
-				row = selectedThemes[a];
-				if((int)(object)(row.FindData("levelID").dataValue) == id){
-					key = a;
+			for(int a = 0; a < selectedRows.Count; a++){
+				row = selectedRows[a];
+				if((int)row.FindData("levelID").dataValue == id){
+					rowIndex = a;
 				}
 			}
 			
-			if(key > -1 && (int)(object)(selectedThemes[key].FindData("levelID").dataValue) == id
-				&& (double)(object)(selectedThemes[key].FindData("version").dataValue) < v){
+			if(rowIndex > -1 && (int)selectedRows[rowIndex].FindData("levelID").dataValue == id
+				&& (double)selectedRows[rowIndex].FindData("version").dataValue < v){
 				database.UpdateTable("Levels", level, "levelID = " + id);
-			}else if(key > -1 && (int)(object)(selectedThemes[key].FindData("levelID").dataValue) == id){
+			}else if(rowIndex > -1 && (int)selectedRows[rowIndex].FindData("levelID").dataValue == id){
 				Debug.Log("LevelID : " + id + " need no update");
 			}else{
 				levels.Add(level);
@@ -281,7 +281,7 @@ public static class DatabaseHandler
 		for(int i = 0; i < selectedThemes.Count; i++)
 		{
 			SQLiteAPIRow row = selectedThemes[i];
-			themes.Add(new Theme((int)(object)(row.FindData("themeID").dataValue), (string)(object)(row.FindData("themeName").dataValue), (string)(object)(row.FindData("themeChoix1").dataValue), (string)(object)(row.FindData("themeChoix2").dataValue), ((object)(row.FindData("version").dataValue)).ToString() ));
+			themes.Add(new Theme((int)row.FindData("themeID").dataValue, (string)row.FindData("themeName").dataValue, (string)row.FindData("themeChoix1").dataValue, (string)row.FindData("themeChoix2").dataValue, row.FindData("version").dataValue.ToString() ));
 		}
 
 		Debug.Log("Theme loaded");
@@ -296,14 +296,14 @@ public static class DatabaseHandler
 			
 			FuelHandler.LoadFuelCapacityFromBDD();
 			
-			Infos.userName = ((object)(row.FindData("playerName").dataValue)).ToString();
-			Infos.userPassword = ((object)(row.FindData("playerPassword").dataValue)).ToString();
-			Infos.userEmail = ((object)(row.FindData("playerEmail").dataValue)).ToString();
-			Infos.User_hash = ((object)(row.FindData("playerHash").dataValue)).ToString();
-			GameStatus.fuel = int.Parse(((object)(row.FindData("fuel").dataValue)).ToString());
-			GameStatus.gold = int.Parse(((object)(row.FindData("gold").dataValue)).ToString());
-			GameStatus.nbSlow = int.Parse(((object)(row.FindData("slow").dataValue)).ToString());
-			GameStatus.nbFreeze = int.Parse(((object)(row.FindData("freeze").dataValue)).ToString());
+			Infos.userName = row.FindData("playerName").dataValue.ToString();
+			Infos.userPassword = row.FindData("playerPassword").dataValue.ToString();
+			Infos.userEmail = row.FindData("playerEmail").dataValue.ToString();
+			Infos.User_hash = row.FindData("playerHash").dataValue.ToString();
+			GameStatus.fuel = int.Parse(row.FindData("fuel").dataValue.ToString());
+			GameStatus.gold = int.Parse(row.FindData("gold").dataValue.ToString());
+			GameStatus.nbSlow = int.Parse(row.FindData("slow").dataValue.ToString());
+			GameStatus.nbFreeze = int.Parse(row.FindData("freeze").dataValue.ToString());
 
 			Debug.LogError("USER INFOS FROM LOCAL BDD : PlayerName : " + Infos.userName + " // PlayerEmail : " + Infos.userEmail);
 			
@@ -318,7 +318,7 @@ public static class DatabaseHandler
 	public static IEnumerator CheckDatabaseVersion(SQLiteAPI database){
 		DatabaseHandler.database = database;
 		
-		string rootURL = (string)(object)(database.SelectAllFromTable("Parametres", "key = 'globalURLApi'")[0].FindData("value").dataValue);
+		string rootURL = (string)database.SelectAllFromTable("Parametres", "key = 'globalURLApi'")[0].FindData("value").dataValue;
 		
 		string url = rootURL + "checkDatabaseVersion.php";
 		WWW www = new WWW(url);
@@ -357,9 +357,9 @@ public static class DatabaseHandler
 				}else{
 					float castedVersion = float.Parse(version, System.Globalization.CultureInfo.InvariantCulture);
 					
-					object localBDDVersion = (string)(object)(database.SelectItemFromTable("Parametres","value", " key = 'versionDatabase'")[0].FindData("value").dataValue);
+					string localBDDVersion = (string)database.SelectItemFromTable("Parametres","value", " key = 'versionDatabase'")[0].FindData("value").dataValue;
 					
-					double bddVersion = double.Parse((string)localBDDVersion, System.Globalization.CultureInfo.InvariantCulture);
+					double bddVersion = double.Parse(localBDDVersion, System.Globalization.CultureInfo.InvariantCulture);
 					
 					if ((float)bddVersion < castedVersion){
 						updateDatabase = true;
@@ -393,7 +393,7 @@ public static class DatabaseHandler
 					datas.Clear();
 					
 					SQLiteAPIData newVersionKey = new SQLiteAPIData("key", "versionDatabase");
-					SQLiteAPIData newVersionValue = new SQLiteAPIData("value",(int)1);
+					SQLiteAPIData newVersionValue = new SQLiteAPIData("value",1);
 					
 					datas.Add(newVersionKey);
 					datas.Add(newVersionValue);
@@ -421,7 +421,7 @@ public static class DatabaseHandler
 				datas.Clear();
 				
 				SQLiteAPIData newVersionKey = new SQLiteAPIData("key", "versionDatabase");
-				SQLiteAPIData newVersionValue = new SQLiteAPIData("value",(int)1);
+				SQLiteAPIData newVersionValue = new SQLiteAPIData("value",1);
 				
 				datas.Add(newVersionKey);
 				datas.Add(newVersionValue);
@@ -439,7 +439,7 @@ public static class DatabaseHandler
 	
 	public static IEnumerator DownloadDatabaseUpdate(SQLiteAPI databaseUpdate){
 		
-		string rootURL = (string)(object)(database.SelectAllFromTable("Parametres", "key = 'globalURLApi'")[0].FindData("value").dataValue);
+		string rootURL = (string)database.SelectAllFromTable("Parametres", "key = 'globalURLApi'")[0].FindData("value").dataValue;
 		
 		string url = rootURL + "downloadFile.php";
 		WWW www = new WWW(url);
@@ -456,9 +456,9 @@ public static class DatabaseHandler
 			
 			
 			//Create the post form with the request
-			string email = (((object)(row.FindData("playerEmail").dataValue)).ToString());
+			string email = row.FindData("playerEmail").dataValue.ToString();
 			string key = "fuel";
-			string value = (((object)(row.FindData("fuel").dataValue)).ToString());
+			string value = row.FindData("fuel").dataValue.ToString();
 			WWWForm form = new WWWForm();
 			form.AddField("email", email);
 			form.AddField("key", key);
@@ -508,9 +508,9 @@ public static class DatabaseHandler
 			
 			
 			//Create the post form with the request
-			string email = (((object)(rowPlayer.FindData("playerEmail").dataValue)).ToString());
+			string email = rowPlayer.FindData("playerEmail").dataValue.ToString();
 			string key = "progress";
-			string value = (((object)(rowLevels.FindData("numLevel").dataValue)).ToString());
+			string value = rowLevels.FindData("numLevel").dataValue.ToString();
 			WWWForm form = new WWWForm();
 			form.AddField("email", email);
 			form.AddField("key", key);
@@ -555,7 +555,7 @@ public static class DatabaseHandler
 		}
 
 
-		string appId = ((object)(database.SelectAllFromTable("Parametres", "key = 'appID'")[0].FindData("value").dataValue)).ToString();
+		string appId = database.SelectAllFromTable("Parametres", "key = 'appID'")[0].FindData("value").dataValue.ToString();
 		
 		Debug.Log("Cheking connexion and logging");
 		if(GameStatus.haveInternetConnection){
@@ -567,18 +567,18 @@ public static class DatabaseHandler
 			for (int i = 0; i < rows.Count; i++)
 				{
 					SQLiteAPIRow row = rows[i];
-					int gameId = (int)(object)(row.FindData("partieID").dataValue);
-					int numLevel = (int)(object)(row.FindData("numLevel").dataValue);
-					string completed = ((object)(row.FindData("completed").dataValue)).ToString();
-					int stars = (int)(object)(row.FindData("stars").dataValue);
+					int gameId = (int)row.FindData("partieID").dataValue;
+					int numLevel = (int)row.FindData("numLevel").dataValue;
+					string completed = row.FindData("completed").dataValue.ToString();
+					int stars = (int)row.FindData("stars").dataValue;
 					int score = 0;
 				
 					List<SQLiteAPIRow> reponses = database.SelectAllFromTable("Reponses", "partieID = " + gameId);
 					for(int j = 0; j < reponses.Count ; j++){
-						score += (int)(object)(reponses[j].FindData("tpsReponse").dataValue);
+						score += (int)reponses[j].FindData("tpsReponse").dataValue;
 					}
 				
-					string timeStamp = ((object)(row.FindData("datePartie").dataValue)).ToString();
+					string timeStamp = row.FindData("datePartie").dataValue.ToString();
 				
 				
 					WWWForm form = new WWWForm();
@@ -598,7 +598,7 @@ public static class DatabaseHandler
 					if(GameStatus.email == null || GameStatus.email == string.Empty){
 						SQLiteAPIRow emailRow = database.SelectItemFromTable("Players","playerEmail",string.Empty, 1)[0];
 						
-						GameStatus.email = ((object)(emailRow.FindData("playerEmail").dataValue)).ToString();
+						GameStatus.email = emailRow.FindData("playerEmail").dataValue.ToString();
 					
 					}
 					
@@ -638,18 +638,18 @@ public static class DatabaseHandler
 			for(int i = 0; i < rows.Count; i++)
 			{
 				SQLiteAPIRow row = rows[i];
-				int partieID = (int)(object)(row.FindData("partieID").dataValue);
+				int partieID = (int)row.FindData("partieID").dataValue;
 
 				SQLiteAPIRow partie = database.SelectItemFromTable("StatsParties", "sended", "partieID = " + partieID, 1)[0];
 				
-				if(((object)(partie.FindData("sended").dataValue)).ToString() == "true"){
-					int reponseID = (int)(object)(row.FindData("reponseID").dataValue);
-					int idQuestion = (int)(object)(row.FindData("idQuestion").dataValue);
-					string success = ((object)(row.FindData("success").dataValue)).ToString();
-					int tpsReponse = (int)(object)(row.FindData("tpsReponse").dataValue);
-					int tpsMalus = (int)(object)(row.FindData("tpsMalus").dataValue);
-					partieID = (int)(object)(row.FindData("partieID").dataValue);
-					string timeStamp = ((string)(object)(row.FindData("timestamp").dataValue));
+				if(partie.FindData("sended").dataValue.ToString() == "true"){
+					int reponseID = (int)row.FindData("reponseID").dataValue;
+					int idQuestion = (int)row.FindData("idQuestion").dataValue;
+					string success = row.FindData("success").dataValue.ToString();
+					int tpsReponse = (int)row.FindData("tpsReponse").dataValue;
+					int tpsMalus = (int)row.FindData("tpsMalus").dataValue;
+					partieID = (int)row.FindData("partieID").dataValue;
+					string timeStamp = (string)row.FindData("timestamp").dataValue;
 					
 					WWWForm form = new WWWForm();
 

@@ -15,7 +15,7 @@ public class GameInit : MonoBehaviour {
 
 	public void Awake(){
 		// This stops the screen dimming during play.
-		Screen.sleepTimeout = (int)SleepTimeout.NeverSleep;
+		Screen.sleepTimeout = SleepTimeout.NeverSleep;
 		GameStatus.deviceModel = defaultModel;
 		GameStatus.root2D = root;
 		GameStatus.hud = hud;
