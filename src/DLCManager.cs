@@ -338,18 +338,18 @@ public class DLCManager : MonoBehaviour
 							DLCGetted (false);
 						}
 					} else {
-						JSONNode DLCS = node ["dlcs"];
-						for (int i = 0; i < DLCS.Count; i++) {
-							JSONNode DLC = DLCS [i];
-							string hash = DLC ["hash"].Value;
-							string label = DLC ["label"].Value.EscapeCharacters ();
-							string sku = DLC ["sku"].Value;
-							string description = DLC ["description"].Value.EscapeCharacters ();
-							double price = DLC ["price"].AsDouble;
-							bool owned = (DLC ["enabled"].AsInt == 0) ? false : true;
-							string name_android = DLC ["package"] ["name_android"].Value;
-							string name_ios = DLC ["package"] ["name_ios"].Value;
-							int version = DLC ["package"] ["version"].AsInt;
+						JSONNode dlcNodes = node ["dlcs"];
+						for (int i = 0; i < dlcNodes.Count; i++) {
+							JSONNode dlcNode = dlcNodes [i];
+							string hash = dlcNode ["hash"].Value;
+							string label = dlcNode ["label"].Value.EscapeCharacters ();
+							string sku = dlcNode ["sku"].Value;
+							string description = dlcNode ["description"].Value.EscapeCharacters ();
+							double price = dlcNode ["price"].AsDouble;
+							bool owned = (dlcNode ["enabled"].AsInt == 0) ? false : true;
+							string name_android = dlcNode ["package"] ["name_android"].Value;
+							string name_ios = dlcNode ["package"] ["name_ios"].Value;
+							int version = dlcNode ["package"] ["version"].AsInt;
 							
 							int count = DatabaseHandler.database.CountLinesFromTable ("Universe", "universeHash", "universeHash = '" + EscapeSql (hash) + "'");
 							if (count > 0) {
@@ -424,32 +424,32 @@ public class DLCManager : MonoBehaviour
 		DLCWindow.CloseSyntheAchat ();
 	}
 
-	private void HandlepurchaseFailedEvent (int arg1, string arg2)
+	private void HandlepurchaseFailedEvent (int errorCode, string message)
 	{
-		Debug.Log ("Code:" + arg1 + " " + arg2);
+		Debug.Log ("Code:" + errorCode + " " + message);
 		InAppFailed ();
 	}
 
-	private void HandlepurchaseSucceededEvent (Purchase obj)
+	private void HandlepurchaseSucceededEvent (Purchase purchase)
 	{
 		List<SQLiteAPIData> datas = new List<SQLiteAPIData> ();
 		datas.Add (new SQLiteAPIData ("owned", "true"));
 		datas.Add (new SQLiteAPIData ("validityDate", System.DateTime.Now.AddDays (2).ToString ()));
-		DatabaseHandler.database.UpdateTable ("Universe", datas, "SKU = '" + EscapeSql (obj.Sku) + "'");
+		DatabaseHandler.database.UpdateTable ("Universe", datas, "SKU = '" + EscapeSql (purchase.Sku) + "'");
 		string currentHash = string.Empty;
 		for (int i = 0; i < DLCWindow.inAppDLCS.Count; i++) {
-			if (DLCWindow.inAppDLCS [i].sku == obj.Sku)
+			if (DLCWindow.inAppDLCS [i].sku == purchase.Sku)
 				currentHash = DLCWindow.inAppDLCS [i].hash;
 		}
-		BuyDLC (currentHash, obj);
+		BuyDLC (currentHash, purchase);
 	}
 
-	public void BuyDLC (string hash, Purchase obj)
+	public void BuyDLC (string hash, Purchase purchase)
 	{
-		StartCoroutine (BuyDLC_CR (hash, obj));
+		StartCoroutine (BuyDLC_CR (hash, purchase));
 	}
 
-	IEnumerator BuyDLC_CR (string hash, Purchase obj)
+	IEnumerator BuyDLC_CR (string hash, Purchase purchase)
 	{
 		if (Infos.internetReachable) {
 			string url = Infos.baseUrl + "/dlc/buy";
@@ -465,14 +465,14 @@ public class DLCManager : MonoBehaviour
 			
 			Debug.Log ("Hash:" + hash);
 			Debug.Log ("transactionDate:" + date);
-			Debug.Log ("transactionId:" + obj.OrderId);
+			Debug.Log ("transactionId:" + purchase.OrderId);
 			
 			saveForm.AddField ("dlcHash", hash);
 			saveForm.AddField ("transactionDate", date);
-			saveForm.AddField ("transactionId", obj.OrderId);
+			saveForm.AddField ("transactionId", purchase.OrderId);
 			saveForm.AddField ("transactionSku", string.Empty);
 			saveForm.AddField ("ckey", ckey);
-			Debug.LogWarning ("dlcHash : " + hash + " // transactionDate : " + date + " // transactionId : " + obj.OrderId + " // transactionSku :  // ckey : " + ckey);
+			Debug.LogWarning ("dlcHash : " + hash + " // transactionDate : " + date + " // transactionId : " + purchase.OrderId + " // transactionSku :  // ckey : " + ckey);
 
 			using (WWW www = new WWW(url, saveForm.data, headers)) {
 				Network.WWWsDico ["BuyDLC"] = www;
@@ -484,15 +484,15 @@ public class DLCManager : MonoBehaviour
 					if (node ["status"].AsBool) {
 						Debug.Log ("Server is OK with the DLC transaction");
 						GetBundle (hash);
-						ServerValidatedDLCPurchase (obj);
+						ServerValidatedDLCPurchase (purchase);
 					} else {
 						Debug.Log ("Server rejected with the DLC transaction:" + node ["message"].Value);
 						
-						ServerRejectedDLCPurchase (obj);
+						ServerRejectedDLCPurchase (purchase);
 					}
 				} else {
 					Debug.Log ("Server rejected with the DLC transaction");
-					ServerRejectedDLCPurchase (obj);
+					ServerRejectedDLCPurchase (purchase);
 				}
 			}
 		}
@@ -504,7 +504,7 @@ public class DLCManager : MonoBehaviour
 		OpenIAB.queryInventory ();
 	}
 
-	private static void HandlerestoreFailedEvent (string obj)
+	private static void HandlerestoreFailedEvent (string error)
 	{
 		OpenIABEventManager.restoreFailedEvent -= HandlerestoreFailedEvent;
 		DLCWindow.CloseSyntheAchat ();
@@ -524,29 +524,29 @@ public class DLCManager : MonoBehaviour
 		}
 	}
 
-	private static void HandlequeryInventorySucceededEvent (Inventory obj)
+	private static void HandlequeryInventorySucceededEvent (Inventory inventory)
 	{
 		Debug.LogWarning ("HandlequeryInventorySucceededEvent");
-		int k = 0;
-		List<string> ownedSkus = obj.GetAllOwnedSkus ();
+		int buyCount = 0;
+		List<string> ownedSkus = inventory.GetAllOwnedSkus ();
 		string[] dlcSkus = FindObjectOfType<DLCManager> ().GetDLCSkus ();
 		for (int i = 0; i < DLCWindow.inAppDLCS.Count; i++) {
 			if (ownedSkus.Contains (DLCWindow.inAppDLCS [i].sku)) {
 				SQLiteAPIRow row = DatabaseHandler.database.SelectItemFromTable ("Universe", "owned,sku,universeHash", "sku = '" + EscapeSql (DLCWindow.inAppDLCS [i].sku) + "'", 1) [0];
 				if (!row ["owned"].AsBool) {
 					DLCWindow.inAppDLCS [i].entry.SubscribeClickEvent ();
-					for (int d = 0; d < obj.GetAllPurchases().Count; d++) {
-						if (obj.GetAllPurchases () [d].Sku == DLCWindow.inAppDLCS [i].sku) {
+					for (int d = 0; d < inventory.GetAllPurchases().Count; d++) {
+						if (inventory.GetAllPurchases () [d].Sku == DLCWindow.inAppDLCS [i].sku) {
 							Debug.LogWarning ("Go BuyDLC . SKU :"+DLCWindow.inAppDLCS [i].sku);
-							k += 1;
-							FindObjectOfType<DLCManager> ().BuyDLC (row ["universeHash"].AsString, obj.GetAllPurchases () [d]);
+							buyCount += 1;
+							FindObjectOfType<DLCManager> ().BuyDLC (row ["universeHash"].AsString, inventory.GetAllPurchases () [d]);
 						}
 					}
 				}
 			}
 		}
 		
-		if (k == 0) {
+		if (buyCount == 0) {
 			DLCWindow.CloseSyntheAchat ();
 		}
 		OpenIABEventManager.queryInventorySucceededEvent -= HandlequeryInventorySucceededEvent;
