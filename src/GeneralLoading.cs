@@ -689,16 +689,16 @@ public class GeneralLoading : MonoBehaviour
             }
             // On first launch the menu stays on top with the first-time background and no HUD. The
             // plateau stays hidden and the pre-game audio sequence takes over.
-            GameObject UIRoot = GameStatus.root2D;
+            GameObject root2D = GameStatus.root2D;
             //mise a jour du fond menu pour premiere fosi ( arbre )
-            UIRoot.transform.Find("Camera/Anchor/MenuPanel/Fond").GetComponent<UITexture>().alpha = 1;
-            UIRoot.transform.Find("Camera/Anchor/MenuPanel/Fond/Top").gameObject.SetActive(false);
-            UIRoot.transform.Find("Camera/Anchor/MenuPanel/Fond/TopFirstTime").gameObject.SetActive(true);
+            root2D.transform.Find("Camera/Anchor/MenuPanel/Fond").GetComponent<UITexture>().alpha = 1;
+            root2D.transform.Find("Camera/Anchor/MenuPanel/Fond/Top").gameObject.SetActive(false);
+            root2D.transform.Find("Camera/Anchor/MenuPanel/Fond/TopFirstTime").gameObject.SetActive(true);
 
             GameStatus.gameNav.HUDHider.HideHUDShop();
             GameStatus.gameNav.HUDHider.HideHUD();
 
-            UIRoot.GetComponentInChildren<Camera>().enabled = true;
+            root2D.GetComponentInChildren<Camera>().enabled = true;
             StarsHandler.ComputeUniverseStars(GameStatus.lastStepReached);
             WallChecker.MajDisplayAll();
             yield return new WaitForSeconds(.3f);
@@ -707,7 +707,7 @@ public class GeneralLoading : MonoBehaviour
             {
                 plateauRoot.SetActive(false);
             }
-            GameNavigation gameNav = UIRoot.GetComponent<GameNavigation>();
+            GameNavigation gameNav = root2D.GetComponent<GameNavigation>();
 
             GameObject panelFondLoop = GameObject.Find("PanelFondLoop");
             foreach (UITweener tween in panelFondLoop.GetComponents<UITweener>())
@@ -1204,38 +1204,37 @@ public class GeneralLoading : MonoBehaviour
 			{
 				string rewardValue = "";
 				string rewardType = "";
-				JsonData nodeIP1 = node["steps"][i];
 				// The first step has no wall in front of it. For the other steps, nextLevel is the
 				// smallest level order in that step: orders 7, 5, 9 give 5.
-				if ((int)nodeIP1["order"] != 1)
+				if ((int)nodeI["order"] != 1)
 				{
 					int nextLevel = int.MaxValue;
-					int temp = 0;
-					for	(int j = 0 ; j	< nodeIP1["levels"].Count ; j++)
+					int order = 0;
+					for	(int j = 0 ; j	< nodeI["levels"].Count ; j++)
 					{
-						temp = (int)nodeIP1["levels"][j]["order"];
-						if(temp< nextLevel)
+						order = (int)nodeI["levels"][j]["order"];
+						if(order< nextLevel)
 						{
-							nextLevel = temp;
+							nextLevel = order;
 						}
 					}		
 					
-					JsonData rewardNode = nodeIP1["reward"];
+					JsonData rewardNode = nodeI["reward"];
 					if (rewardNode.Count > 0)
 					{
 						rewardValue = (string)rewardNode[0]["value"];
 						rewardType = (string)rewardNode[0]["type"];
 					}
-					wallDatas.Add(new SQLiteAPIData("nbStars", (int)nodeIP1["stars"]));
+					wallDatas.Add(new SQLiteAPIData("nbStars", (int)nodeI["stars"]));
 					wallDatas.Add(new SQLiteAPIData("nextLevel",  nextLevel));
-					wallDatas.Add(new SQLiteAPIData("price", (int)nodeIP1["price"]));
-					wallDatas.Add(new SQLiteAPIData("endStep", (int)nodeIP1["endStep"]));
-					wallDatas.Add(new SQLiteAPIData("version", (string)nodeIP1[s_hash]));
+					wallDatas.Add(new SQLiteAPIData("price", (int)nodeI["price"]));
+					wallDatas.Add(new SQLiteAPIData("endStep", (int)nodeI["endStep"]));
+					wallDatas.Add(new SQLiteAPIData("version", (string)nodeI[s_hash]));
 					wallDatas.Add(new SQLiteAPIData("rewardType", rewardType));
 					wallDatas.Add(new SQLiteAPIData("rewardValue", rewardValue));
-					wallDatas.Add(new SQLiteAPIData("universeID", (int)nodeIP1["order"] - 1));
+					wallDatas.Add(new SQLiteAPIData("universeID", (int)nodeI["order"] - 1));
 					
-					if(intermWallRow.Any(item => item["version"].AsString == (string)nodeIP1[s_hash]))
+					if(intermWallRow.Any(item => item["version"].AsString == (string)nodeI[s_hash]))
 					{ 
 						listOfWallsUpdate.Add(wallDatas); 
 					}
@@ -1392,13 +1391,13 @@ public class GeneralLoading : MonoBehaviour
                 PlayerPrefs.SetInt("NBStartAD", 0);
             }
 
-            DateTime ad2k14 = DateTime.Parse(PlayerPrefs.GetString("LastStartAD"));
+            DateTime lastStartAd = DateTime.Parse(PlayerPrefs.GetString("LastStartAD"));
             int nbPubShowned = PlayerPrefs.GetInt("NBStartAD");
-            if ((DateTime.Now - ad2k14).TotalDays < 1 && nbPubShowned >= 2)
+            if ((DateTime.Now - lastStartAd).TotalDays < 1 && nbPubShowned >= 2)
             {
                 SQ.API.Infos.needToSeeAds = false;
             }
-            else if ((DateTime.Now - ad2k14).TotalDays >= 1)
+            else if ((DateTime.Now - lastStartAd).TotalDays >= 1)
             {
                 PlayerPrefs.SetInt("NBStartAD", 0);
             }
@@ -1464,31 +1463,31 @@ public class GeneralLoading : MonoBehaviour
     }
 
     // Unable to present interstitial
-    void HandledidFailToLoadInterstitial(CBLocation arg1, CBImpressionError arg2)
+    void HandledidFailToLoadInterstitial(CBLocation location, CBImpressionError error)
     {
-        Debug.Log("Failed to load " + arg1 + " with error " + arg2);
+        Debug.Log("Failed to load " + location + " with error " + error);
         AudioListener.volume = 1;
         canContinue = true;
     }
 
     // Interstitial get dismissed !
-    void HandledidDismissInterstitial(CBLocation obj)
+    void HandledidDismissInterstitial(CBLocation location)
     {
-        Debug.Log("Dismissed " + obj);
+        Debug.Log("Dismissed " + location);
         AudioListener.volume = 1;
         canContinue = true;
     }
 
-    void HandledidClickInterstitial(CBLocation obj)
+    void HandledidClickInterstitial(CBLocation location)
     {
-        Debug.Log("Clicked " + obj);
+        Debug.Log("Clicked " + location);
         AudioListener.volume = 1;
         canContinue = true;
     }
 
-    void HandledidCloseInterstitial(CBLocation obj)
+    void HandledidCloseInterstitial(CBLocation location)
     {
-        Debug.Log("Closed " + obj);
+        Debug.Log("Closed " + location);
         AudioListener.volume = 1;
         canContinue = true;
     }
@@ -1497,9 +1496,9 @@ public class GeneralLoading : MonoBehaviour
     /// Displaying counts as a shown ad for the daily cap but does not release canContinue; a close,
     /// dismiss or click does.
     /// </summary>
-    void DidDisplayInterstitial(CBLocation obj)
+    void DidDisplayInterstitial(CBLocation location)
     {
-        Debug.Log("Should display " + obj);
+        Debug.Log("Should display " + location);
         AudioListener.volume = 0;
 
         Xitti.SetPage("Lancement::Publicite-Interstitiel");
