@@ -42,24 +42,24 @@ public class ButtonDebug : MonoBehaviour {
 			
 			foreach(Level level in levels){
 				
-				JSONNode obj = CreateDataJSON(level);
+				JSONNode result = CreateDataJSON(level);
 				
-				LevelHandler levelH = GameStatus.GetLevelHandler(level.numLvl);
+				LevelHandler levelHandler = GameStatus.GetLevelHandler(level.numLvl);
 				
-				Debug.LogError(obj.ToString());
+				Debug.LogError(result.ToString());
 				
 				if(SQ.API.Infos.internetReachable){
-					yield return SQ.API.GAME.Save(obj, false);
+					yield return SQ.API.GAME.Save(result, false);
 				}else{
 					DatabaseHandler.database.InsertValues("DatasParties",new List<SQLiteAPIData>{
-							new SQLiteAPIData("json", AMTools.EscapeCharacters(obj.ToString())),
+							new SQLiteAPIData("json", AMTools.EscapeCharacters(result.ToString())),
 							new SQLiteAPIData("sended", "false"),
-							new SQLiteAPIData("playDate", obj["playDate"].Value)});
+							new SQLiteAPIData("playDate", result["playDate"].Value)});
 				}
 				
 				
 				
-				levelH.Unlock(true,false,false);
+				levelHandler.Unlock(true,false,false);
 				
 				Wall wallToUnlock = WallChecker.GetWallBeforeLevel(level.numLvl);
 				
@@ -91,7 +91,7 @@ public class ButtonDebug : MonoBehaviour {
 	/// <summary>
 	/// Builds a fake winning result: each question is marked a success with times of 9999.
 	/// </summary>
-	JSONNode CreateDataJSON(Level l){
+	JSONNode CreateDataJSON(Level level){
 		
 		Debug.LogWarning("CREATE DATA JSON");
 		
@@ -102,17 +102,17 @@ public class ButtonDebug : MonoBehaviour {
 		JSONNode emptyBonusDisruptive = SimpleJSON.JSONNode.Parse("[]");
 		JSONNode emptyDisruptive = SimpleJSON.JSONNode.Parse("[]");
 		
-		jsonMessage["levelHash"] = l.hash;
-		jsonMessage["themeHash"] = l.theme.hash;
+		jsonMessage["levelHash"] = level.hash;
+		jsonMessage["themeHash"] = level.theme.hash;
 		jsonMessage["versionHash"] = SQ.API.Infos.App_hash;
 		jsonMessage["playDate"] = System.DateTime.Now.ToUniversalTime().ToString("yyyy-M-d HH:mm:ss");
 		jsonMessage["finished"].AsInt = 1;
 		jsonMessage["success"].AsInt = 1;
 		
-		for(int i = 0; i < l.nbQuestions; i++){
+		for(int i = 0; i < level.nbQuestions; i++){
 			SimpleJSON.JSONNode answersData = SimpleJSON.JSON.Parse("{\"questionHash\" : '' , \"realTime\" : '' , \"success\" : '', \"bonus\" : [], \"disruptive\" : []}");
 			
-			answersData["questionHash"] = l.listQuestions[i].hash;
+			answersData["questionHash"] = level.listQuestions[i].hash;
 			answersData["realTime"].AsInt = 9999;
 			answersData["bonusTime"].AsInt = 9999;
 			answersData["success"].AsInt = 1;
