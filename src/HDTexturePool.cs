@@ -1,15 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public class HDTexturePool : MonoBehaviour
 {
 	public List<Texture2D> pool;
-
-	public HDTexturePool()
-	{
-	}
 
 	/// <summary>
 	/// Returns the first pooled texture with that name, or null. Null entries are skipped.
@@ -18,7 +13,7 @@ public class HDTexturePool : MonoBehaviour
 	{
 		for (int i = 0; i < this.pool.Count; i++)
 		{
-			if (this.pool[i] != null && (this.pool[i]).name == name)
+			if (this.pool[i] != null && this.pool[i].name == name)
 			{
 				return this.pool[i];
 			}
@@ -30,7 +25,7 @@ public class HDTexturePool : MonoBehaviour
 	{
 		for (int i = 0; i < this.pool.Count; i++)
 		{
-			if (this.pool[i] != null && (this.pool[i]).name == name)
+			if (this.pool[i] != null && this.pool[i].name == name)
 			{
 				// Stepping back after a removal checks the entry that moved into its place.
 				this.pool.Remove(this.pool[i]);
@@ -46,11 +41,11 @@ public class HDTexturePool : MonoBehaviour
 	private void OnEnable()
 	{
 		TextureHD[] textureHDArray = UnityEngine.Object.FindObjectsOfType<TextureHD>();
-		for (int i = 0; i < (int)textureHDArray.Length; i++)
+		for (int i = 0; i < textureHDArray.Length; i++)
 		{
 			for (int j = 0; j < this.pool.Count; j++)
 			{
-				if (this.pool[j] != null && (this.pool[j]).name == textureHDArray[i].GetTextureName())
+				if (this.pool[j] != null && this.pool[j].name == textureHDArray[i].GetTextureName())
 				{
 					textureHDArray[i].ForceUpdate(this.pool[j]);
 				}

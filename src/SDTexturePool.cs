@@ -1,15 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public class SDTexturePool : MonoBehaviour
 {
 	public List<Texture2D> pool;
-
-	public SDTexturePool()
-	{
-	}
 
 	/// <summary>
 	/// Returns the first pooled texture with that name, or null. Null entries are skipped.
@@ -18,7 +13,7 @@ public class SDTexturePool : MonoBehaviour
 	{
 		for (int i = 0; i < this.pool.Count; i++)
 		{
-			if (this.pool[i] != null && (this.pool[i]).name == name)
+			if (this.pool[i] != null && this.pool[i].name == name)
 			{
 				return this.pool[i];
 			}
@@ -33,7 +28,7 @@ public class SDTexturePool : MonoBehaviour
 	{
 		for (int i = 0; i < this.pool.Count; i++)
 		{
-			if (this.pool[i] != null && (this.pool[i]).name == name)
+			if (this.pool[i] != null && this.pool[i].name == name)
 			{
 				this.pool.Remove(this.pool[i]);
 				i--;
@@ -48,11 +43,11 @@ public class SDTexturePool : MonoBehaviour
 	private void OnEnable()
 	{
 		TextureHD[] textureHDArray = UnityEngine.Object.FindObjectsOfType<TextureHD>();
-		for (int i = 0; i < (int)textureHDArray.Length; i++)
+		for (int i = 0; i < textureHDArray.Length; i++)
 		{
 			for (int j = 0; j < this.pool.Count; j++)
 			{
-				if (this.pool[j] != null && (this.pool[j]).name == textureHDArray[i].GetTextureName())
+				if (this.pool[j] != null && this.pool[j].name == textureHDArray[i].GetTextureName())
 				{
 					textureHDArray[i].ForceUpdate(this.pool[j]);
 				}

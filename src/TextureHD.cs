@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public class TextureHD : MonoBehaviour
@@ -16,16 +15,12 @@ public class TextureHD : MonoBehaviour
 
 	private bool hdUpdated;
 
-	public TextureHD()
-	{
-	}
-
 	private void Awake()
 	{
-		this.texture = base.GetComponent<UITexture>();
+		this.texture = GetComponent<UITexture>();
 		if (this.texture.mainTexture != null)
 		{
-			this.textureName = (this.texture.mainTexture).name;
+			this.textureName = this.texture.mainTexture.name;
 		}
 	}
 
@@ -37,15 +32,15 @@ public class TextureHD : MonoBehaviour
 	{
 		if (AMTools.isHD && !this.hdUpdated)
 		{
-			HDTexturePool hDTexturePool = UnityEngine.Object.FindObjectOfType<HDTexturePool>();
-			if (hDTexturePool != null)
+			HDTexturePool pool = UnityEngine.Object.FindObjectOfType<HDTexturePool>();
+			if (pool != null)
 			{
-				this.texture2D = hDTexturePool.GetTexture(this.GetTextureName());
+				this.texture2D = pool.GetTexture(this.GetTextureName());
 			}
 			if (this.texture2D == null)
 			{
 				// If the load fails, texture2D stays null and the texture is set to null.
-				this.texture2D = Resources.Load(string.Concat(this.path, "HD/", this.GetTextureName())) as Texture2D;
+				this.texture2D = Resources.Load(this.path + "HD/" + this.GetTextureName()) as Texture2D;
 				Debug.LogError("Textures retrieved from resources");
 			}
 			else
@@ -64,7 +59,7 @@ public class TextureHD : MonoBehaviour
 	{
 		if (this.textureName == null)
 		{
-			return (this.texture.mainTexture).name;
+			return this.texture.mainTexture.name;
 		}
 		return this.textureName;
 	}
@@ -85,10 +80,10 @@ public class TextureHD : MonoBehaviour
 	{
 		if (this.removeOnDestroy)
 		{
-			HDTexturePool hDTexturePool = UnityEngine.Object.FindObjectOfType<HDTexturePool>();
-			if (hDTexturePool != null)
+			HDTexturePool pool = UnityEngine.Object.FindObjectOfType<HDTexturePool>();
+			if (pool != null)
 			{
-				hDTexturePool.RemoveTexture(this.GetTextureName());
+				pool.RemoveTexture(this.GetTextureName());
 			}
 			// Only a widget that owns its texture unloads it; a shared one stays for the others.
 			Resources.UnloadAsset(this.texture2D);

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public class TextureSD : MonoBehaviour
@@ -12,16 +11,12 @@ public class TextureSD : MonoBehaviour
 
 	private bool sdUpdated;
 
-	public TextureSD()
-	{
-	}
-
 	private void Awake()
 	{
-		this.texture = base.GetComponent<UITexture>();
+		this.texture = GetComponent<UITexture>();
 		if (this.texture.mainTexture != null)
 		{
-			this.textureName = (this.texture.mainTexture).name;
+			this.textureName = this.texture.mainTexture.name;
 		}
 	}
 
@@ -32,7 +27,7 @@ public class TextureSD : MonoBehaviour
 	{
 		if (this.textureName == null)
 		{
-			return (this.texture.mainTexture).name;
+			return this.texture.mainTexture.name;
 		}
 		return this.textureName;
 	}
@@ -41,10 +36,10 @@ public class TextureSD : MonoBehaviour
 	{
 		if (this.removeOnDestroy)
 		{
-			SDTexturePool sDTexturePool = UnityEngine.Object.FindObjectOfType<SDTexturePool>();
-			if (sDTexturePool != null)
+			SDTexturePool pool = UnityEngine.Object.FindObjectOfType<SDTexturePool>();
+			if (pool != null)
 			{
-				sDTexturePool.RemoveTexture(this.GetTextureName());
+				pool.RemoveTexture(this.GetTextureName());
 			}
 		}
 		GC.Collect();
