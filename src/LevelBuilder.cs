@@ -155,12 +155,12 @@ public class LevelBuilder : MonoBehaviour
 
                 perturbateurL = stepLevelJ["disruptive"];
 
-                PerturbateurData disrutpeur;
+                PerturbateurData disruptor;
 
                 if (perturbateurL.Count <= 0)
-                    disrutpeur = new PerturbateurData("empty", 0, 0, "0");
+                    disruptor = new PerturbateurData("empty", 0, 0, "0");
                 else
-                    disrutpeur = new PerturbateurData((string)perturbateurL["code"], (int)perturbateurL["quantity"], (int)perturbateurL["starModifier"], (string)perturbateurL["hash"]);
+                    disruptor = new PerturbateurData((string)perturbateurL["code"], (int)perturbateurL["quantity"], (int)perturbateurL["starModifier"], (string)perturbateurL["hash"]);
 
                 Score score = new Score((int)stepLevelJ[STR_STARS]["1"], (int)stepLevelJ[STR_STARS]["2"], (int)stepLevelJ[STR_STARS]["3"]);
 
@@ -168,7 +168,7 @@ public class LevelBuilder : MonoBehaviour
                 // wherever this value rises.
                 tempList.Add(new Level((int)stepLevelJ["order"], score,
                    (int)stepLevelJ["questionNumber"], i, tempQuestions,
-                   theme, disrutpeur, (int)stepLevelJ["errorCost"], (string)stepLevelJ[STR_HASH],
+                   theme, disruptor, (int)stepLevelJ["errorCost"], (string)stepLevelJ[STR_HASH],
                                        worldID, 0, -1, -1, "none", 0, false));
             }
         }
@@ -256,18 +256,18 @@ public class LevelBuilder : MonoBehaviour
 
                 perturbateurL = stepLevelJ["disruptive"];
 
-                PerturbateurData disrutpeur;
+                PerturbateurData disruptor;
 
                 if (String.IsNullOrEmpty(perturbateurL["code"].Value))
-                    disrutpeur = new PerturbateurData("empty", 0, 0, "0");
+                    disruptor = new PerturbateurData("empty", 0, 0, "0");
                 else
-                    disrutpeur = new PerturbateurData(perturbateurL["code"].Value, perturbateurL["quantity"].AsInt, perturbateurL["starModifier"].AsInt, perturbateurL["hash"].Value);
+                    disruptor = new PerturbateurData(perturbateurL["code"].Value, perturbateurL["quantity"].AsInt, perturbateurL["starModifier"].AsInt, perturbateurL["hash"].Value);
 
                 Score score = new Score(stepLevelJ[STR_STARS]["1"].AsInt, stepLevelJ[STR_STARS]["2"].AsInt, stepLevelJ[STR_STARS]["3"].AsInt);
 
                 tempList.Add(new Level(stepLevelJ["order"].AsInt, score,
                    stepLevelJ["questionNumber"].AsInt, i, tempQuestions,
-                   theme, disrutpeur, stepLevelJ["errorCost"].AsInt, stepLevelJ[STR_HASH].Value,
+                   theme, disruptor, stepLevelJ["errorCost"].AsInt, stepLevelJ[STR_HASH].Value,
                                        worldID, 0, -1, -1, "none", 0, false));
             }
         }
@@ -301,7 +301,7 @@ public class LevelBuilder : MonoBehaviour
 
 
         int numLvl;
-        Score Score;
+        Score score;
 
         int nbQuestion;
         int uID;
@@ -362,14 +362,14 @@ public class LevelBuilder : MonoBehaviour
             uID = int.Parse(row.row.FindData("universeID").dataValue.ToString());
             numLvl = int.Parse(row.row.FindData("numLevel").dataValue.ToString());
 
-            Score = new Score(int.Parse(row.row.FindData("uneEtoile").dataValue.ToString()),
+            score = new Score(int.Parse(row.row.FindData("uneEtoile").dataValue.ToString()),
                 int.Parse(row.row.FindData("deuxEtoile").dataValue.ToString()),
                 int.Parse(row.row.FindData("troisEtoile").dataValue.ToString()));
 
             nbQuestion = int.Parse(row.row.FindData("nbQuestions").dataValue.ToString());
             themeID = row.themeID;
 
-            questionVersion = ((string)row.row.FindData("version").dataValue.ToString());
+            questionVersion = row.row.FindData("version").dataValue.ToString();
 
             malus = int.Parse(row.row.FindData("fuelMalus").dataValue.ToString());
 
@@ -397,14 +397,14 @@ public class LevelBuilder : MonoBehaviour
                 {
                     if (data.themeID == themeID)
                     {
-                        SQLiteAPIRow _rowData = data.row;
+                        SQLiteAPIRow themeRow = data.row;
 
                         Theme tempTheme = new Theme(
                             themeID,
-                            AMTools.UnEscapeCharacters(_rowData.FindData("themeName").dataValue.ToString()),
-                            AMTools.UnEscapeCharacters(_rowData.FindData("themeChoix1").dataValue.ToString()),
-                            AMTools.UnEscapeCharacters(_rowData.FindData("themeChoix2").dataValue.ToString()),
-                            AMTools.UnEscapeCharacters(_rowData.FindData("version").dataValue.ToString()));
+                            AMTools.UnEscapeCharacters(themeRow.FindData("themeName").dataValue.ToString()),
+                            AMTools.UnEscapeCharacters(themeRow.FindData("themeChoix1").dataValue.ToString()),
+                            AMTools.UnEscapeCharacters(themeRow.FindData("themeChoix2").dataValue.ToString()),
+                            AMTools.UnEscapeCharacters(themeRow.FindData("version").dataValue.ToString()));
 
                         // A level is added once per theme match. With no Perturbateurs row for
                         // its theme, the level gets the "empty" disruptor.
@@ -418,19 +418,19 @@ public class LevelBuilder : MonoBehaviour
                                 // matching row is used.
                                 if (pertubateur.themeID == themeID)
                                 {
-                                    SQLiteAPIRow _rowData2 = pertubateur.row;
+                                    SQLiteAPIRow perturbateurRow = pertubateur.row;
                                     disruptor = new PerturbateurData(
-                                        _rowData2.FindData("code").dataValue.ToString(),
-                                        int.Parse(_rowData2.FindData("quantity").dataValue.ToString()),
-                                        int.Parse(_rowData2.FindData("starModifier").dataValue.ToString()),
-                                        _rowData2.FindData("hash").dataValue.ToString()
+                                        perturbateurRow.FindData("code").dataValue.ToString(),
+                                        int.Parse(perturbateurRow.FindData("quantity").dataValue.ToString()),
+                                        int.Parse(perturbateurRow.FindData("starModifier").dataValue.ToString()),
+                                        perturbateurRow.FindData("hash").dataValue.ToString()
                                         );
                                     break;
                                 }
                             }
                         }
 
-                        tempList.Add(new Level(numLvl, Score,
+                        tempList.Add(new Level(numLvl, score,
                             nbQuestion, uID, tempQuestions,
                             tempTheme, disruptor, malus, questionVersion, 0, 0, -1, -1, "none", 0, false));
                     }
@@ -457,8 +457,8 @@ public class LevelBuilder : MonoBehaviour
                                                  (int.Parse(dataRow.FindData("endStep").dataValue.ToString()) == 1) ? true : false,
                                                  (dataRow.FindData("version").dataValue.ToString()),
                                                  int.Parse(dataRow.FindData("price").dataValue.ToString()),
-                                                 (string)dataRow.FindData("rewardType").dataValue.ToString(),
-                                                 (string)dataRow.FindData("rewardValue").dataValue.ToString()
+                                                 dataRow.FindData("rewardType").dataValue.ToString(),
+                                                 dataRow.FindData("rewardValue").dataValue.ToString()
                                                  );
                         tempWalls.Add(wall);
                         universe = uID;
@@ -534,7 +534,7 @@ public class LevelBuilder : MonoBehaviour
         // unlocked flag. A level with no row starts at 0 stars and locked.
         if (levelsRows.Count > lvl.numLvl - 1)
         {
-            lvlHandler.SetLevel(lvl, int.Parse(levelsRows[lvl.numLvl - 1].FindData("stars").dataValue.ToString()), ((string)levelsRows[lvl.numLvl - 1].FindData("unlocked").dataValue.ToString() == "true") ? true : false);
+            lvlHandler.SetLevel(lvl, int.Parse(levelsRows[lvl.numLvl - 1].FindData("stars").dataValue.ToString()), (levelsRows[lvl.numLvl - 1].FindData("unlocked").dataValue.ToString() == "true") ? true : false);
         }
         else
             lvlHandler.SetLevel(lvl, 0, false);
@@ -561,24 +561,24 @@ public class LevelBuilder : MonoBehaviour
     /// <param name="nextLevel">nextLevel est le premier level du lot</param>
     public static GameObject CreateWallGO(LevelHandler nextLevel, int starCap, bool endOfWorld, string hash, int price, string rewardType, string rewardValue, int wallIndex)
     {
-        GameObject newLevelRoot;
+        GameObject newWallRoot;
 
         // Walls are pooled by wallIndex; the layout passes the universe ID, so the first wall uses
         // index 1.
         if (wallIndex >= GameStatus.wallPool.Count)
         {
-            newLevelRoot = NGUITools.AddChild(plateauRoot.transform.Find
+            newWallRoot = NGUITools.AddChild(plateauRoot.transform.Find
             ("Anchor/PlateauPanel/DragablePanel/AnchorPaysages/Walls").gameObject, prefabWall);
-            GameStatus.wallPool.Add(newLevelRoot);
+            GameStatus.wallPool.Add(newWallRoot);
         }
         else
         {
-            newLevelRoot = GameStatus.wallPool[wallIndex];
-            newLevelRoot.transform.parent = plateauRoot.transform.Find("Anchor/PlateauPanel/DragablePanel/AnchorPaysages/Walls");
+            newWallRoot = GameStatus.wallPool[wallIndex];
+            newWallRoot.transform.parent = plateauRoot.transform.Find("Anchor/PlateauPanel/DragablePanel/AnchorPaysages/Walls");
         }
 
-        newLevelRoot.name = "Wall";
-        Wall newWall = newLevelRoot.GetComponent<Wall>();
+        newWallRoot.name = "Wall";
+        Wall newWall = newWallRoot.GetComponent<Wall>();
         newWall.endOfWorld = endOfWorld;
         newWall.alertCoinPopupHandler = instance.alertPopupHandler;
         newWall.noMoreCoinPanel = instance.noMoreCoinPanel;
@@ -613,7 +613,7 @@ public class LevelBuilder : MonoBehaviour
 
         curStepID++;
 
-        return newLevelRoot;
+        return newWallRoot;
     }
 
     /// <summary>
