@@ -155,11 +155,11 @@ public class PartialLevelBuilder : MonoBehaviour
 		currentDecorPrefab = bundle.Load(DLCManager.decorPrefabNameInBundle, typeof(GameObject)) as GameObject;
 		instance.DLCSource.clip = bundle.Load(DLCManager.decorSoundNameInBundle, typeof(AudioClip)) as AudioClip;
 
-		TextAsset temp = bundle.Load(DLCManager.colorDescriptifNameInBundle, typeof(TextAsset)) as TextAsset;
+		TextAsset colorFile = bundle.Load(DLCManager.colorDescriptifNameInBundle, typeof(TextAsset)) as TextAsset;
 		lastDLCLoadedColor = Color.black;
-		if(temp != null)
+		if(colorFile != null)
 		{
-			string[] rgb = temp.text.Split(';');
+			string[] rgb = colorFile.text.Split(';');
 			// The colour file is read as "r;g;b" with 0–255 values, each divided by 255. For
 			// example "255;128;0" gives (1, 0.502, 0).
 			lastDLCLoadedColor = new Color(float.Parse(rgb[0])/255, float.Parse(rgb[1])/255, float.Parse(rgb[2])/255 );
@@ -189,9 +189,9 @@ public class PartialLevelBuilder : MonoBehaviour
     IEnumerator GenerateDecor_CR(string name)
     {
         Debug.Log("Prefabs/Decors/" + name);
-		ResourceRequest RR = Resources.LoadAsync("Prefabs/Decors/" + name);
-		yield return RR;
-		currentDecorPrefab = RR.asset as GameObject;
+		ResourceRequest request = Resources.LoadAsync("Prefabs/Decors/" + name);
+		yield return request;
+		currentDecorPrefab = request.asset as GameObject;
         currentDecorInstance = NGUITools.AddChild(decorRoot, currentDecorPrefab);
         Resources.UnloadUnusedAssets();
         currentDecorInstance.SetActive(true);
@@ -258,8 +258,7 @@ public class PartialLevelBuilder : MonoBehaviour
             GameStatus.carHandler.Reveal();
         if (FB.IsLoggedIn)
         {
-            FriendCarMapHandler fCache = FindObjectOfType<FriendCarMapHandler>();
-            fCache.RevealAll();
+            FindObjectOfType<FriendCarMapHandler>().RevealAll();
         }
 		LDbuilded = false;
 		instance.StartCoroutine(instance.GenerateDecorAndLD_CR(name, numDecor));
@@ -381,13 +380,13 @@ public class PartialLevelBuilder : MonoBehaviour
         Debug.Log("RECALCULATE WALL ID");
 		// Base-game walls sorted by nextLevel get universeIDs renumbered from 1 in that order.
 		// Only rows whose ID differs are updated, and each is matched by its version.
-		List<SQLiteAPIRow> temp = DatabaseHandler.database.SelectItemFromTable("Wall", "nextLevel,version,universeID", "DLCHash = 0 ORDER BY nextLevel ASC", -1);
+		List<SQLiteAPIRow> wallRows = DatabaseHandler.database.SelectItemFromTable("Wall", "nextLevel,version,universeID", "DLCHash = 0 ORDER BY nextLevel ASC", -1);
 
-		for(int i = 0 ; i < temp.Count; i++)
+		for(int i = 0 ; i < wallRows.Count; i++)
 		{
-			if(temp[i].FindData("universeID").AsInt != (i+1))
+			if(wallRows[i].FindData("universeID").AsInt != (i+1))
 			{
-				DatabaseHandler.database.UpdateTable("Wall", new List<SQLiteAPIData>(){new SQLiteAPIData("universeID", i+1)}, "version = '" + EscapeSql(temp[i]["version"].dataValue.ToString()) + "'");
+				DatabaseHandler.database.UpdateTable("Wall", new List<SQLiteAPIData>(){new SQLiteAPIData("universeID", i+1)}, "version = '" + EscapeSql(wallRows[i]["version"].dataValue.ToString()) + "'");
 			}	
 		}
         hasAlreadyRecalculateWallsID = true;
@@ -432,7 +431,7 @@ public class PartialLevelBuilder : MonoBehaviour
 	/// <param name="decor">Decor.</param>
 	public static GameObject CreateWallGO(LevelHandler nextLevel, int starCap, bool endOfWorld, string hash, int price, string rewardType, string rewardValue ,int wallIndex ,ref GameObject decor)
 	{
-		GameObject wallGO = (GameObject)NGUITools.AddChild (decor.transform.Find ("Walls").gameObject, prefabWall);
+		GameObject wallGO = NGUITools.AddChild (decor.transform.Find ("Walls").gameObject, prefabWall);
 		wallGO.name = "Wall";
 
 
@@ -481,7 +480,7 @@ public class PartialLevelBuilder : MonoBehaviour
 			lvl.score.scoreEtoile2 += lvl.perturbateur.starModifier;
 			lvl.score.scoreEtoile3 += lvl.perturbateur.starModifier;
 		}
-		GameObject levelGO = (GameObject)NGUITools.AddChild (decor.transform.Find ("Levels").gameObject, prefabLevel);
+		GameObject levelGO = NGUITools.AddChild (decor.transform.Find ("Levels").gameObject, prefabLevel);
 		levelGO.name = lvl.numLvl.ToString();
 
 		GameObject numLevel = levelGO.transform.FindChild ("numLevel").gameObject;
@@ -552,15 +551,15 @@ public class PartialLevelBuilder : MonoBehaviour
         Debug.LogWarning("Wall founded in BDD : " + wallRows.Count);
         Debug.LogWarning("Levels founded in BDD : " + levelRows.Count);
         List<WallItem> walls = new List<WallItem>();
-        List<PerturbateurData> prtbtrs = new List<PerturbateurData>();
+        List<PerturbateurData> perturbateurs = new List<PerturbateurData>();
 
         int lastChunkEnded = 0;
-        int nbOfTheme = 0;
+        int themeID = 0;
         Score scr;
         int nbQuest;
         int actualTheme = 0;
-		int actualDecor = 0;
-        int nbUn = 1;
+		int universeID = 0;
+        int levelNum = 1;
         int fuelMalus;
         int uniLvlNum = 0;
 		int errorMaxFirstStar = -1;
@@ -591,25 +590,25 @@ public class PartialLevelBuilder : MonoBehaviour
             themeBuilds.Add(build);
         }
 
-        List<PerturbateurBuild> prtbtrsBuilds = new List<PerturbateurBuild>();
+        List<PerturbateurBuild> perturbateurBuilds = new List<PerturbateurBuild>();
         for (int i = 0; i < perturbateurRows.Count; i++)
         {
             PerturbateurBuild build = new PerturbateurBuild(perturbateurRows[i]["themeID"].AsInt, perturbateurRows[i]);
-            prtbtrsBuilds.Add(build);
+            perturbateurBuilds.Add(build);
         }
 
 
 		int allowUnlockStep = 0;
         foreach (LevelBuild build in levelBuilds)
         {
-			actualDecor = build.row["universeID"].AsInt;
+			universeID = build.row["universeID"].AsInt;
 
-            nbUn = build.row["numLevel"].AsInt;
+            levelNum = build.row["numLevel"].AsInt;
             scr = new Score(build.row["uneEtoile"].AsInt,
                             build.row["deuxEtoile"].AsInt,
                             build.row["troisEtoile"].AsInt);
             nbQuest = build.row["nbQuestions"].AsInt;
-            nbOfTheme = build.themeID;
+            themeID = build.themeID;
             string version = build.row["version"].AsString;
 
 			fuelMalus = build.row["fuelMalus"].AsInt;
@@ -621,30 +620,30 @@ public class PartialLevelBuilder : MonoBehaviour
 
 			
             questions = new List<Question>();
-            foreach (QuestionBuild build2 in questionBuilds)
+            foreach (QuestionBuild questionBuild in questionBuilds)
             {
-                if (build2.questionThemeID == nbOfTheme)
+                if (questionBuild.questionThemeID == themeID)
                 {
-                    questions.Add(new Question(build2.row["questionID"].AsInt,
-                                               build2.row["questionTheme"].AsInt,
-                                               AMTools.UnEscapeCharacters(build2.row["questionText"].AsString),
-                                               build2.row["reponseQuestion"].AsInt,
-                                               AMTools.UnEscapeCharacters(build2.row["version"].AsString)));
+                    questions.Add(new Question(questionBuild.row["questionID"].AsInt,
+                                               questionBuild.row["questionTheme"].AsInt,
+                                               AMTools.UnEscapeCharacters(questionBuild.row["questionText"].AsString),
+                                               questionBuild.row["reponseQuestion"].AsInt,
+                                               AMTools.UnEscapeCharacters(questionBuild.row["version"].AsString)));
 
                 }
 
             }
             if (themeRows.Count > 0)
             {
-                foreach (ThemeBuild build2 in themeBuilds)
+                foreach (ThemeBuild themeBuild in themeBuilds)
                 {
                     // A Level is only added when its theme row exists. Several theme rows with the
                     // same ID would add the level more than once, and each copy would advance
                     // uniLvlNum.
-                    if (build2.themeID == nbOfTheme)
+                    if (themeBuild.themeID == themeID)
                     {
-                        SQLiteAPIRow themeData = build2.row;
-                        Theme th = new Theme(nbOfTheme,
+                        SQLiteAPIRow themeData = themeBuild.row;
+                        Theme th = new Theme(themeID,
                                              AMTools.UnEscapeCharacters(themeData["themeName"].AsString),
 											 AMTools.UnEscapeCharacters(themeData["themeChoix1"].AsString),
 											 AMTools.UnEscapeCharacters(themeData["themeChoix2"].AsString),
@@ -653,15 +652,15 @@ public class PartialLevelBuilder : MonoBehaviour
                         // A level whose theme has no perturbator row gets the "empty" placeholder.
                         // Only the first matching perturbator row is used, because of the break
                         // below.
-                        PerturbateurData prtbtr = new PerturbateurData("empty", 0, 0, "0");
+                        PerturbateurData perturbateur = new PerturbateurData("empty", 0, 0, "0");
                         if (perturbateurRows.Count > 0)
                         {
-                            foreach (PerturbateurBuild build3 in prtbtrsBuilds)
+                            foreach (PerturbateurBuild perturbateurBuild in perturbateurBuilds)
                             {
-                                if (build3.themeID == nbOfTheme)
+                                if (perturbateurBuild.themeID == themeID)
                                 {
-                                    SQLiteAPIRow perturbateurRow = build3.row;
-                                    prtbtr = new PerturbateurData( perturbateurRow["code"].AsString,
+                                    SQLiteAPIRow perturbateurRow = perturbateurBuild.row;
+                                    perturbateur = new PerturbateurData( perturbateurRow["code"].AsString,
                                                                    perturbateurRow["quantity"].AsInt, 
                                                                    perturbateurRow["starModifier"].AsInt, 
                                                                    perturbateurRow["hash"].AsString);
@@ -669,7 +668,7 @@ public class PartialLevelBuilder : MonoBehaviour
                                 }
                             }
                         }
-						lvls.Add(new Level(nbUn, scr, nbQuest, actualDecor, questions, th, prtbtr, fuelMalus, version, targetDecorID, uniLvlNum, errorMaxFirstStar, errorMaxTotal, rewardType, rewardAmount, rewardGotten));
+						lvls.Add(new Level(levelNum, scr, nbQuest, universeID, questions, th, perturbateur, fuelMalus, version, targetDecorID, uniLvlNum, errorMaxFirstStar, errorMaxTotal, rewardType, rewardAmount, rewardGotten));
                         uniLvlNum ++;
                     }
                 }
@@ -680,19 +679,19 @@ public class PartialLevelBuilder : MonoBehaviour
 
             // The walls of a universe are collected once, on its first level. lastChunkEnded stops
             // them from being added again for the later levels of the same universe.
-            if (lastChunkEnded < actualDecor)
+            if (lastChunkEnded < universeID)
             {
                 for (int j = 0; j < wallRows.Count; j++)
                 {
-                    if (wallRows[j]["universeID"].AsInt == actualDecor)
+                    if (wallRows[j]["universeID"].AsInt == universeID)
 					{	
-						SQLiteAPIRow temp = wallRows[j];
+						SQLiteAPIRow wallRow = wallRows[j];
                         // allowUnlockStep is the index of the current level within this build, so
                         // a wall records the position of the level where its step begins.
-                        WallItem tmp = new WallItem(temp["nbStars"].AsInt, allowUnlockStep, ((temp["endStep"].AsInt == 1) ? true : false), temp["version"].AsString, temp["price"].AsInt, temp["rewardType"].AsString, temp["rewardValue"].AsString);
-                        walls.Add(tmp);
-						lastWallItemOfDecor = tmp;
-                        lastChunkEnded = actualDecor;
+                        WallItem wallItem = new WallItem(wallRow["nbStars"].AsInt, allowUnlockStep, ((wallRow["endStep"].AsInt == 1) ? true : false), wallRow["version"].AsString, wallRow["price"].AsInt, wallRow["rewardType"].AsString, wallRow["rewardValue"].AsString);
+                        walls.Add(wallItem);
+						lastWallItemOfDecor = wallItem;
+                        lastChunkEnded = universeID;
                     }
 
                 }
@@ -711,13 +710,13 @@ public class PartialLevelBuilder : MonoBehaviour
         // after the last one seen. It becomes lastWallItemOfDecor.
         for (int i = 0; i < wallRows.Count; i++)
         {
-            if (wallRows[i]["universeID"].AsInt == (actualDecor + 1) && wallRows[i]["endStep"].AsInt == 1)
+            if (wallRows[i]["universeID"].AsInt == (universeID + 1) && wallRows[i]["endStep"].AsInt == 1)
             {
-				SQLiteAPIRow temp = wallRows[i];
-				WallItem tmp = new WallItem(temp["nbStars"].AsInt, allowUnlockStep, ((temp["endStep"].AsInt == 1) ? true : false), temp["version"].AsString, temp["price"].AsInt, temp["rewardType"].AsString, temp["rewardValue"].AsString);
-                walls.Add(tmp);
-				lastWallItemOfDecor = tmp;
-                lastChunkEnded = actualDecor;
+				SQLiteAPIRow wallRow = wallRows[i];
+				WallItem wallItem = new WallItem(wallRow["nbStars"].AsInt, allowUnlockStep, ((wallRow["endStep"].AsInt == 1) ? true : false), wallRow["version"].AsString, wallRow["price"].AsInt, wallRow["rewardType"].AsString, wallRow["rewardValue"].AsString);
+                walls.Add(wallItem);
+				lastWallItemOfDecor = wallItem;
+                lastChunkEnded = universeID;
                 break;
             }
         }
@@ -725,9 +724,9 @@ public class PartialLevelBuilder : MonoBehaviour
         GameStatus.levels = lvls;
         GameStatus.walls = walls;
 
-        foreach (WallItem lvl in walls)
+        foreach (WallItem wall in walls)
         {
-            Debug.LogWarning("Step // nbStars :  " + lvl.nbStars + " // numStep : " + lvl.nbNextLevel + " // Hash : " + lvl.hash);
+            Debug.LogWarning("Step // nbStars :  " + wall.nbStars + " // numStep : " + wall.nbNextLevel + " // Hash : " + wall.hash);
         }
 
 
@@ -841,7 +840,7 @@ public class PartialLevelBuilder : MonoBehaviour
 				{
 					firstWallOfDecor = WallGO;
 					// The first wall of the decor sits half a wall past the starting grid, pulled
-					// back by gridInWallOffset. The level offset on line 817 subtracts the same
+					// back by gridInWallOffset. The level offset below subtracts the same
 					// amount so the levels stay aligned with it.
 					WallGO.transform.localPosition = new Vector3(Mathf.RoundToInt(lastGrid.transform.localPosition.x + offsetOfAWall * 0.5f - gridInWallOffset),
 					                                             0, 
@@ -988,7 +987,7 @@ public class PartialLevelBuilder : MonoBehaviour
             // On the final decor the next band is hidden, and the last grid is extended by one
             // extra level width to close the map. With 3 levels in the step and a width of 258,
             // the grid is 1032 wide.
-            lastGrid.width = (int)(((float)numLevelInStep +1) * offsetBetweenLevels);
+            lastGrid.width = (int)((numLevelInStep +1) * offsetBetweenLevels);
         }
         
 
@@ -1074,8 +1073,6 @@ public class PartialLevelBuilder : MonoBehaviour
 	{
 		Debug.LogError("Cleaning : " + decor.name);
 		int u = 0;
-		Vector3 toto;
-		toto = new Vector3();
 
 		Transform bandeNext = currentDecorInstance.transform.FindChild("BandesNext");
 		bool hasBeenCuted = false;
