@@ -14,11 +14,11 @@ public class EditorUpdateLevel : MonoBehaviour {
 
 		nameSave = name;
 
-		foreach(Transform theme in levelStickers) {
-			if(theme.name == parseName) {
-				GetComponent<UIAnchor>().container = theme.gameObject;
-				GetComponent<UIStretch>().container = theme.gameObject;
-				GetComponent<LevelHandler>().sticker = theme.gameObject;
+		foreach(Transform sticker in levelStickers) {
+			if(sticker.name == parseName) {
+				GetComponent<UIAnchor>().container = sticker.gameObject;
+				GetComponent<UIStretch>().container = sticker.gameObject;
+				GetComponent<LevelHandler>().sticker = sticker.gameObject;
 			}
 		}
 	}

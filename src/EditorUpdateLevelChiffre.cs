@@ -15,15 +15,15 @@ public class EditorUpdateLevelChiffre : MonoBehaviour {
 
 		nameSave = name;
 		
-		foreach(Transform theme in levelStickers) {
-			if(theme.name == parseName) {
+		foreach(Transform sticker in levelStickers) {
+			if(sticker.name == parseName) {
 
-				GetComponent<UIAnchor>().container = theme.gameObject;
+				GetComponent<UIAnchor>().container = sticker.gameObject;
 				// The font size follows the sticker width, e.g. a 120-wide sticker gives size 60.
-				GetComponent<UILabel>().fontSize = theme.GetComponent<UIWidget>().width /2;
+				GetComponent<UILabel>().fontSize = sticker.GetComponent<UIWidget>().width /2;
 				// The label is pulled left by a nineteenth of the sticker width, then pushed right
 				// by a sixth of its own width times offsetWidth.
-				GetComponent<UIAnchor>().pixelOffset.x = -((theme.GetComponent<UIWidget>().width/19f)) + GetComponent<UILabel>().width/6f * offsetWidth;
+				GetComponent<UIAnchor>().pixelOffset.x = -((sticker.GetComponent<UIWidget>().width/19f)) + GetComponent<UILabel>().width/6f * offsetWidth;
 				GetComponent<UILabel>().text = name;
 			
 			}

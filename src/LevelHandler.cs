@@ -341,7 +341,7 @@ public class LevelHandler : MonoBehaviour {
 					gameNav.MakeUpDataPregame(GameStatus.levelHandlers[level.idInDecor], 0);
 				}
 
-				GameObject UIPopup = GameObject.FindGameObjectWithTag( "UIPopup" ) as GameObject;
+				GameObject UIPopup = GameObject.FindGameObjectWithTag( "UIPopup" );
 				PopupHandler popupHandler =  UIPopup.GetComponent<PopupHandler>();
 				// From level 4 on, offline-login players online see the login popup on first open,
 				// then on every fifth open; the counter resets to 0 when it shows.

@@ -224,8 +224,8 @@ public class Wall : MonoBehaviour
     {
         // The popup and panel are switched on for a moment so the retry button can be found, then
         // put back as they were.
-        bool bool1Buffer = alertCoinPopupHandler.gameObject.activeSelf;
-        bool bool2Buffer = panelFriendRequestAlready.gameObject.activeSelf;
+        bool popupWasActive = alertCoinPopupHandler.gameObject.activeSelf;
+        bool panelWasActive = panelFriendRequestAlready.gameObject.activeSelf;
 
         alertCoinPopupHandler.gameObject.SetActive(true);
         panelFriendRequestAlready.gameObject.SetActive(true);
@@ -235,8 +235,8 @@ public class Wall : MonoBehaviour
         // Removes any earlier retry handler so one tap does not start two invites.
         CleanCallBack();
 
-        alertCoinPopupHandler.gameObject.SetActive(bool1Buffer);
-        panelFriendRequestAlready.gameObject.SetActive(bool2Buffer);
+        alertCoinPopupHandler.gameObject.SetActive(popupWasActive);
+        panelFriendRequestAlready.gameObject.SetActive(panelWasActive);
 
         FacebookActions.instance.FBInvitWithCallback(FacebookActions.INVITATION_TYPE.STEP_UNLOCK, ClickUnlockInvitCallback);
     }
