@@ -158,10 +158,10 @@ public class HUDMajValue : MonoBehaviour
 				// The label must currently read "current/max" with an optional L. For example,
 				// "40/60L" gives 40 and 60. Prefix or suffix text, or a missing slash, makes the
 				// parse or the index throw.
-				string text = this.label.text.Replace("L", string.Empty);
-				string[] array = text.Split('/');
-				this.currentFuel = int.Parse(array[0]);
-				this.maxFuel = int.Parse(array[1]);
+				string fuelText = this.label.text.Replace("L", string.Empty);
+				string[] fuelParts = fuelText.Split('/');
+				this.currentFuel = int.Parse(fuelParts[0]);
+				this.maxFuel = int.Parse(fuelParts[1]);
 				// Both tweens last 2 seconds. Only the max-fuel callback writes the label, and it
 				// uses whatever currentFuel the other tween last set.
 				iTween.ValueTo(base.gameObject, iTween.Hash("from", this.currentFuel, "to", GameStatus.fuel, "time", 2f, "onupdate", "UpdateCurrentFuelTween"));
@@ -231,10 +231,10 @@ public class HUDMajValue : MonoBehaviour
 					// Without packSize, the pack name is read from an ancestor: four levels up
 					// here, three for the other pack parts, and two for gold descriptions. Moving
 					// the label in the hierarchy changes which name is read.
-					string text = (!(this.packSize != string.Empty)) ? this.label.transform.parent.parent.parent.parent.name : this.packSize;
+					string packName = (!(this.packSize != string.Empty)) ? this.label.transform.parent.parent.parent.parent.name : this.packSize;
 					// The four pack names map to indexes 0 to 3, so the list needs four items. Any
 					// other name leaves the label unchanged.
-					switch (text)
+					switch (packName)
 					{
 					case "SmallPack":
 						this.label.text = this.prefix + this.shopHandler.listFuelItems[0].price.ToString() + this.sufix;
@@ -254,8 +254,8 @@ public class HUDMajValue : MonoBehaviour
 			case HUDMajValue.HUDPART.fuelPackAmount:
 				if (GameStatus.shop.listFuelItems.Count > 0)
 				{
-					string text3 = (!(this.packSize != string.Empty)) ? this.label.transform.parent.parent.parent.name : this.packSize;
-					switch (text3)
+					string packName = (!(this.packSize != string.Empty)) ? this.label.transform.parent.parent.parent.name : this.packSize;
+					switch (packName)
 					{
 					case "SmallPack":
 						if (this.shopHandler.listFuelItems[0].label != null)
@@ -287,8 +287,8 @@ public class HUDMajValue : MonoBehaviour
 			case HUDMajValue.HUDPART.fuelPackSimpleAmount:
 				if (GameStatus.shop.listFuelItems.Count > 0)
 				{
-					string text5 = (!(this.packSize != string.Empty)) ? this.label.transform.parent.parent.parent.name : this.packSize;
-					switch (text5)
+					string packName = (!(this.packSize != string.Empty)) ? this.label.transform.parent.parent.parent.name : this.packSize;
+					switch (packName)
 					{
 					case "SmallPack":
 						this.label.text = this.prefix + this.shopHandler.listFuelItems[0].capacityBonus.ToString() + "L + LE PLEIN " + this.sufix;
@@ -308,8 +308,8 @@ public class HUDMajValue : MonoBehaviour
 			case HUDMajValue.HUDPART.goldPackValue:
 				if (GameStatus.shop.listGoldItems.Count > 0)
 				{
-					string text7 = (!(this.packSize != string.Empty)) ? this.label.transform.parent.parent.parent.name : this.packSize;
-					switch (text7)
+					string packName = (!(this.packSize != string.Empty)) ? this.label.transform.parent.parent.parent.name : this.packSize;
+					switch (packName)
 					{
 					case "SmallPack":
 						if (this.shopHandler.listGoldItems[0].itemGold != null)
@@ -341,8 +341,8 @@ public class HUDMajValue : MonoBehaviour
 			case HUDMajValue.HUDPART.goldPackAmount:
 				if (GameStatus.shop.listGoldItems.Count > 0)
 				{
-					string text9 = (!(this.packSize != string.Empty)) ? this.label.transform.parent.parent.parent.name : this.packSize;
-					switch (text9)
+					string packName = (!(this.packSize != string.Empty)) ? this.label.transform.parent.parent.parent.name : this.packSize;
+					switch (packName)
 					{
 					case "SmallPack":
 						if (this.shopHandler.listGoldItems[0].itemGold != null)
@@ -374,8 +374,8 @@ public class HUDMajValue : MonoBehaviour
 			case HUDMajValue.HUDPART.fuelPackDescription:
 				if (GameStatus.shop.listFuelItems.Count > 0)
 				{
-					string text11 = (!(this.packSize != string.Empty)) ? this.label.transform.parent.parent.parent.name : this.packSize;
-					switch (text11)
+					string packName = (!(this.packSize != string.Empty)) ? this.label.transform.parent.parent.parent.name : this.packSize;
+					switch (packName)
 					{
 					case "SmallPack":
 						if (this.shopHandler.listFuelItems[0].description != null)
@@ -407,8 +407,8 @@ public class HUDMajValue : MonoBehaviour
 			case HUDMajValue.HUDPART.goldPackDescription:
 				if (GameStatus.shop.listGoldItems.Count > 0)
 				{
-					string text13 = (!(this.packSize != string.Empty)) ? this.label.transform.parent.parent.name : this.packSize;
-					switch (text13)
+					string packName = (!(this.packSize != string.Empty)) ? this.label.transform.parent.parent.name : this.packSize;
+					switch (packName)
 					{
 					case "SmallPack":
 						if (this.shopHandler.listGoldItems[0].itemGold != null)
@@ -503,9 +503,9 @@ public class HUDMajValue : MonoBehaviour
 	public static string ParseDoubleToTimer(double secondsRemaining)
 	{
 		TimeSpan timeSpan = TimeSpan.FromSeconds(secondsRemaining);
-		string text = timeSpan.Minutes.ToString("00");
-		string text2 = timeSpan.Seconds.ToString("00");
-		return text + " : " + text2;
+		string minutes = timeSpan.Minutes.ToString("00");
+		string seconds = timeSpan.Seconds.ToString("00");
+		return minutes + " : " + seconds;
 	}
 
 	/// <summary>
@@ -516,15 +516,15 @@ public class HUDMajValue : MonoBehaviour
 	{
 		if (optionalGO != null)
 		{
-			foreach (HUDMajValue hudmajValue in optionalGO)
+			foreach (HUDMajValue hudValue in optionalGO)
 			{
-				hudmajValue.UpdatePrice();
+				hudValue.UpdatePrice();
 			}
 		}
-		HUDMajValue[] array = UnityEngine.Object.FindObjectsOfType<HUDMajValue>();
-		for (int j = 0; j < array.Length; j++)
+		HUDMajValue[] hudValues = UnityEngine.Object.FindObjectsOfType<HUDMajValue>();
+		for (int j = 0; j < hudValues.Length; j++)
 		{
-			array[j].UpdateTxt();
+			hudValues[j].UpdateTxt();
 		}
 	}
 
@@ -542,10 +542,10 @@ public class HUDMajValue : MonoBehaviour
 			}
 		}
 		Debug.LogError("$$$ UPDATE PRICES $$$");
-		HUDMajValue[] array = UnityEngine.Object.FindObjectsOfType<HUDMajValue>();
-		for (int j = 0; j < array.Length; j++)
+		HUDMajValue[] hudValues = UnityEngine.Object.FindObjectsOfType<HUDMajValue>();
+		for (int j = 0; j < hudValues.Length; j++)
 		{
-			array[j].UpdatePrice();
+			hudValues[j].UpdatePrice();
 		}
 	}
 }
