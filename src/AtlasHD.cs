@@ -24,15 +24,15 @@ public class AtlasHD : MonoBehaviour
 			BetterList<string> listOfSprites = this.sdAtlas.GetListOfSprites();
 			for (int i = 0; i < listOfSprites.size; i++)
 			{
-				string str = listOfSprites[i];
-				if (this.hdAtlas.GetSprite(str) != null)
+				string spriteName = listOfSprites[i];
+				if (this.hdAtlas.GetSprite(spriteName) != null)
 				{
 					// Each HD border is twice its SD value, e.g. 5 becomes 10, and 0 stays 0. A
 					// border of exactly 1 stays 1. Negative SD borders are set to 1.
-					this.hdAtlas.GetSprite(str).borderBottom = (this.sdAtlas.GetSprite(str).borderBottom > 1 || this.sdAtlas.GetSprite(str).borderBottom == 0 ? this.sdAtlas.GetSprite(str).borderBottom * 2 : 1);
-					this.hdAtlas.GetSprite(str).borderTop = (this.sdAtlas.GetSprite(str).borderTop > 1 || this.sdAtlas.GetSprite(str).borderTop == 0 ? this.sdAtlas.GetSprite(str).borderTop * 2 : 1);
-					this.hdAtlas.GetSprite(str).borderLeft = (this.sdAtlas.GetSprite(str).borderLeft > 1 || this.sdAtlas.GetSprite(str).borderLeft == 0 ? this.sdAtlas.GetSprite(str).borderLeft * 2 : 1);
-					this.hdAtlas.GetSprite(str).borderRight = (this.sdAtlas.GetSprite(str).borderRight > 1 || this.sdAtlas.GetSprite(str).borderRight == 0 ? this.sdAtlas.GetSprite(str).borderRight * 2 : 1);
+					this.hdAtlas.GetSprite(spriteName).borderBottom = (this.sdAtlas.GetSprite(spriteName).borderBottom > 1 || this.sdAtlas.GetSprite(spriteName).borderBottom == 0 ? this.sdAtlas.GetSprite(spriteName).borderBottom * 2 : 1);
+					this.hdAtlas.GetSprite(spriteName).borderTop = (this.sdAtlas.GetSprite(spriteName).borderTop > 1 || this.sdAtlas.GetSprite(spriteName).borderTop == 0 ? this.sdAtlas.GetSprite(spriteName).borderTop * 2 : 1);
+					this.hdAtlas.GetSprite(spriteName).borderLeft = (this.sdAtlas.GetSprite(spriteName).borderLeft > 1 || this.sdAtlas.GetSprite(spriteName).borderLeft == 0 ? this.sdAtlas.GetSprite(spriteName).borderLeft * 2 : 1);
+					this.hdAtlas.GetSprite(spriteName).borderRight = (this.sdAtlas.GetSprite(spriteName).borderRight > 1 || this.sdAtlas.GetSprite(spriteName).borderRight == 0 ? this.sdAtlas.GetSprite(spriteName).borderRight * 2 : 1);
 				}
 			}
 		}

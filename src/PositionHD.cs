@@ -18,24 +18,24 @@ public class PositionHD : MonoBehaviour
 	{
 		if (AMTools.isHD)
 		{
-			Vector3 vector3 = base.transform.localPosition;
+			Vector3 position = base.transform.localPosition;
 			if (this.side == PositionHD.Side.Both)
 			{
-				vector3 = vector3 * 2f;
+				position = position * 2f;
 			}
 			else if (this.side == PositionHD.Side.Horizontal)
 			{
-				vector3.x = vector3.x * 2f;
+				position.x = position.x * 2f;
 			}
 			else if (this.side == PositionHD.Side.Vertical)
 			{
-				vector3.y = vector3.y * 2f;
+				position.y = position.y * 2f;
 			}
 			else
 			{
-				vector3 = this.customHdPos;
+				position = this.customHdPos;
 			}
-			base.transform.localPosition = vector3;
+			base.transform.localPosition = position;
 		}
 	}
 

@@ -36,18 +36,18 @@ public class RootResizer : MonoBehaviour
 	private void Recalculate()
 	{
 		this.recalculateNow = false;
-		UIRoot component = base.GetComponent<UIRoot>();
+		UIRoot root = base.GetComponent<UIRoot>();
 		if (this.activated)
 		{
-			component.scalingStyle = UIRoot.Scaling.Constrained;
+			root.scalingStyle = UIRoot.Scaling.Constrained;
 			if (!AMTools.isHD)
 			{
 				// Constrained scaling to 665, or 1330 on HD.
-				component.manualHeight = this.baseHeight;
+				root.manualHeight = this.baseHeight;
 			}
 			else
 			{
-				component.manualHeight = this.baseHeight * 2;
+				root.manualHeight = this.baseHeight * 2;
 			}
 			// On aspect 1.5 or less the square-screen height replaces the base height. When not
 			// activated, only this SD height is set, even on HD.
@@ -55,17 +55,17 @@ public class RootResizer : MonoBehaviour
 			{
 				if (!AMTools.isHD)
 				{
-					component.manualHeight = this.squareScreenHeight;
+					root.manualHeight = this.squareScreenHeight;
 				}
 				else
 				{
-					component.manualHeight = this.squareScreenHeight * 2;
+					root.manualHeight = this.squareScreenHeight * 2;
 				}
 			}
 		}
 		else if (this.calculateSquareScreenEffect && base.GetComponentInChildren<Camera>().aspect <= 1.5f)
 		{
-			component.manualHeight = this.squareScreenHeight;
+			root.manualHeight = this.squareScreenHeight;
 		}
 	}
 }

@@ -13,20 +13,20 @@ public class SlicedHD : MonoBehaviour
 	{
 		if (AMTools.isHD)
 		{
-			UISprite component = base.GetComponent<UISprite>();
+			UISprite sprite = base.GetComponent<UISprite>();
 			// Any value except Both and Horizontal doubles only the height.
 			if (this.side == SlicedHD.Side.Both)
 			{
-				component.width = component.width * 2;
-				component.height = component.height * 2;
+				sprite.width = sprite.width * 2;
+				sprite.height = sprite.height * 2;
 			}
 			else if (this.side == SlicedHD.Side.Horizontal)
 			{
-				component.width = component.width * 2;
+				sprite.width = sprite.width * 2;
 			}
 			else
 			{
-				component.height = component.height * 2;
+				sprite.height = sprite.height * 2;
 			}
 		}
 	}

@@ -11,10 +11,10 @@ public class TableHD : MonoBehaviour
 	{
 		if (AMTools.isHD)
 		{
-			UITable component = base.GetComponent<UITable>();
+			UITable table = base.GetComponent<UITable>();
 			// Reposition is called straight away so children take the doubled padding.
-			component.padding = component.padding * 2f;
-			component.Reposition();
+			table.padding = table.padding * 2f;
+			table.Reposition();
 		}
 	}
 }
