@@ -25,7 +25,7 @@ public class AnchorHD : MonoBehaviour
 		{
 			this.RepositionNow();
 			AnchorHD[] anchorHDArray = this.anchorsDependant;
-			for (int i = 0; i < (int)anchorHDArray.Length; i++)
+			for (int i = 0; i < anchorHDArray.Length; i++)
 			{
 				AnchorHD anchorHD = anchorHDArray[i];
 				if (anchorHD.children)

@@ -35,8 +35,8 @@ public class HDAtlasSwitcher : MonoBehaviour
 				this.sprite.width = this.sprite.width * 2;
 				this.sprite.height = this.sprite.height * 2;
 			}
-			this.sprite.width = Mathf.RoundToInt((float)((float)this.sprite.width * this.ratio));
-			this.sprite.height = Mathf.RoundToInt((float)((float)this.sprite.height * this.ratio));
+			this.sprite.width = Mathf.RoundToInt(this.sprite.width * this.ratio);
+			this.sprite.height = Mathf.RoundToInt(this.sprite.height * this.ratio);
 			// Scale is set to gameObjectScale, not multiplied, so any earlier scale is replaced.
 			base.transform.localScale = new Vector3(this.gameObjectScale, this.gameObjectScale, this.gameObjectScale);
 		}

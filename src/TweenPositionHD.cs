@@ -21,7 +21,7 @@ public class TweenPositionHD : MonoBehaviour
 		if (AMTools.isHD)
 		{
 			this.tweens = base.GetComponents<TweenPosition>();
-			for (int i = 0; i < (int)this.tweens.Length; i++)
+			for (int i = 0; i < this.tweens.Length; i++)
 			{
 				this.tween = this.tweens[i];
 				// Every TweenPosition on the object is doubled, e.g. from (0, -100) to (0, -200).
