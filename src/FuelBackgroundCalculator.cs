@@ -54,7 +54,7 @@ public class FuelBackgroundCalculator : MonoBehaviour {
 		float time = (float)par [1];
 		GameStatus.fuelReplenishTimer = secondsRemaining;
 		TimeSpan timespan = TimeSpan.FromSeconds (secondsRemaining);
-		minuteText = Mathf.Clamp((float)timespan.Minutes, 0f, addingInterval).ToString ("00");
+		minuteText = Mathf.Clamp(timespan.Minutes, 0f, addingInterval).ToString ("00");
 		secondText = Mathf.Clamp(timespan.Seconds, 0, 60).ToString ("00");
 		timeLeftLabel.text = minuteText + " : " + secondText;
 		
@@ -84,7 +84,7 @@ public class FuelBackgroundCalculator : MonoBehaviour {
 		if (diffInMn / addingInterval >= 1) {
 			int newValue = GameStatus.fuel;
 			if (!GameStatus.isFuelFull) {
-				int totalWinFuel = ((int)Math.Truncate (Convert.ToDouble (diffInMn / addingInterval))) * addingFuel;
+				int totalWinFuel = ((int)Math.Truncate (diffInMn / addingInterval)) * addingFuel;
                 Debug.LogError("Gain : " + totalWinFuel);
                 newValue += totalWinFuel;
 
@@ -104,17 +104,17 @@ public class FuelBackgroundCalculator : MonoBehaviour {
 					new SQLiteAPIData("fuel", newValue)
 				},"1");
 
-                SQLiteAPIData test1 = new SQLiteAPIData("type", "time_earning");
-                SQLiteAPIData test2 = new SQLiteAPIData("value", totalWinFuel);
-                SQLiteAPIData test3 = new SQLiteAPIData("timestamp", DateTime.Now.ToUniversalTime().ToString("yyyy-M-d HH:mm:ss"));
-                SQLiteAPIData test4 = new SQLiteAPIData("sended", "false");
+                SQLiteAPIData typeData = new SQLiteAPIData("type", "time_earning");
+                SQLiteAPIData valueData = new SQLiteAPIData("value", totalWinFuel);
+                SQLiteAPIData timestampData = new SQLiteAPIData("timestamp", DateTime.Now.ToUniversalTime().ToString("yyyy-M-d HH:mm:ss"));
+                SQLiteAPIData sendedData = new SQLiteAPIData("sended", "false");
 
 
                 List<SQLiteAPIData> list = new List<SQLiteAPIData>();
-                list.Add(test1);
-                list.Add(test2);
-                list.Add(test3);
-                list.Add(test4);
+                list.Add(typeData);
+                list.Add(valueData);
+                list.Add(timestampData);
+                list.Add(sendedData);
 
                 lastRequest = list;
 				if (SQ.API.Infos.internetReachable) {

@@ -72,10 +72,10 @@ public class FuelFillByVideo : MonoBehaviour
 		JustSawVideo = true;
 
 		// Grants at most 3 fuel and never past the cap: fuel 8 of max 10 gives 2, fuel 10 gives 0.
-		int se = Mathf.Min(3,GameStatus.maxFuel-GameStatus.fuel);
-		FuelHandler.SetFuel (GameStatus.fuel + se, true);
+		int fuelGain = Mathf.Min(3,GameStatus.maxFuel-GameStatus.fuel);
+		FuelHandler.SetFuel (GameStatus.fuel + fuelGain, true);
 
-		SQ.API.USER.ReplenishFuelVIDEO(DateTime.UtcNow.ToString("yyyy-M-d HH:mm:ss"),se);		
+		SQ.API.USER.ReplenishFuelVIDEO(DateTime.UtcNow.ToString("yyyy-M-d HH:mm:ss"),fuelGain);		
 	}
 
 	void OnVideoFailCallback()

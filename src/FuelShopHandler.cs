@@ -27,7 +27,7 @@ public class FuelShopHandler : MonoBehaviour
 		quantities.Add(FuelShopProperty.FuelShopQuantity.SuperBig, 400);
 
 
-		List<SQLiteAPIRow> list = DatabaseHandler.database.SelectAllFromTable("Transactions", "type = 'fuel'", -1);
+		List<SQLiteAPIRow> fuelTransactions = DatabaseHandler.database.SelectAllFromTable("Transactions", "type = 'fuel'", -1);
 	}
 
 	public void BuyFuel(FuelShopProperty.FuelShopQuantity quantity)

@@ -13,10 +13,10 @@ public class LowFuelAd : MonoBehaviour {
 			AD2Play.OnErrorOccured += PubFailCallBack;
 			
 			
-			Camera[] cs = Camera.allCameras;
-			for(int i = 0; i < cs.Length;i++){
+			Camera[] cameras = Camera.allCameras;
+			for(int i = 0; i < cameras.Length;i++){
 				// Assumes every camera has a UICamera component, otherwise this throws.
-				cs[i].GetComponent<UICamera>().enabled = false;
+				cameras[i].GetComponent<UICamera>().enabled = false;
 			}
 			AudioListener.volume = 0;
 			if(!Xitti.IsTablet()){
@@ -32,9 +32,9 @@ public class LowFuelAd : MonoBehaviour {
 	
 	void PubSuccedCallBack(){
 		AudioListener.volume = 1;
-		Camera[] cs = Camera.allCameras;
-		for(int i = 0; i < cs.Length;i++){
-			cs[i].GetComponent<UICamera>().enabled = true;
+		Camera[] cameras = Camera.allCameras;
+		for(int i = 0; i < cameras.Length;i++){
+			cameras[i].GetComponent<UICamera>().enabled = true;
 		}
 		AD2Play.OnAdClosed -= PubSuccedCallBack;
 		AD2Play.OnErrorOccured -= PubFailCallBack;
@@ -48,9 +48,9 @@ public class LowFuelAd : MonoBehaviour {
 		
 		Debug.LogError(errorCode + " : " + error);
 		
-		Camera[] cs = Camera.allCameras;
-		for(int i = 0; i < cs.Length;i++){
-			cs[i].GetComponent<UICamera>().enabled = true;
+		Camera[] cameras = Camera.allCameras;
+		for(int i = 0; i < cameras.Length;i++){
+			cameras[i].GetComponent<UICamera>().enabled = true;
 		}
 		
 		Chartboost.didDisplayInterstitial += DidDisplayInterstitial;
