@@ -47,17 +47,17 @@ public class SVGImporterCS : MonoBehaviour
 		Debug.Log("SVG Loaded");
 
 		//======================================================== handle line breaks for .net
-		string labelText = asset.text;
+		string svgText = asset.text;
 		// Turns line breaks into spaces and strips tabs so each tag sits on one line, its words and
 		// points still apart. Each doubled-space pass halves a run, so runs of up to four spaces end as one.
-		labelText = labelText.Replace(" \n"," ");
-		labelText = labelText.Replace("\n"," ");
-		labelText = labelText.Replace("\t",string.Empty);
-		labelText = labelText.Replace("  "," ");
-		labelText = labelText.Replace("  "," ");
+		svgText = svgText.Replace(" \n"," ");
+		svgText = svgText.Replace("\n"," ");
+		svgText = svgText.Replace("\t",string.Empty);
+		svgText = svgText.Replace("  "," ");
+		svgText = svgText.Replace("  "," ");
 
 		//======================================================== find shapes
-		string[] tempSplitted = labelText.Split('<');
+		string[] tempSplitted = svgText.Split('<');
 
 		//======================================================== capture shapes in loop
 		for(int i=0; i<(tempSplitted.Length-1);i++){
@@ -378,7 +378,7 @@ public class SVGImporterCS : MonoBehaviour
 			p[0] = new Vector2( tran1*rx + tran3*ry + tran5, tran2*rx + tran4*ry + tran6);
 			p[1] = new Vector2( tran1*rx + tran3*(ry + temph) + tran5, tran2*rx + tran4*(ry + temph) + tran6);
 			p[2] = new Vector2( tran1*(rx + tempw) + tran3*(ry + temph) + tran5, tran2*(rx + tempw) + tran4*(ry + temph) + tran6);
-			p[3] = (Vector2)new Vector3( tran1*(rx + tempw) + tran3*(ry) + tran5, tran2*(rx + tempw) + tran4*ry + tran6);
+			p[3] = new Vector2( tran1*(rx + tempw) + tran3*(ry) + tran5, tran2*(rx + tempw) + tran4*ry + tran6);
 
 		}
 
@@ -622,9 +622,7 @@ public class SVGImporterCS : MonoBehaviour
 			}
 		}
 
-		Vector2[] varray2 = varraynew.ToArray ();
-
-		return varray2;
+		return varraynew.ToArray ();
 	}
 
 	/// <summary>
@@ -645,8 +643,7 @@ public class SVGImporterCS : MonoBehaviour
 			b = f*(1f-t)+g*t;
 			ArrayV.Add(b);
 		}
-		Vector2[] varray = ArrayV.ToArray ();
-		return varray;
+		return ArrayV.ToArray ();
 	}
 
 }
