@@ -40,14 +40,14 @@ public class UIViewport : MonoBehaviour
             Rect rect = new Rect(tl.x / Screen.width, br.y / Screen.height, (br.x - tl.x) / Screen.width, (tl.y - br.y) / Screen.height);
             // fullSize applies when the area spans the full screen height. A height of 0.6 with
             // fullSize 1 gives 0.6.
-            float val = fullSize * rect.height;
+            float size = fullSize * rect.height;
 
             // The camera is written only when a value changes, since this runs every frame.
             if (rect != mCam.rect)
                 mCam.rect = rect;
 
-            if (mCam.orthographicSize != val)
-                mCam.orthographicSize = val;
+            if (mCam.orthographicSize != size)
+                mCam.orthographicSize = size;
         }
     }
 }
