@@ -67,12 +67,12 @@ public static class AudioController
             NGUITools.PlaySound(clip);
     }
 
-    public static void PlayEffect(AudioSource clip)
+    public static void PlayEffect(AudioSource source)
     {
         if (effectEnabled)
         {
-            clip.volume = 1;
-            clip.Play();
+            source.volume = 1;
+            source.Play();
         }
     }
 
@@ -89,19 +89,19 @@ public static class AudioController
             iTween.AudioTo(target, iTween.Hash("audiosource", source, "volume", 1, "easetype", iTween.EaseType.linear, "time", time, "delay", delay));
     }
 
-    public static void RegisterMusic(AudioSource clip)
+    public static void RegisterMusic(AudioSource source)
     {
-        if (!musiques.Contains(clip))
+        if (!musiques.Contains(source))
         {
-            Debug.Log("Registering in AudioController : " + clip.name);
-            musiques.Add(clip);
+            Debug.Log("Registering in AudioController : " + source.name);
+            musiques.Add(source);
             // Applies the current mute state to the newly added source at once, so it does not
             // start at its default volume.
             ActiveMusics(musicsEnabled);
         }
         else
         {
-            Debug.Log(clip.name + " Already registered in AudioController");
+            Debug.Log(source.name + " Already registered in AudioController");
         }
     }
 

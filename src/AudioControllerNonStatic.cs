@@ -26,8 +26,8 @@ public class AudioControllerNonStatic : MonoBehaviour
             AudioController.PlayEffect(clip);
 		}
 
-		public void PlayEffect (AudioSource clip)
+		public void PlayEffect (AudioSource source)
 		{
-            AudioController.PlayEffect(clip);
+            AudioController.PlayEffect(source);
 		}
 }
