@@ -33,11 +33,11 @@ public class GoldHandler : MonoBehaviour {
 		
 		//OFFLINE
 		SQLiteAPI database = DatabaseHandler.database;
-		var selectArgs = new List<SQLiteAPIData>();
-		selectArgs.Add(new SQLiteAPIData("gold", GameStatus.gold));
+		var updateValues = new List<SQLiteAPIData>();
+		updateValues.Add(new SQLiteAPIData("gold", GameStatus.gold));
 		
 		// The where clause "1" matches every row, so every player row gets the same gold.
-		database.UpdateTable("Players", selectArgs, "1");
+		database.UpdateTable("Players", updateValues, "1");
 
 		Debug.LogError("Loose " + amount + " Gold(s) -> " + GameStatus.gold);
 
@@ -53,10 +53,10 @@ public class GoldHandler : MonoBehaviour {
 
 		//OFFLINE
 		SQLiteAPI database = DatabaseHandler.database;
-		var selectArgs = new List<SQLiteAPIData>();
-		selectArgs.Add(new SQLiteAPIData("gold", GameStatus.gold));
+		var updateValues = new List<SQLiteAPIData>();
+		updateValues.Add(new SQLiteAPIData("gold", GameStatus.gold));
 		
-		database.UpdateTable("Players", selectArgs, "1");
+		database.UpdateTable("Players", updateValues, "1");
 		
 		// UTC time, with month and day unpadded, for example 2 as 2 and 5 as 5.
 		string dateTime = System.DateTime.Now.ToUniversalTime().ToString("yyyy-M-d HH:mm:ss");
@@ -77,10 +77,10 @@ public class GoldHandler : MonoBehaviour {
 		
 		//OFFLINE
 		SQLiteAPI database = DatabaseHandler.database;
-		var selectArgs = new List<SQLiteAPIData>();
-		selectArgs.Add(new SQLiteAPIData("gold", gold));
+		var updateValues = new List<SQLiteAPIData>();
+		updateValues.Add(new SQLiteAPIData("gold", gold));
 		
-		database.UpdateTable("Players", selectArgs, "1");
+		database.UpdateTable("Players", updateValues, "1");
 
 		HUDMajValue.UpdateTxtAll();
 	}
@@ -92,10 +92,10 @@ public class GoldHandler : MonoBehaviour {
 
 		//OFFLINE
 		SQLiteAPI database = DatabaseHandler.database;
-		var selectArgs = new List<SQLiteAPIData>();
-		selectArgs.Add(new SQLiteAPIData("gold", gold));
+		var updateValues = new List<SQLiteAPIData>();
+		updateValues.Add(new SQLiteAPIData("gold", gold));
 		
-		database.UpdateTable("Players", selectArgs, "1");
+		database.UpdateTable("Players", updateValues, "1");
 
 		HUDMajValue.UpdateTxtAll();
 	}
