@@ -10,10 +10,6 @@ public class AnchorHD : MonoBehaviour
 
 	public AnchorHD.Side side;
 
-	public AnchorHD()
-	{
-	}
-
 	/// <summary>
 	/// Only top-level anchors start the doubling. A dependant flagged children is doubled once
 	/// through its parent and skips its own Awake, so it is not doubled twice.

@@ -9,10 +9,6 @@ public class AtlasHD : MonoBehaviour
 
 	public bool RecalculateNow;
 
-	public AtlasHD()
-	{
-	}
-
 	private void OnEnable()
 	{
 		Debug.Log("Enabling AtlasHD");

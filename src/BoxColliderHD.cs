@@ -4,10 +4,6 @@ public class BoxColliderHD : MonoBehaviour
 {
 	private BoxCollider myCollider;
 
-	public BoxColliderHD()
-	{
-	}
-
 	private void Awake()
 	{
 		if (AMTools.isHD)

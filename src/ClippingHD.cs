@@ -4,10 +4,6 @@ public class ClippingHD : MonoBehaviour
 {
 	private UIPanel panel;
 
-	public ClippingHD()
-	{
-	}
-
 	private void Awake()
 	{
 		if (AMTools.isHD)

@@ -12,10 +12,6 @@ public class CustomToggle : MonoBehaviour
 
 	private bool forced;
 
-	public CustomToggle()
-	{
-	}
-
 	public bool isON
 	{
 		get

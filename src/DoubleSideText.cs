@@ -20,9 +20,6 @@ public class DoubleSideText : MonoBehaviour {
 	bool rdy = true;
 	Quaternion baseRotation = Quaternion.identity;
 
-	public DoubleSideText(){
-	}
-
 	void OnEnable () {
 		transform.localRotation = baseRotation;
 		backText.text = string.Empty;

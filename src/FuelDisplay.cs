@@ -2,8 +2,6 @@ using UnityEngine;
 
 public class FuelDisplay : MonoBehaviour {
 	UILabel label;
-	public FuelDisplay(){
-	}
 	void OnEnable () {
 		label = GetComponent<UILabel>();
 	}

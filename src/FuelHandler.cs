@@ -12,8 +12,6 @@ public class FuelHandler : MonoBehaviour {
 	float deltaRotation = 180;
 	bool updatePointer;
 
-	public FuelHandler(){
-	}
 	void OnEnable () {
 		fuel = (int)DatabaseHandler.database.SelectItemFromTable ("Players", "fuel", "oid = (select max(oid) from Players)", 1) [0].FindData ("fuel").dataValue;
 		// Fuel is clamped to 0–75 before scaling, so the needle covers at most 180 degrees. For

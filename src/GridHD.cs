@@ -4,10 +4,6 @@ public class GridHD : MonoBehaviour
 {
 	private UIGrid grid;
 
-	public GridHD()
-	{
-	}
-
 	private void Awake()
 	{
 		if (AMTools.isHD)

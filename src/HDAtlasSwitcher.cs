@@ -12,10 +12,6 @@ public class HDAtlasSwitcher : MonoBehaviour
 
 	public string atlasContenerName = "AtlasSwitcher";
 
-	public HDAtlasSwitcher()
-	{
-	}
-
 	private void Awake()
 	{
 		// The HD atlas is found by object name; a missing object makes Find return null and the

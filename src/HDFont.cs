@@ -8,10 +8,6 @@ public class HDFont : MonoBehaviour
 
 	private UILabel label;
 
-	public HDFont()
-	{
-	}
-
 	private void Awake()
 	{
 		this.label = base.GetComponent<UILabel>();

@@ -2,8 +2,4 @@ using UnityEngine;
 
 public class MenuNavigation : MonoBehaviour
 {
-
-	public MenuNavigation()
-	{
-	}
 }

@@ -6,10 +6,6 @@ public class PositionHD : MonoBehaviour
 
 	public Vector3 customHdPos;
 
-	public PositionHD()
-	{
-	}
-
 	/// <summary>
 	/// Custom replaces the whole position with customHdPos instead of scaling it.
 	/// </summary>

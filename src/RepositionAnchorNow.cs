@@ -12,10 +12,6 @@ public class RepositionAnchorNow : MonoBehaviour
 
 	public bool destroyAfterUse;
 
-	public RepositionAnchorNow()
-	{
-	}
-
 	/// <summary>
 	/// Any other waitFor value never repositions.
 	/// </summary>

@@ -12,10 +12,6 @@ public class RootResizer : MonoBehaviour
 
 	public bool activated = true;
 
-	public RootResizer()
-	{
-	}
-
 	private void Awake()
 	{
 		this.Recalculate();

@@ -6,10 +6,6 @@ public class ScaleHD : MonoBehaviour
 
 	public Vector3 customScale = Vector3.zero;
 
-	public ScaleHD()
-	{
-	}
-
 	private void Awake()
 	{
 		// customScale replaces the scale outright, and its default zero would hide the object.

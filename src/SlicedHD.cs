@@ -4,10 +4,6 @@ public class SlicedHD : MonoBehaviour
 {
 	public SlicedHD.Side side;
 
-	public SlicedHD()
-	{
-	}
-
 	private void Awake()
 	{
 		if (AMTools.isHD)

@@ -4,10 +4,6 @@ public class StretchHD : MonoBehaviour
 {
 	private UIStretch stretch;
 
-	public StretchHD()
-	{
-	}
-
 	private void Awake()
 	{
 		if (AMTools.isHD)

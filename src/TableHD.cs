@@ -2,10 +2,6 @@ using UnityEngine;
 
 public class TableHD : MonoBehaviour
 {
-	public TableHD()
-	{
-	}
-
 	private void Awake()
 	{
 		if (AMTools.isHD)

@@ -6,10 +6,6 @@ public class TweenPositionHD : MonoBehaviour
 
 	private TweenPosition tween;
 
-	public TweenPositionHD()
-	{
-	}
-
 	private void Awake()
 	{
 		this.Do();

@@ -8,10 +8,6 @@ public class TweenSizeHD : MonoBehaviour
 
 	private TweenHeight tweenHeight;
 
-	public TweenSizeHD()
-	{
-	}
-
 	private void Awake()
 	{
 		if (AMTools.isHD)

@@ -4,10 +4,6 @@ public class WidgetHD : MonoBehaviour
 {
 	private UIWidget widget;
 
-	public WidgetHD()
-	{
-	}
-
 	private void Awake()
 	{
 		if (AMTools.isHD)
