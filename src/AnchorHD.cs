@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public class AnchorHD : MonoBehaviour
@@ -11,10 +10,6 @@ public class AnchorHD : MonoBehaviour
 
 	public AnchorHD.Side side;
 
-	public AnchorHD()
-	{
-	}
-
 	/// <summary>
 	/// Only top-level anchors start the doubling. A dependant flagged children is doubled once
 	/// through its parent and skips its own Awake, so it is not doubled twice.
@@ -25,7 +20,7 @@ public class AnchorHD : MonoBehaviour
 		{
 			this.RepositionNow();
 			AnchorHD[] anchorHDArray = this.anchorsDependant;
-			for (int i = 0; i < (int)anchorHDArray.Length; i++)
+			for (int i = 0; i < anchorHDArray.Length; i++)
 			{
 				AnchorHD anchorHD = anchorHDArray[i];
 				if (anchorHD.children)

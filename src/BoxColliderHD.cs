@@ -1,13 +1,8 @@
-using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public class BoxColliderHD : MonoBehaviour
 {
 	private BoxCollider myCollider;
-
-	public BoxColliderHD()
-	{
-	}
 
 	private void Awake()
 	{

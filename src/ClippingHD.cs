@@ -1,13 +1,8 @@
-using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public class ClippingHD : MonoBehaviour
 {
 	private UIPanel panel;
-
-	public ClippingHD()
-	{
-	}
 
 	private void Awake()
 	{

@@ -1,13 +1,8 @@
-using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public class GridHD : MonoBehaviour
 {
 	private UIGrid grid;
-
-	public GridHD()
-	{
-	}
 
 	private void Awake()
 	{

@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public class HDFont : MonoBehaviour
@@ -8,10 +7,6 @@ public class HDFont : MonoBehaviour
 	private int saveSize;
 
 	private UILabel label;
-
-	public HDFont()
-	{
-	}
 
 	private void Awake()
 	{

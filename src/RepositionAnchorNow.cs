@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public class RepositionAnchorNow : MonoBehaviour
@@ -12,10 +11,6 @@ public class RepositionAnchorNow : MonoBehaviour
 	public BoxCollider inputInterceptor;
 
 	public bool destroyAfterUse;
-
-	public RepositionAnchorNow()
-	{
-	}
 
 	/// <summary>
 	/// Any other waitFor value never repositions.

@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public class ScaleHD : MonoBehaviour
@@ -6,10 +5,6 @@ public class ScaleHD : MonoBehaviour
 	public bool useCustomScale;
 
 	public Vector3 customScale = Vector3.zero;
-
-	public ScaleHD()
-	{
-	}
 
 	private void Awake()
 	{

@@ -1,13 +1,8 @@
-using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public class StretchHD : MonoBehaviour
 {
 	private UIStretch stretch;
-
-	public StretchHD()
-	{
-	}
 
 	private void Awake()
 	{

@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public class TweenSizeHD : MonoBehaviour
@@ -8,10 +7,6 @@ public class TweenSizeHD : MonoBehaviour
 	private TweenWidth tweenWidth;
 
 	private TweenHeight tweenHeight;
-
-	public TweenSizeHD()
-	{
-	}
 
 	private void Awake()
 	{

@@ -1,13 +1,8 @@
-using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public class WidgetHD : MonoBehaviour
 {
 	private UIWidget widget;
-
-	public WidgetHD()
-	{
-	}
 
 	private void Awake()
 	{
