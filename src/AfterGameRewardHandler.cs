@@ -351,14 +351,14 @@ public class AfterGameRewardHandler : MonoBehaviour
         Chartboost.didCompleteRewardedVideo -= HandledidCompleteRewardedVideo;
     }
 
-    void HandledidCompleteRewardedVideo(CBLocation arg1, int arg2)
+    void HandledidCompleteRewardedVideo(CBLocation location, int reward)
     {
         // On remet la musique une fois la pub finis
         AudioController.FetchPlayerPref();
         OnVideoSuccesCallback();
     }
 
-    void HandledidCloseRewardedVideo(CBLocation obj)
+    void HandledidCloseRewardedVideo(CBLocation location)
     {
         // On remet la musique une fois la pub finis
         AudioController.FetchPlayerPref();
@@ -375,7 +375,7 @@ public class AfterGameRewardHandler : MonoBehaviour
         UnsubscribeFromCBEvents();
     }
 
-    void HandledidDismissRewardedVideo(CBLocation obj)
+    void HandledidDismissRewardedVideo(CBLocation location)
     {
         // On remet la musique une fois la pub finis
         AudioController.FetchPlayerPref();
@@ -390,7 +390,7 @@ public class AfterGameRewardHandler : MonoBehaviour
         UnsubscribeFromCBEvents();
     }
 
-    void HandledidFailToLoadRewardedVideo(CBLocation arg1, CBImpressionError arg2)
+    void HandledidFailToLoadRewardedVideo(CBLocation location, CBImpressionError error)
     {
         // On remet la musique une fois la pub finis
         AudioController.FetchPlayerPref();

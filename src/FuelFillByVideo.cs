@@ -109,12 +109,12 @@ public class FuelFillByVideo : MonoBehaviour
 		Chartboost.didCompleteRewardedVideo -= HandledidCompleteRewardedVideo;
 	}
 
-	void HandledidCompleteRewardedVideo (CBLocation arg1, int arg2)
+	void HandledidCompleteRewardedVideo (CBLocation location, int reward)
 	{
 		OnVideoSuccesCallback();
 	}
 
-	void HandledidCloseRewardedVideo (CBLocation obj)
+	void HandledidCloseRewardedVideo (CBLocation location)
 	{
 		foreach (var item in GameObject.FindObjectsOfType<UICamera>())
 		{
@@ -125,7 +125,7 @@ public class FuelFillByVideo : MonoBehaviour
 		OnVideoFailCallback();
 	}
 
-	void HandledidDismissRewardedVideo (CBLocation obj)
+	void HandledidDismissRewardedVideo (CBLocation location)
 	{
 		foreach (var item in GameObject.FindObjectsOfType<UICamera>())
 		{
@@ -133,7 +133,7 @@ public class FuelFillByVideo : MonoBehaviour
 		}
 	}
 
-	void HandledidFailToLoadRewardedVideo (CBLocation arg1, CBImpressionError arg2)
+	void HandledidFailToLoadRewardedVideo (CBLocation location, CBImpressionError error)
 	{
 		foreach (var item in GameObject.FindObjectsOfType<UICamera>())
 		{

@@ -65,15 +65,15 @@ public class LowFuelAd : MonoBehaviour {
 		AD2Play.OnErrorOccured -= PubFailCallBack;
 	}
 
-	void HandledidClickInterstitial (CBLocation obj)
+	void HandledidClickInterstitial (CBLocation location)
 	{
 		AudioListener.volume = 1;
 		DisableEvents();
 	}
 	
-	void HandledidFailToLoadInterstitial (CBLocation arg1, CBImpressionError arg2)
+	void HandledidFailToLoadInterstitial (CBLocation location, CBImpressionError error)
 	{
-		Debug.Log("Error loading ad " + arg1 + " with code " + arg2);
+		Debug.Log("Error loading ad " + location + " with code " + error);
 		AudioListener.volume = 1;
 		// Caches again so a later low-fuel alert has an ad ready.
 		Chartboost.cacheInterstitial(CBLocation.AlertFuel);
@@ -89,19 +89,19 @@ public class LowFuelAd : MonoBehaviour {
 		Chartboost.didFailToLoadInterstitial -= HandledidFailToLoadInterstitial;
 	}
 	
-	void HandledidCloseInterstitial (CBLocation obj)
+	void HandledidCloseInterstitial (CBLocation location)
 	{
 		AudioListener.volume = 1;
 		DisableEvents();
 	}
 
-	void HandledidDismissInterstitial (CBLocation obj)
+	void HandledidDismissInterstitial (CBLocation location)
 	{
 		AudioListener.volume = 1;
 		DisableEvents();
 	}
 	
-	void DidDisplayInterstitial (CBLocation arg)
+	void DidDisplayInterstitial (CBLocation location)
 	{
 		AudioListener.volume = 0;
 	}

@@ -258,14 +258,14 @@ public class ShopHandler : MonoBehaviour
         }
     }
 
-    void HandlepurchaseFailedEvent(int arg1, string arg2)
+    void HandlepurchaseFailedEvent(int errorCode, string message)
     {
         EnableInteraction();
         syntheAchat.ClosePopup();
         syntheAchat.GetComponentInChildren<TweenAlpha>().PlayReverse();
     }
 
-    private void HandledidCompleteRewardedVideo(CBLocation arg1, int arg2)
+    private void HandledidCompleteRewardedVideo(CBLocation location, int reward)
     {
         Debug.Log("HandledidCompleteRewardedVideo");
         ValidateBonusBuy();
@@ -273,14 +273,14 @@ public class ShopHandler : MonoBehaviour
         transform.GetComponentInParent<UICamera>().enabled = true;
     }
 
-    private void HandledidDismissRewardedVideo(CBLocation obj)
+    private void HandledidDismissRewardedVideo(CBLocation location)
     {
         Debug.Log("HandledidDismissRewardedVideo");
         AudioListener.volume = 1;
         transform.GetComponentInParent<UICamera>().enabled = true;
     }
 
-    private void HandledidFailToLoadRewardedVideo(CBLocation arg1, CBImpressionError arg2)
+    private void HandledidFailToLoadRewardedVideo(CBLocation location, CBImpressionError error)
     {
         transform.GetComponentInParent<UICamera>().enabled = true;
         DisableInteraction();
