@@ -17,10 +17,6 @@ public class BananaBlink : MonoBehaviour
 
 	private bool otherIsPressed;
 
-	public BananaBlink()
-	{
-	}
-
 	private void Awake ()
 	{
 		BananaBlink.BANANA_POS pos = this.myPos;

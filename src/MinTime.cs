@@ -15,10 +15,6 @@ public class MinTime : MonoBehaviour
 
 	private StringBuilder sb;
 
-	public MinTime()
-	{
-	}
-
 	private void OnEnable ()
 	{
 		this.label = base.GetComponent<UILabel> ();

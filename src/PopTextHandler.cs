@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public class PopTextHandler : MonoBehaviour
@@ -12,10 +11,6 @@ public class PopTextHandler : MonoBehaviour
 	private UILabel myLabel;
 
 	private ObjectAvailability objectAvailability;
-
-	public PopTextHandler()
-	{
-	}
 
 	private void Kill()
 	{

@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public class QuestionProperty : MonoBehaviour
@@ -27,10 +26,6 @@ public class QuestionProperty : MonoBehaviour
 			}
 			return "No Label";
 		}
-	}
-
-	public QuestionProperty()
-	{
 	}
 
 	/// <summary>

@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public class ReboursScript : MonoBehaviour
@@ -14,10 +13,6 @@ public class ReboursScript : MonoBehaviour
 	public Transform parentQuestion;
 
 	public int startRebour = 5;
-
-	public ReboursScript()
-	{
-	}
 
 	private void Awake()
 	{

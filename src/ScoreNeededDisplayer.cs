@@ -12,9 +12,6 @@ public class ScoreNeededDisplayer : MonoBehaviour
 
 	private static ScoreNeededDisplayer instance;
 
-	public ScoreNeededDisplayer()
-	{
-	}
 	private void Awake ()
 	{
 		ScoreNeededDisplayer.instance = this;

@@ -9,10 +9,6 @@ public class WebRedirector : MonoBehaviour
     // l'url sur lequel on redirige l'utilisateur
     public string myURL = "www.google.com";
 
-    public WebRedirector()
-    {
-    }
-
     public void GoToURL(string url)
     {
         Application.OpenURL(url);
